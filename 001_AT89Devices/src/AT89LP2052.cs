@@ -1,5 +1,4 @@
 using System;
-using DRAVALIN;
 using Microsoft.Win32;
 
 namespace AT89Devices
@@ -1049,7 +1048,7 @@ namespace AT89Devices
             // An OCD client always gets ISP type 0x00. For other clients, only the low reset
             // polarity selects the active-low ISP type, and any other polarity value falls back to
             // 0x00.
-            if (ClientType == (byte)ClientTypes.OCD)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 TargetISPType = 0x00;
             }

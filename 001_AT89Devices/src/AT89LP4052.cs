@@ -3,7 +3,6 @@ using System.Linq;
 
 using Microsoft.Win32;
 
-using AT89Devices.Utils;
 
 namespace AT89Devices
 {
@@ -182,7 +181,7 @@ namespace AT89Devices
             return NUMBER_OF_DATA_PAGES;
         }
         //
-        public int GetNumberOfTeltarexSignaturePages()
+        public int GetNumberOfAtmelSignaturePages()
         {
             return NUMBER_OF_TELTAREX_SIGNATURE_PAGES;
         }
@@ -192,7 +191,7 @@ namespace AT89Devices
             return NUMBER_OF_USER_SIGNATURE_PAGES;
         }
         //
-        public UInt32 GetTeltarexSignatureBase()
+        public UInt32 GetAtmelSignatureBase()
         {
             return TELTAREX_SIGNATURE_BASE;
         }
@@ -760,19 +759,19 @@ namespace AT89Devices
             return Retval;
         }
         //
-        public bool WriteTeltarexSignature(Int32 Page, Int32 PageIndex, Int32 NumberOfBytes, Byte[] Buffer)
+        public bool WriteAtmelSignature(Int32 Page, Int32 PageIndex, Int32 NumberOfBytes, Byte[] Buffer)
         {
             bool Retval = false;
             return Retval;
         }
         //
-        public bool EraseAndWriteTeltarexSignature(Int32 Page, Int32 PageIndex, Int32 NumberOfBytes, Byte[] Buffer)
+        public bool EraseAndWriteAtmelSignature(Int32 Page, Int32 PageIndex, Int32 NumberOfBytes, Byte[] Buffer)
         {
             bool Retval = false;
             return Retval;
         }
         //
-        public Byte[] ReadTeltarexSignature(Int32 Page, Int32 PageIndex, Int32 NumberOfBytes)
+        public Byte[] ReadAtmelSignature(Int32 Page, Int32 PageIndex, Int32 NumberOfBytes)
         {
             Byte[] Retval = null;
             if (_DebugSessionInitialized)
@@ -801,7 +800,7 @@ namespace AT89Devices
             return (Retval);
         }
         //
-        public Byte[] ReadTeltarexSignatureByte(Int32 Address, Int32 NumberOfBytes)
+        public Byte[] ReadAtmelSignatureByte(Int32 Address, Int32 NumberOfBytes)
         {
             Byte[] Retval = null;
             return Retval;

@@ -184,7 +184,7 @@ namespace AT89Devices
         {
             return NUMBER_OF_DATA_PAGES;
         }
-        public int GetNumberOfTeltarexSignaturePages()
+        public int GetNumberOfAtmelSignaturePages()
         {
             return NUMBER_OF_TELTAREX_SIGNATURE_PAGES;
         }
@@ -192,7 +192,7 @@ namespace AT89Devices
         {
             return NUMBER_OF_USER_SIGNATURE_PAGES;
         }
-        public UInt32 GetTeltarexSignatureBase()
+        public UInt32 GetAtmelSignatureBase()
         {
             return TELTAREX_SIGNATURE_BASE;
         }
@@ -774,15 +774,15 @@ namespace AT89Devices
             return (null);
         }
         // Not available for the AT89LP6440 chipset
-        public bool WriteTeltarexSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
+        public bool WriteAtmelSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
         {
             return false;
         }
-        public bool EraseAndWriteTeltarexSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
+        public bool EraseAndWriteAtmelSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
         {
             return false;
         }
-        public byte[] ReadTeltarexSignature(int Page, int PageIndex, int NumberOfBytes)
+        public byte[] ReadAtmelSignature(int Page, int PageIndex, int NumberOfBytes)
         {
             byte[] RetVal = null;
             if (_DebugSessionInitialized == true)
@@ -810,7 +810,7 @@ namespace AT89Devices
         }
 
         // Not available for the AT89LP6440 chipset
-        public byte[] ReadTeltarexSignatureByte(int Address, int NumberOfBytes)
+        public byte[] ReadAtmelSignatureByte(int Address, int NumberOfBytes)
         {
             return (null);
         }

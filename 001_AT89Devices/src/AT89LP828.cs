@@ -179,7 +179,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	{
 		return(NUMBER_OF_DATA_PAGES);
 	}
-	public int GetNumberOfTeltarexSignaturePages()
+	public int GetNumberOfAtmelSignaturePages()
 	{
 		return(NUMBER_OF_TELTAREX_SIGNATURE_PAGES);
 	}
@@ -189,7 +189,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		return(NUMBER_OF_USER_SIGNATURE_PAGES);
 	}
 
-	public uint GetTeltarexSignatureBase()
+	public uint GetAtmelSignatureBase()
 	{
 		return(TELTAREX_SIGNATURE_BASE);
 	}
@@ -994,18 +994,18 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		return(null);
 	}
 	
-	public bool WriteTeltarexSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
+	public bool WriteAtmelSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
 	{
 		return(false);
 	}
 
-	public bool EraseAndWriteTeltarexSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
+	public bool EraseAndWriteAtmelSignature(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
 	{
 		return(false);
 	}
 
 
-	public byte[] ReadTeltarexSignature(int Page, int PageIndex, int NumberOfBytes)
+	public byte[] ReadAtmelSignature(int Page, int PageIndex, int NumberOfBytes)
 	{
 		byte[] results = null;
 		byte numberOfBytes;
@@ -1048,7 +1048,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 	}
 
-	public byte[] ReadTeltarexSignatureByte(int Address, int NumberOfBytes)
+	public byte[] ReadAtmelSignatureByte(int Address, int NumberOfBytes)
 	{
 		return(null);
 	}
