@@ -481,7 +481,7 @@ namespace AT89Devices
             {
                 //  PageIndex is the BYTE offset within a page
                 //  NumberOfBytes is the Number of bytes to be loaded into the Page Buffer
-                if (PageIndex > PAGE_SIZE_CODE) return (false);
+                if (PageIndex >= PAGE_SIZE_CODE) return (false);
                 if (NumberOfBytes > PAGE_SIZE_CODE) return (false);
 
                 byte AddressHigh = 0x00;
@@ -521,10 +521,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                // The > comparison lets Page == NUMBER_OF_CODE_PAGES through. Page 64 would
-                // address 0x0800, which is CODE_FLASHLEN, one page past the end.
-                if (Page > NUMBER_OF_CODE_PAGES) return (false);
-                if (PageIndex > PAGE_SIZE_CODE) return (false);
+                if (Page >= NUMBER_OF_CODE_PAGES) return (false);
+                if (PageIndex >= PAGE_SIZE_CODE) return (false);
                 if (NumberOfBytes > PAGE_SIZE_CODE) return (false);
 
                 // The page number and the in-page offset are combined into a 16-bit code address
@@ -571,8 +569,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES) return (null);
-                if (PageIndex > PAGE_SIZE_CODE) return (null);
+                if (Page >= NUMBER_OF_CODE_PAGES) return (null);
+                if (PageIndex >= PAGE_SIZE_CODE) return (null);
                 if (NumberOfBytes > PAGE_SIZE_CODE) return (null);
 
                 byte AddressHigh = _GetAddressHigh(Page);
@@ -859,8 +857,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) return (false);
-                if (PageIndex > PAGE_SIZE_CODE) return (false);
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) return (false);
+                if (PageIndex >= PAGE_SIZE_CODE) return (false);
                 if (NumberOfBytes > PAGE_SIZE_CODE) return (false);
 
                 byte AddressHigh = 0x00;
@@ -899,8 +897,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) return (null);
-                if (PageIndex > PAGE_SIZE_CODE) return (null);
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) return (null);
+                if (PageIndex >= PAGE_SIZE_CODE) return (null);
                 if (NumberOfBytes > PAGE_SIZE_CODE) return (null);
 
                 byte AddressHigh = 0x00;
@@ -949,8 +947,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES) return (null);
-                if (PageIndex > PAGE_SIZE_CODE) return (null);
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES) return (null);
+                if (PageIndex >= PAGE_SIZE_CODE) return (null);
                 if (NumberOfBytes > PAGE_SIZE_CODE) return (null);
 
                 byte AddressHigh = 0x00;

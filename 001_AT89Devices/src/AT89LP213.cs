@@ -346,7 +346,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -380,10 +380,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return false;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -415,10 +415,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return false;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -451,10 +451,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return null;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -525,7 +525,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -558,7 +558,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -589,7 +589,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -636,7 +636,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -666,7 +666,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -709,10 +709,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return false;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -744,10 +744,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return false;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -777,10 +777,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return null;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -831,10 +831,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 //Parameter checks
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                     return null;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)

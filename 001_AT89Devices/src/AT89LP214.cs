@@ -389,7 +389,7 @@ namespace AT89Devices
 				byte[] NewBuffer, CmdBuffer;
 				int i;
 
-				if(PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if(PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -449,12 +449,12 @@ namespace AT89Devices
 				byte[] NewBuffer, CmdBuffer;
 				int i;
 
-				if(Page > AT89LP214.NUMBER_OF_CODE_PAGES)
+				if(Page >= AT89LP214.NUMBER_OF_CODE_PAGES)
 				{
 					return false;
 				}
 
-				if(PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if(PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -509,12 +509,12 @@ namespace AT89Devices
 				byte[] NewBuffer, CmdBuffer;
 				int i;
 
-				if(Page > AT89LP214.NUMBER_OF_CODE_PAGES)
+				if(Page >= AT89LP214.NUMBER_OF_CODE_PAGES)
 				{
 					return false;
 				}
 
-				if(PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if(PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -566,12 +566,12 @@ namespace AT89Devices
 			byte[] Status = null;
 			if(_DebugSessionInitialized)
 			{
-				if(Page > AT89LP214.NUMBER_OF_CODE_PAGES)
+				if(Page >= AT89LP214.NUMBER_OF_CODE_PAGES)
 				{
 					return null;
 				}
 
-				if(PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if(PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -657,7 +657,7 @@ namespace AT89Devices
 				byte AddressLo;
 				byte Bytes;
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -701,7 +701,7 @@ namespace AT89Devices
 				byte AddressLo;
 				byte Bytes;
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -745,7 +745,7 @@ namespace AT89Devices
 				byte AddressLo;
 				byte Bytes;
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -809,7 +809,7 @@ namespace AT89Devices
 				byte AddressLo;
 				byte Bytes;
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -850,7 +850,7 @@ namespace AT89Devices
 				byte AddressLo;
 				byte Bytes;
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -905,12 +905,12 @@ namespace AT89Devices
 
 			if (_DebugSessionInitialized)
 			{
-				if (Page > AT89LP214.NUMBER_OF_USER_SIGNATURE_PAGES)
+				if (Page >= AT89LP214.NUMBER_OF_USER_SIGNATURE_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -949,12 +949,12 @@ namespace AT89Devices
 			{
 				byte[] CmdBuffer;
 
-				if (Page > AT89LP214.NUMBER_OF_USER_SIGNATURE_PAGES)
+				if (Page >= AT89LP214.NUMBER_OF_USER_SIGNATURE_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -992,12 +992,12 @@ namespace AT89Devices
 
 			if (_DebugSessionInitialized)
 			{
-				if (Page > AT89LP214.NUMBER_OF_USER_SIGNATURE_PAGES)
+				if (Page >= AT89LP214.NUMBER_OF_USER_SIGNATURE_PAGES)
 				{
 					return null;
 				}
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -1064,12 +1064,12 @@ namespace AT89Devices
 
 			if (_DebugSessionInitialized)
 			{
-				if (Page > AT89LP214.NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+				if (Page >= AT89LP214.NUMBER_OF_ATMEL_SIGNATURE_PAGES)
 				{
 					return null;
 				}
 
-				if (PageIndex > AT89LP214.PAGE_SIZE_CODE)
+				if (PageIndex >= AT89LP214.PAGE_SIZE_CODE)
 				{
 					return null;
 				}

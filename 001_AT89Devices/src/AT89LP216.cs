@@ -450,11 +450,11 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_CODE_PAGES) {
+				if (Page >= NUMBER_OF_CODE_PAGES) {
 					// Page out of bounds
 					return false;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -508,11 +508,11 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_CODE_PAGES) {
+				if (Page >= NUMBER_OF_CODE_PAGES) {
 					// Page out of bounds
 					return false;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -562,11 +562,11 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_CODE_PAGES) {
+				if (Page >= NUMBER_OF_CODE_PAGES) {
 					// Page out of bounds
 					return null;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return null;
 				}
@@ -672,7 +672,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) {
 
 				// Check bounds on function parameters
-				if (PageIndex > PAGE_SIZE_CODE) {
+				if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -713,7 +713,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 						// Check bounds on function parameters
-				if (PageIndex > PAGE_SIZE_CODE) {
+				if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -751,7 +751,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 				// Check bounds on function parameters
-				if (PageIndex > PAGE_SIZE_CODE) {
+				if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return null;
 				}
@@ -827,7 +827,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 				// Check bounds on function parameters
-				if (PageIndex > PAGE_SIZE_CODE) {
+				if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -866,7 +866,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 				// Check bounds on function parameters
-				if (PageIndex > PAGE_SIZE_CODE) {
+				if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return null;
 				}
@@ -930,11 +930,11 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) {
+				if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) {
 					// Page out of bounds
 					return false;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -978,11 +978,11 @@ namespace AT89Devices
 			{
 						
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) {
+				if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) {
 					// Page out of bounds
 					return false;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return false;
 				}
@@ -1021,11 +1021,11 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) {
+				if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) {
 					// Page out of bounds
 					return null;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return null;
 				}
@@ -1104,11 +1104,11 @@ namespace AT89Devices
 			if (_DebugSessionInitialized) 
 			{
 				// Check bounds on function parameters
-				if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES) {
+				if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES) {
 					// Page out of bounds
 					return null;
 				}
-				else if (PageIndex > PAGE_SIZE_CODE) {
+				else if (PageIndex >= PAGE_SIZE_CODE) {
 					// PageIndex is out of bounds for page size
 					return null;
 				}

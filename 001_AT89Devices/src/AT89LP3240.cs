@@ -372,11 +372,11 @@ namespace AT89Devices
                 // The guards use '>' rather than '>=', so Page == 256, PageIndex == 128 and
                 // NumberOfBytes == 128 all pass. The byte count is then cast to a byte, so 128 is
                 // sent as 0x80.
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -416,11 +416,11 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -454,11 +454,11 @@ namespace AT89Devices
             byte[] ReadResult = null;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -499,13 +499,13 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
                 // Data pages are bounded by the code page size as well. Both sizes are 128, so the
                 // check matches the data page size only while those constants stay equal.
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -539,11 +539,11 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -578,11 +578,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -622,7 +622,7 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -654,7 +654,7 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -681,7 +681,7 @@ namespace AT89Devices
             byte[] ReadResult = null;
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -725,7 +725,7 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -752,7 +752,7 @@ namespace AT89Devices
             byte[] ReadResult = null;
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -793,11 +793,11 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -825,11 +825,11 @@ namespace AT89Devices
             Boolean isCommandWritten = false;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -857,11 +857,11 @@ namespace AT89Devices
             byte[] ReadResult = null;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -912,11 +912,11 @@ namespace AT89Devices
             {
                 // The Atmel signature read ignores Page when forming the address and always uses
                 // page 0. Page serves only as a bound check.
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }

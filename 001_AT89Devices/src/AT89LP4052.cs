@@ -394,13 +394,10 @@ namespace AT89Devices
             bool Retval = false;
             if (_DebugSessionInitialized)
             {
-                // The check uses > rather than >=, so a page equal to NUMBER_OF_CODE_PAGES (128)
-                // still gets through. The same holds for PageIndex and NumberOfBytes against
-                // PAGE_SIZE_CODE.
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return false;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -437,10 +434,10 @@ namespace AT89Devices
             Byte[] Retval = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return null;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -689,10 +686,10 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check Indices
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return false;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -724,10 +721,10 @@ namespace AT89Devices
             Byte[] Retval = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return null;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)
@@ -776,10 +773,10 @@ namespace AT89Devices
             Byte[] Retval = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_TELTAREX_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_TELTAREX_SIGNATURE_PAGES)
                     return null;
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
 
                 if (NumberOfBytes > PAGE_SIZE_CODE)

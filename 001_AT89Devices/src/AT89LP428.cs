@@ -395,9 +395,9 @@ namespace AT89Devices
             {
                 // The page bound uses > rather than >=, so Page == 64 passes. Page * 64 then
                 // equals 4096, which is one past the code flash.
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return false;
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_CODE)
                     return false;
@@ -430,9 +430,9 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return false;
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_CODE)
                     return false;
@@ -463,9 +463,9 @@ namespace AT89Devices
             Byte[] ret = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                     return null;
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
                 if (NumberOfBytes > PAGE_SIZE_CODE)
                     return null;
@@ -507,9 +507,9 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                     return false;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return false;
@@ -539,9 +539,9 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                     return false;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return false;
@@ -573,9 +573,9 @@ namespace AT89Devices
             Byte[] ret = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                     return null;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return null;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return null;
@@ -614,7 +614,7 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return false;
@@ -641,7 +641,7 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return false;
@@ -663,7 +663,7 @@ namespace AT89Devices
             Byte[] ret = null;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return null;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return null;
@@ -708,7 +708,7 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_CODE)
                     return false;
@@ -731,7 +731,7 @@ namespace AT89Devices
             Byte[] ret = null;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                     return null;
                 if (NumberOfBytes > PAGE_SIZE_CODE)
                     return null;
@@ -770,9 +770,9 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return false;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return false;
@@ -796,9 +796,9 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return false;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return false;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return false;
@@ -819,9 +819,9 @@ namespace AT89Devices
             Byte[] ret = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                     return null;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return null;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return null;
@@ -867,9 +867,9 @@ namespace AT89Devices
             Byte[] ret = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                     return null;
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                     return null;
                 if (NumberOfBytes > PAGE_SIZE_DATA)
                     return null;

@@ -472,12 +472,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_CODE_PAGES)
+				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > PAGE_SIZE_CODE)
+				if (PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -518,12 +518,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_CODE_PAGES)
+				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > PAGE_SIZE_CODE)
+				if (PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -561,12 +561,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_CODE_PAGES)
+				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return null;
 				}
 
-				if (PageIndex > PAGE_SIZE_CODE)
+				if (PageIndex >= PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -611,12 +611,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_DATA_PAGES)
+				if (Page >= NUMBER_OF_DATA_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -654,12 +654,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_DATA_PAGES)
+				if (Page >= NUMBER_OF_DATA_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -697,12 +697,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_DATA_PAGES)
+				if (Page >= NUMBER_OF_DATA_PAGES)
 				{
 					return null;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return null;
 				}
@@ -745,7 +745,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of PageIndex and NumberOfBytes.
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -781,7 +781,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of PageIndex and NumberOfBytes.
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -815,7 +815,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of PageIndex and NumberOfBytes.
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return null;
 				}
@@ -865,7 +865,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of PageIndex and NumberOfBytes.
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -899,7 +899,7 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of PageIndex and NumberOfBytes.
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return null;
 				}
@@ -944,12 +944,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_DATA_PAGES)
+				if (Page >= NUMBER_OF_DATA_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -985,12 +985,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_DATA_PAGES)
+				if (Page >= NUMBER_OF_DATA_PAGES)
 				{
 					return false;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return false;
 				}
@@ -1025,12 +1025,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > (int)NUMBER_OF_DATA_PAGES)
+				if (Page >= (int)NUMBER_OF_DATA_PAGES)
 				{
 					return null;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return null;
 				}
@@ -1085,12 +1085,12 @@ namespace AT89Devices
 			if (_DebugSessionInitialized)
 			{
 				// Validate bounds of Page, PageIndex, and NumberOfBytes.
-				if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+				if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
 				{
 					return null;
 				}
 
-				if (PageIndex > PAGE_SIZE_DATA)
+				if (PageIndex >= PAGE_SIZE_DATA)
 				{
 					return null;
 				}

@@ -427,11 +427,11 @@ namespace AT89Devices
       {
         // The bounds checks use > rather than >=, so Page equal to the page count, and PageIndex
         // or NumberOfBytes equal to the page size, still pass.
-        if (Page > NUMBER_OF_CODE_PAGES)
+        if (Page >= NUMBER_OF_CODE_PAGES)
         {
           return false;
         }
-        if ( PageIndex > PAGE_SIZE_CODE )
+        if ( PageIndex >= PAGE_SIZE_CODE )
         {
           return false;
         }
@@ -473,11 +473,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_CODE_PAGES)
+        if (Page >= NUMBER_OF_CODE_PAGES)
         {
           return false;
         }
-        if ( PageIndex > PAGE_SIZE_CODE )
+        if ( PageIndex >= PAGE_SIZE_CODE )
         {
           return false;
         }
@@ -513,11 +513,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_CODE_PAGES)
+        if (Page >= NUMBER_OF_CODE_PAGES)
         {
           return null;
         }
-        if ( PageIndex > PAGE_SIZE_CODE )
+        if ( PageIndex >= PAGE_SIZE_CODE )
         {
           return null;
         }
@@ -564,11 +564,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_DATA_PAGES)
+        if (Page >= NUMBER_OF_DATA_PAGES)
         {
           return false;
         }
-        if ( PageIndex > PAGE_SIZE_DATA )
+        if ( PageIndex >= PAGE_SIZE_DATA )
         {
           return false;
         }
@@ -604,11 +604,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_DATA_PAGES)
+        if (Page >= NUMBER_OF_DATA_PAGES)
         {
           return false;
         }
-        if ( PageIndex > PAGE_SIZE_DATA )
+        if ( PageIndex >= PAGE_SIZE_DATA )
         {
           return false;
         }
@@ -645,11 +645,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_DATA_PAGES)
+        if (Page >= NUMBER_OF_DATA_PAGES)
         {
           return null;
         }
-        if ( PageIndex > PAGE_SIZE_DATA )
+        if ( PageIndex >= PAGE_SIZE_DATA )
         {
           return null;
         }
@@ -695,7 +695,7 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return false;
         }
@@ -735,7 +735,7 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return false;
         }
@@ -773,7 +773,7 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return null;
         }
@@ -825,7 +825,7 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return false;
         }
@@ -863,7 +863,7 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return null;
         }
@@ -913,11 +913,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+        if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
         {
           return false;
         }
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return false;
         }
@@ -952,11 +952,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+        if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
         {
           return false;
         }
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return false;
         }
@@ -991,11 +991,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+        if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
         {
           return null;
         }
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return null;
         }
@@ -1052,11 +1052,11 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+        if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
         {
           return null;
         }
-        if ( PageIndex > PAGE_SIZE_CODE ) // 128 => 0x80
+        if ( PageIndex >= PAGE_SIZE_CODE ) // 128 => 0x80
         {
           return null;
         }

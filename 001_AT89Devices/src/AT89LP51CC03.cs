@@ -385,11 +385,11 @@ namespace AT89Devices
              if (_DebugSessionInitialized)
              {
                  // Check for error conditions
-                 if (Page > NUMBER_OF_CODE_PAGES)
+                 if (Page >= NUMBER_OF_CODE_PAGES)
                  {
                      return false;
                  }
-                 if (PageIndex > PAGE_SIZE_CODE)
+                 if (PageIndex >= PAGE_SIZE_CODE)
                  {
                      return false;
                  }
@@ -445,11 +445,11 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -493,11 +493,11 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return (null);
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (null);
                 }
@@ -554,7 +554,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
@@ -600,7 +600,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
@@ -647,7 +647,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return (null);
                 }
@@ -908,7 +908,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
@@ -945,7 +945,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
@@ -981,7 +981,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return (null);
                 }
@@ -1042,7 +1042,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                 {
                     return (null);
                 }

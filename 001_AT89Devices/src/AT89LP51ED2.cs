@@ -500,13 +500,13 @@ namespace AT89Devices
             {
                 // Page is compared with >, so a page equal to the page count passes this check.
                 // Negative values are not rejected either.
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return (false);
                 }
 
                 // this makes sure that we abort on out-of-bounds conditions on Page Index
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -560,12 +560,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -618,12 +618,12 @@ namespace AT89Devices
             // null both for that case and for out-of-range arguments.
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return (null);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (null);
                 }
@@ -683,12 +683,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return (false);
                 }
@@ -736,12 +736,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return (false);
                 }
@@ -789,12 +789,12 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // prevent reading out of bounds when passed data page > NUMBER_OF_DATA_PAGES
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return (null);
                 }
 
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return (null);
                 }
@@ -860,7 +860,7 @@ namespace AT89Devices
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -907,7 +907,7 @@ namespace AT89Devices
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -952,7 +952,7 @@ namespace AT89Devices
                     return (null);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (null);
                 }
@@ -1031,7 +1031,7 @@ namespace AT89Devices
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -1076,7 +1076,7 @@ namespace AT89Devices
                     return (null);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (null);
                 }
@@ -1142,12 +1142,12 @@ namespace AT89Devices
             {
                 // Signature pages are checked against the user signature page count, but the
                 // address is still built with code-page size.
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -1192,12 +1192,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return (false);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (false);
                 }
@@ -1239,12 +1239,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return (null);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (null);
                 }
@@ -1317,12 +1317,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                 {
                     return (null);
                 }
 
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return (null);
                 }

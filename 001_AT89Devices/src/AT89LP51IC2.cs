@@ -342,11 +342,9 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                // The bounds checks use > rather than >=, so Page equal to NUMBER_OF_CODE_PAGES
-                // and PageIndex equal to PAGE_SIZE_CODE both get through. Negative values are not
-                // checked.
-                if (Page > NUMBER_OF_CODE_PAGES) { return false; }
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                // Negative values are not checked.
+                if (Page >= NUMBER_OF_CODE_PAGES) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
@@ -373,8 +371,8 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES) { return false; }
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                if (Page >= NUMBER_OF_CODE_PAGES) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
@@ -407,8 +405,8 @@ namespace AT89Devices
             byte[] retval = null;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES) { return null; }
-                if (PageIndex > PAGE_SIZE_CODE) { return null; }
+                if (Page >= NUMBER_OF_CODE_PAGES) { return null; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return null; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return null; }
 
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
@@ -456,8 +454,8 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES) { return false; }
-                if (PageIndex > PAGE_SIZE_DATA) { return false; }
+                if (Page >= NUMBER_OF_DATA_PAGES) { return false; }
+                if (PageIndex >= PAGE_SIZE_DATA) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_DATA) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_DATA);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_DATA);
@@ -494,8 +492,8 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES) { return false; }
-                if (PageIndex > PAGE_SIZE_DATA) { return false; }
+                if (Page >= NUMBER_OF_DATA_PAGES) { return false; }
+                if (PageIndex >= PAGE_SIZE_DATA) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_DATA) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_DATA);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_DATA);
@@ -528,8 +526,8 @@ namespace AT89Devices
             byte[] retval = null;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES) { return null; }
-                if (PageIndex > PAGE_SIZE_DATA) { return null; }
+                if (Page >= NUMBER_OF_DATA_PAGES) { return null; }
+                if (PageIndex >= PAGE_SIZE_DATA) { return null; }
                 if (NumberOfBytes > PAGE_SIZE_DATA) { return null; }
 
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_DATA);
@@ -584,7 +582,7 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = 0x00;
                 byte addressLo = _GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
@@ -615,7 +613,7 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = 0x00;
                 byte addressLo = _GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
@@ -643,7 +641,7 @@ namespace AT89Devices
             byte[] retval = null; ;
             if (this._DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return null; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return null; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return null; }
 
                 byte addressHigh = 0x00;
@@ -705,7 +703,7 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = 0x00;
                 byte addressLo = _GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
@@ -733,7 +731,7 @@ namespace AT89Devices
             byte[] retval = null; ;
             if (this._DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return null; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return null; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return null; }
 
                 byte addressHigh = 0x00;
@@ -786,8 +784,8 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) { return false; }
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
@@ -816,8 +814,8 @@ namespace AT89Devices
             bool retval = false;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) { return false; }
-                if (PageIndex > PAGE_SIZE_CODE) { return false; }
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) { return false; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return false; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
@@ -847,8 +845,8 @@ namespace AT89Devices
             byte[] retval = null; ;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) { return null; }
-                if (PageIndex > PAGE_SIZE_CODE) { return null; }
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) { return null; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return null; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return null; }
 
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
@@ -925,8 +923,8 @@ namespace AT89Devices
             byte[] retval = null; ;
             if (this._DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES) { return null; }
-                if (PageIndex > PAGE_SIZE_CODE) { return null; }
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES) { return null; }
+                if (PageIndex >= PAGE_SIZE_CODE) { return null; }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return null; }
 
                 // The signature row is always addressed from offset 0 of page 0. Page is only

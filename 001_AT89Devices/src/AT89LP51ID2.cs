@@ -323,11 +323,11 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_CODE_PAGES )
+				if( Page >= NUMBER_OF_CODE_PAGES )
 				{
 					return false;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -362,11 +362,11 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_CODE_PAGES )
+				if( Page >= NUMBER_OF_CODE_PAGES )
 				{
 					return false;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -405,11 +405,11 @@ namespace AT89Devices
 
 			if( _DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_CODE_PAGES )
+				if( Page >= NUMBER_OF_CODE_PAGES )
 				{
 					return null;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return null;
 				}
@@ -450,11 +450,11 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_DATA_PAGES )
+				if( Page >= NUMBER_OF_DATA_PAGES )
 				{
 					return false;
 				}
-				if( PageIndex > PAGE_SIZE_DATA )
+				if( PageIndex >= PAGE_SIZE_DATA )
 				{
 					return false;
 				}
@@ -489,11 +489,11 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_DATA_PAGES )
+				if( Page >= NUMBER_OF_DATA_PAGES )
 				{
 					return false;
 				}
-				if( PageIndex > PAGE_SIZE_DATA )
+				if( PageIndex >= PAGE_SIZE_DATA )
 				{
 					return false;
 				}
@@ -528,11 +528,11 @@ namespace AT89Devices
 
 			if( _DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_DATA_PAGES )
+				if( Page >= NUMBER_OF_DATA_PAGES )
 				{
 					return null;
 				}
-				if( PageIndex > PAGE_SIZE_DATA )
+				if( PageIndex >= PAGE_SIZE_DATA )
 				{
 					return null;
 				}
@@ -577,7 +577,7 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -608,7 +608,7 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -637,7 +637,7 @@ namespace AT89Devices
 			
 			if( _DebugSessionInitialized == true)
 			{
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return null;
 				}
@@ -681,7 +681,7 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -711,7 +711,7 @@ namespace AT89Devices
 			
 			if( _DebugSessionInitialized == true)
 			{
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return null;
 				}
@@ -759,11 +759,11 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_USER_SIGNATURE_PAGES )
+				if( Page >= NUMBER_OF_USER_SIGNATURE_PAGES )
 				{
 					return false;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -793,11 +793,11 @@ namespace AT89Devices
 
 			if(_DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_USER_SIGNATURE_PAGES )
+				if( Page >= NUMBER_OF_USER_SIGNATURE_PAGES )
 				{
 					return false;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return false;
 				}
@@ -826,11 +826,11 @@ namespace AT89Devices
 			
 			if( _DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_USER_SIGNATURE_PAGES )
+				if( Page >= NUMBER_OF_USER_SIGNATURE_PAGES )
 				{
 					return null;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return null;
 				}
@@ -884,11 +884,11 @@ namespace AT89Devices
 
 			if( _DebugSessionInitialized == true)
 			{
-				if( Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES )
+				if( Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES )
 				{
 					return null;
 				}
-				if( PageIndex > PAGE_SIZE_CODE )
+				if( PageIndex >= PAGE_SIZE_CODE )
 				{
 					return null;
 				}

@@ -341,11 +341,11 @@ namespace AT89Devices
                 // These are upper-bound checks only. A page equal to the count, negative values,
                 // or an index plus count that runs past the page end all get through to the
                 // address helpers.
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -380,11 +380,11 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -415,11 +415,11 @@ namespace AT89Devices
             byte[] rv = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -457,11 +457,11 @@ namespace AT89Devices
             {
                 // The data page count and size are both 0, so any positive page, index or count is
                 // refused. Zero values still build a request, which is sent on the link.
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -492,11 +492,11 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -527,11 +527,11 @@ namespace AT89Devices
             byte[] rv = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }
@@ -564,7 +564,7 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -593,7 +593,7 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -618,7 +618,7 @@ namespace AT89Devices
             byte[] rv = null;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -655,7 +655,7 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -679,7 +679,7 @@ namespace AT89Devices
             byte[] rv = null;
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -714,11 +714,11 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -742,11 +742,11 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -770,11 +770,11 @@ namespace AT89Devices
             byte[] rv = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -815,11 +815,11 @@ namespace AT89Devices
             byte[] rv = null;
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }

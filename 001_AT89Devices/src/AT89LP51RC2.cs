@@ -433,13 +433,12 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                // The > comparisons accept one past the end: page 256, index 128 and count 128 all
-                // pass. A count above 255 would also wrap when cast to byte.
-                if (Page > NUMBER_OF_CODE_PAGES)
+                // A count above 255 would wrap when cast to byte.
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -490,11 +489,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -542,11 +541,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -610,11 +609,11 @@ namespace AT89Devices
                 // With NUMBER_OF_DATA_PAGES and PAGE_SIZE_DATA both 0, only page 0, index 0 and a
                 // count of 0 pass these checks. With a page size of 0, AddrHi is always 0 and
                 // AddrLo is PageIndex.
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -660,11 +659,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -711,11 +710,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }
@@ -777,7 +776,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -820,7 +819,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -859,7 +858,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -944,7 +943,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -983,7 +982,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -1053,11 +1052,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -1096,11 +1095,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -1137,11 +1136,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -1218,11 +1217,11 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized)
             {
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                 {
                     return null;
                 }
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }

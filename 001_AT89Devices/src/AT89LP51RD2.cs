@@ -735,11 +735,11 @@ namespace AT89Devices
 			{
 				// The bounds checks use > rather than >=, so Page equal to the page count and
 				// PageIndex equal to the page size both get through.
-				if (Page > NUMBER_OF_CODE_PAGES)
+				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return false;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -792,11 +792,11 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				if (Page > NUMBER_OF_CODE_PAGES)
+				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return false;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -844,11 +844,11 @@ namespace AT89Devices
 			byte[] RetVal = null;
 			if(_DebugSessionInitialized)
 			{
-				if (Page > NUMBER_OF_CODE_PAGES)
+				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return null;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -1019,7 +1019,7 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -1066,7 +1066,7 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -1105,7 +1105,7 @@ namespace AT89Devices
 			byte[] RetVal = null;
 			if(_DebugSessionInitialized)
 			{
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -1197,7 +1197,7 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -1237,7 +1237,7 @@ namespace AT89Devices
 			byte[] RetVal = null;
 			if(_DebugSessionInitialized)
 			{
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -1306,11 +1306,11 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+				if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
 				{
 					return false;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -1355,11 +1355,11 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+				if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
 				{
 					return false;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return false;
 				}
@@ -1401,11 +1401,11 @@ namespace AT89Devices
 			byte[] RetVal = null;
 			if(_DebugSessionInitialized)
 			{
-				if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+				if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
 				{
 					return null;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return null;
 				}
@@ -1520,11 +1520,11 @@ namespace AT89Devices
 			byte[] RetVal = null;
 			if(_DebugSessionInitialized)
 			{
-				if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+				if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
 				{
 					return null;
 				}
-				if(PageIndex > PAGE_SIZE_CODE)
+				if(PageIndex >= PAGE_SIZE_CODE)
 				{
 					return null;
 				}

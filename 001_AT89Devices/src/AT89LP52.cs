@@ -477,13 +477,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -531,13 +531,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_CODE_PAGES)
+                if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return false;
                 }
@@ -584,13 +584,13 @@ namespace AT89Devices
             if(_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_CODE_PAGES) 
+                if (Page >= NUMBER_OF_CODE_PAGES) 
                 {
                     return null;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_CODE)
+                if (PageIndex >= PAGE_SIZE_CODE)
                 {
                     return null;
                 }
@@ -642,13 +642,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -692,13 +692,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return false;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -743,13 +743,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_DATA_PAGES)
+                if (Page >= NUMBER_OF_DATA_PAGES)
                 {
                     return null;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }
@@ -801,7 +801,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -845,7 +845,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -888,7 +888,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }
@@ -954,7 +954,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -999,7 +999,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }
@@ -1060,13 +1060,13 @@ namespace AT89Devices
             {
 
                 // check page ...                      
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -1110,13 +1110,13 @@ namespace AT89Devices
             {
 
                 // check page ...                      
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return false;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return false;
                 }
@@ -1161,13 +1161,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
                 {
                     return null;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }
@@ -1244,13 +1244,13 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // check page ...                      
-                if (Page > NUMBER_OF_ATMEL_SIGNATURE_PAGES)
+                if (Page >= NUMBER_OF_ATMEL_SIGNATURE_PAGES)
                 {
                     return null;
                 }
 
                 // check page index
-                if (PageIndex > PAGE_SIZE_DATA)
+                if (PageIndex >= PAGE_SIZE_DATA)
                 {
                     return null;
                 }

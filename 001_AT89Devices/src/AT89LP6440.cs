@@ -351,8 +351,8 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 // The bound is inclusive. Only a Page greater than the page count is rejected.
-                if (Page > NUMBER_OF_CODE_PAGES) { return (false); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (Page >= NUMBER_OF_CODE_PAGES) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -385,8 +385,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_CODE_PAGES) { return (false); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (Page >= NUMBER_OF_CODE_PAGES) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -415,8 +415,8 @@ namespace AT89Devices
             // Returns null when no debug session is active or when an argument is out of range.
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_CODE_PAGES) { return (null); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (null); }
+                if (Page >= NUMBER_OF_CODE_PAGES) { return (null); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (null); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (null); }
 
                 byte AddressHigh = _GetAddressHigh(Page);
@@ -456,8 +456,8 @@ namespace AT89Devices
             {
                 // Data pages are bounded by NUMBER_OF_DATA_PAGES (64) rather than the code page
                 // count.
-                if (Page > NUMBER_OF_DATA_PAGES) { return (false); }
-                if (PageIndex > PAGE_SIZE_DATA) { return (false); }
+                if (Page >= NUMBER_OF_DATA_PAGES) { return (false); }
+                if (PageIndex >= PAGE_SIZE_DATA) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_DATA) { return (false); }
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -486,8 +486,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_DATA_PAGES) { return (false); }
-                if (PageIndex > PAGE_SIZE_DATA) { return (false); }
+                if (Page >= NUMBER_OF_DATA_PAGES) { return (false); }
+                if (PageIndex >= PAGE_SIZE_DATA) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_DATA) { return (false); }
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -513,8 +513,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_DATA_PAGES) { return (null); }
-                if (PageIndex > PAGE_SIZE_DATA) { return (null); }
+                if (Page >= NUMBER_OF_DATA_PAGES) { return (null); }
+                if (PageIndex >= PAGE_SIZE_DATA) { return (null); }
                 if (NumberOfBytes > PAGE_SIZE_DATA) { return (null); }
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -547,7 +547,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 // Fuses always use page 0, so the address high byte is 0 and only PageIndex ends
                 // up in the low byte.
@@ -575,7 +575,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
@@ -597,7 +597,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return (null); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (null); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (null); }
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
@@ -637,7 +637,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
@@ -662,7 +662,7 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (PageIndex > PAGE_SIZE_CODE) { return (null); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (null); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (null); }
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
@@ -695,8 +695,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) { return (false); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 byte AddressHigh = 0x00;
                 // The user signature address comes from Page << 7, so page 1 starts at 0x80. The
@@ -722,8 +722,8 @@ namespace AT89Devices
 
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) { return (false); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (false); }
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) { return (false); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (false); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (false); }
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -744,8 +744,8 @@ namespace AT89Devices
             byte[] RetVal = null;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_USER_SIGNATURE_PAGES) { return (null); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (null); }
+                if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES) { return (null); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (null); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (null); }
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
@@ -787,8 +787,8 @@ namespace AT89Devices
             byte[] RetVal = null;
             if (_DebugSessionInitialized == true)
             {
-                if (Page > NUMBER_OF_TELTAREX_SIGNATURE_PAGES) { return (null); }
-                if (PageIndex > PAGE_SIZE_CODE) { return (null); }
+                if (Page >= NUMBER_OF_TELTAREX_SIGNATURE_PAGES) { return (null); }
+                if (PageIndex >= PAGE_SIZE_CODE) { return (null); }
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return (null); }
                 byte AddressHigh = 0x00;
                 // The page argument is only bounds-checked. The address is always built from page

@@ -350,12 +350,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		if (_DebugSessionInitialized)
 		{
 			//Valid Check:
-			if (Page > NUMBER_OF_CODE_PAGES)
+			if (Page >= NUMBER_OF_CODE_PAGES)
 			{
 				return(false);
 			}
 
-			if (PageIndex > PAGE_SIZE_CODE)
+			if (PageIndex >= PAGE_SIZE_CODE)
 			{
 				return(false);
 			}
@@ -397,12 +397,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		if (_DebugSessionInitialized)
 		{
 			//Valid Check:
-			if (Page > NUMBER_OF_CODE_PAGES)
+			if (Page >= NUMBER_OF_CODE_PAGES)
 			{
 				return(false);
 			}
 
-			if (PageIndex > PAGE_SIZE_CODE)
+			if (PageIndex >= PAGE_SIZE_CODE)
 			{
 				return(false);
 			}
@@ -445,12 +445,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		if (_DebugSessionInitialized)
 		{
 			//Valid Check:
-			if (Page > NUMBER_OF_CODE_PAGES)
+			if (Page >= NUMBER_OF_CODE_PAGES)
 			{
 				return(null);
 			}
 
-			if (PageIndex > PAGE_SIZE_CODE)
+			if (PageIndex >= PAGE_SIZE_CODE)
 			{
 				return(null);
 			}
@@ -501,12 +501,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		{
 
 			//Valid Check:
-			if (Page > NUMBER_OF_DATA_PAGES)
+			if (Page >= NUMBER_OF_DATA_PAGES)
 			{
 				return(false);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -553,12 +553,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		{
 
 			//Valid Check:
-			if (Page > NUMBER_OF_DATA_PAGES)
+			if (Page >= NUMBER_OF_DATA_PAGES)
 			{
 				return(false);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -601,12 +601,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		if (_DebugSessionInitialized)
 		{
 			//Valid Check:
-			if (Page > NUMBER_OF_DATA_PAGES)
+			if (Page >= NUMBER_OF_DATA_PAGES)
 			{
 				return(null);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(null);
 			}
@@ -654,7 +654,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -691,7 +691,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -729,7 +729,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(null);
 			}
@@ -779,7 +779,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -817,7 +817,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(null);
 			}
@@ -866,12 +866,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+			if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
 			{
 				return(false);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -908,12 +908,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+			if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
 			{
 				return(false);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(false);
 			}
@@ -951,12 +951,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (Page > NUMBER_OF_USER_SIGNATURE_PAGES)
+			if (Page >= NUMBER_OF_USER_SIGNATURE_PAGES)
 			{
 				return(null);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(null);
 			}
@@ -1015,12 +1015,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if (_DebugSessionInitialized)
 		{
-			if (Page > NUMBER_OF_TELTAREX_SIGNATURE_PAGES)
+			if (Page >= NUMBER_OF_TELTAREX_SIGNATURE_PAGES)
 			{
 				return(null);
 			}
 
-			if (PageIndex > PAGE_SIZE_DATA)
+			if (PageIndex >= PAGE_SIZE_DATA)
 			{
 				return(null);
 			}

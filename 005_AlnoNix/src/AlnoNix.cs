@@ -606,9 +606,8 @@ namespace AlnoNix
 
             Trace.WriteLine("ftdiDeviceList[PortNumber].LocId is: " + ftdiDeviceList[PortNumber].LocId.ToString());
 
-            // Only the stored location is compared. The result is true for the index CreatePort
-            // last recorded, even if the port is not open now.
-            if (_PortLocId == ftdiDeviceList[PortNumber].LocId)
+            // True for the index CreatePort last recorded, while that port is open.
+            if (_PortLocId == ftdiDeviceList[PortNumber].LocId && _IsPortOpen() == true)
             {
                Status = true;
             }

@@ -1,7 +1,9 @@
 // Stand-in for FTDI's .NET wrapper of its D2XX USB driver (namespace FTD2XX_NET, class FTDI).
-// It holds only the members that AlnoNix.UsbIO calls. No device is attached: the device count
-// is 0, so every open fails.
+// It holds only the members that AlnoNix.UsbIO calls. One device is attached: the link
+// stand-in (stubs/Link), found at index 0 and at its USB location. What is written goes to the
+// link, and its replies wait in the receive queue until they are read or purged.
 using System;
+using LinkStandIn;
 
 namespace FTD2XX_NET
 {
@@ -28,34 +30,45 @@ namespace FTD2XX_NET
             public uint LocId;
         }
 
-        public bool IsOpen { get; private set; }
+        public const string LinkDescription = "AT89 USB Link";
+        public const uint LinkLocation = 0x2131;
+
+        static FTDI _owner;                     // the handle that has the link open, if any
+
+        public bool IsOpen
+        {
+            get { return _owner == this; }
+        }
 
         public FT_STATUS GetNumberOfDevices(ref uint devcount)
         {
-            devcount = 0;
+            devcount = 1;
             return FT_STATUS.FT_OK;
         }
 
         public FT_STATUS GetDeviceList(FT_DEVICE_INFO_NODE[] devicelist)
         {
-            return devicelist.Length == 0 ? FT_STATUS.FT_OK : FT_STATUS.FT_DEVICE_NOT_FOUND;
+            if (devicelist.Length < 1)
+                return FT_STATUS.FT_INVALID_HANDLE;
+            devicelist[0] = new FT_DEVICE_INFO_NODE { Description = LinkDescription, LocId = LinkLocation };
+            return FT_STATUS.FT_OK;
         }
 
         public FT_STATUS OpenByIndex(uint index)
         {
-            return FT_STATUS.FT_DEVICE_NOT_FOUND;
+            return index == 0 ? Open() : FT_STATUS.FT_DEVICE_NOT_FOUND;
         }
 
         public FT_STATUS OpenByLocation(uint location)
         {
-            return FT_STATUS.FT_DEVICE_NOT_FOUND;
+            return location == LinkLocation ? Open() : FT_STATUS.FT_DEVICE_NOT_FOUND;
         }
 
         public FT_STATUS Close()
         {
             if (!IsOpen)
                 return FT_STATUS.FT_DEVICE_NOT_OPENED;
-            IsOpen = false;
+            _owner = null;
             return FT_STATUS.FT_OK;
         }
 
@@ -81,28 +94,43 @@ namespace FTD2XX_NET
 
         public FT_STATUS GetRxBytesAvailable(ref uint rxQueue)
         {
-            rxQueue = 0;
+            rxQueue = IsOpen ? (uint)Link.Attached.Available : 0;
             return Opened();
         }
 
         public FT_STATUS Purge(FT_PURGE purgemask)
         {
+            // Nothing waits to be sent: the link takes each write at once.
+            if (IsOpen && (purgemask & FT_PURGE.FT_PURGE_RX) != 0)
+                Link.Attached.DropReplies();
             return Opened();
         }
 
         public FT_STATUS Write(byte[] dataBuffer, int numBytesToWrite, ref uint numBytesWritten)
         {
             numBytesWritten = 0;
-            return Opened();
+            if (!IsOpen)
+                return FT_STATUS.FT_DEVICE_NOT_OPENED;
+            Link.Attached.Receive(dataBuffer, 0, numBytesToWrite);
+            numBytesWritten = (uint)numBytesToWrite;
+            return FT_STATUS.FT_OK;
         }
 
         public FT_STATUS Read(byte[] dataBuffer, uint numBytesToRead, ref uint numBytesRead)
         {
-            numBytesRead = 0;
+            numBytesRead = IsOpen ? (uint)Link.Attached.Take(dataBuffer, (int)numBytesToRead) : 0;
             return Opened();
         }
 
-        private FT_STATUS Opened()
+        FT_STATUS Open()
+        {
+            if (_owner != null && _owner != this)
+                return FT_STATUS.FT_DEVICE_NOT_OPENED;
+            _owner = this;
+            return FT_STATUS.FT_OK;
+        }
+
+        FT_STATUS Opened()
         {
             return IsOpen ? FT_STATUS.FT_OK : FT_STATUS.FT_DEVICE_NOT_OPENED;
         }

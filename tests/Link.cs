@@ -1,0 +1,29 @@
+using IxbeTo;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Opens the link stand-in's USB port as the studio does.</summary>
+    public static class Link
+    {
+        public static PortTalk OpenUsb()
+        {
+            var port = new PortTalk();
+            Assert.True(port.SelectPort(2, 0));
+            Assert.True(port.SetBaudRate(2, 115200));
+            Assert.True(port.CreatePort());
+            Assert.True(port.OpenPort());
+            return port;
+        }
+
+        public static byte[] Pattern(int length, int seed)
+        {
+            var bytes = new byte[length];
+            for (int i = 0; i < length; i++)
+                bytes[i] = (byte)(seed * 31 + i * 7);
+            return bytes;
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using AT89Devices;
+using IxbeTo;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J2: the session start through PortTalk's USB port and the link stand-in.</summary>
+    public class SessionStartTests
+    {
+        [Theory]
+        [MemberData(nameof(Parts.All), MemberType = typeof(Parts))]
+        public void LinkIsResetForEachClientAndLinkVersion(string name)
+        {
+            var ocd = (IOCDAT89LP)Parts.Create(name);
+            PortTalk port = Link.OpenUsb();
+            try
+            {
+                ocd.Initialize(port);
+                Assert.False(ocd.IsLinkReset());
+                foreach (int version in new[] { 1, 2 })
+                {
+                    // The ISP client leaves the target running; the OCD client holds it at reset.
+                    Assert.Equal(0, ocd.ResetLink(AT89LPLinkOpcodes.CLIENT_ISP, version));
+                    Assert.True(ocd.IsLinkReset());
+                    Assert.Equal(AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE, ocd.TestBreak());
+                    Assert.Equal(0, ocd.ResetLink(AT89LPLinkOpcodes.CLIENT_OCD, version));
+                    Assert.Equal(AT89LPBreakPointSources.RESET_OR_FORCE_BREAK, ocd.TestBreak());
+                    Assert.Equal(0, ocd._GetBytesInBuffer());
+                }
+                ocd.ClearLinkReset();
+                Assert.False(ocd.IsLinkReset());
+                Assert.Equal(204, ocd.TestBreak());
+            }
+            finally
+            {
+                port.ClosePort();
+            }
+        }
+
+        [Fact]
+        public void AnUnknownClientTypeIsRefused()
+        {
+            var part = new AT89LP428();
+            PortTalk port = Link.OpenUsb();
+            try
+            {
+                part.Initialize(port);
+                Assert.Equal(9, part.ResetLinkCore(2, 2, 0));
+                Assert.False(part.IsLinkReset());
+            }
+            finally
+            {
+                port.ClosePort();
+            }
+        }
+
+        [Theory]
+        [InlineData("AT89LP213", 1)]
+        [InlineData("AT89LP428", -1)]
+        [InlineData("AT89LP828", -1)]
+        [InlineData("AT89LP6440", -1)]
+        [InlineData("AT89LP51ED2", -1)]
+        [InlineData("AT89LP51RD2", -1)]
+        public void TargetOcdIsEnabledWithAClockSourceThePartTakes(string name, int refused)
+        {
+            var ocd = (IOCDAT89LP)Parts.Create(name);
+            PortTalk port = Link.OpenUsb();
+            try
+            {
+                ocd.Initialize(port);
+                if (refused >= 0)
+                    Assert.False(ocd.EnableTargetOCD(refused, 2));
+                Assert.True(ocd.EnableTargetOCD(0, 2));
+                Assert.True(ocd.IsLinkReset());
+                Assert.Equal(0, ocd._GetBytesInBuffer());
+            }
+            finally
+            {
+                port.ClosePort();
+            }
+        }
+    }
+}
