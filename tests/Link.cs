@@ -1,3 +1,5 @@
+using System;
+using AT89Devices;
 using IxbeTo;
 using Xunit;
 
@@ -16,6 +18,24 @@ namespace Tests
             Assert.True(port.CreatePort());
             Assert.True(port.OpenPort());
             return port;
+        }
+
+        /// <summary>Runs a job on a part whose session the studio has started with ResetLink.</summary>
+        public static void Session(string name, byte client, Action<AT89LPCoreOcd, PortTalk> job)
+        {
+            var part = Parts.Create(name);
+            PortTalk port = OpenUsb();
+            try
+            {
+                part.Initialize(port);
+                Assert.Equal(0, ((IOCDAT89LP)part).ResetLink(client, 2));
+                job(part, port);
+            }
+            finally
+            {
+                port.FlushPortReceive();
+                port.ClosePort();
+            }
         }
 
         public static byte[] Pattern(int length, int seed)

@@ -601,7 +601,7 @@ namespace AT89Devices
                 {
                     120,
                 };
-                _WritePortLinkControl(Buffer, 0, 1);
+                returnValue = _WritePortLinkControl(Buffer, 0, 1);
             }
             return returnValue;
         }

@@ -8,7 +8,7 @@
 // Control bytes 0x78 and 0x79 each carry two commands in the project's code; they are told apart
 // by the link's state: 0x78 clears the SFR map table while one is written, else it runs the
 // oscillator counter; 0x79 clears the breakpoints while any are set, else it runs the oscillator
-// calibration with the two data bytes that follow.
+// calibration with the two data bytes that follow. A link reset (0x80) clears both tables.
 using System;
 using System.Collections.Generic;
 
@@ -24,6 +24,7 @@ namespace LinkStandIn
         const byte ReplyAccepted = 0x00;
 
         readonly Queue<byte> _replies = new Queue<byte>();
+        readonly Queue<byte> _later = new Queue<byte>();   // sent once the host has read what came before
         readonly List<byte> _command = new List<byte>();
         bool _commandIsControl;
         int _high = -1;                           // high nibble byte waiting for its low half
@@ -82,6 +83,8 @@ namespace LinkStandIn
                 int taken = 0;
                 while (taken < count && taken < buffer.Length && _replies.Count > 0)
                     buffer[taken++] = _replies.Dequeue();
+                if (_replies.Count == 0 && _later.Count > 0)
+                    _replies.Enqueue(_later.Dequeue());
                 return taken;
             }
         }
@@ -89,7 +92,11 @@ namespace LinkStandIn
         /// <summary>Drops the replies the host has not read.</summary>
         public void DropReplies()
         {
-            lock (_replies) _replies.Clear();
+            lock (_replies)
+            {
+                _replies.Clear();
+                _later.Clear();
+            }
         }
 
         /// <summary>The host's bytes, as they come off the wire.</summary>
@@ -132,6 +139,8 @@ namespace LinkStandIn
             {
                 case 0x80:                          // reset: the boot flag decides the mode
                     _synced = _session = _programming = _programmingEnabled = false;
+                    Array.Clear(_sfrMap, 0, _sfrMap.Length);
+                    _breakpoints.Clear();
                     _updateMode = _bootFlag != 0xFF;
                     break;
                 case 0x55:
@@ -410,10 +419,12 @@ namespace LinkStandIn
             _replies.Enqueue(b);
         }
 
+        // The oscillator tools answer their two bytes one at a time, as the target application
+        // produces them: the host reads the first before the second comes.
         void Reply16(int value)
         {
             Reply((byte)(value >> 8));
-            Reply((byte)value);
+            _later.Enqueue((byte)value);
         }
 
         static byte[] Blank(int size)
