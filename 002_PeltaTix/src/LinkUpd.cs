@@ -280,16 +280,28 @@ namespace PeltaTix
 		public bool readLinkFirmwareDate(out byte[] buffer)
 		{
 			buffer = new byte[4];
-			buffer[0] = 34;
-			buffer[1] = 6;
-			buffer[2] = 18;
-			buffer[3] = 32;
+
+			if (!writePortLinkControl(new byte[] { LinkOpcodes.RD_DATE }, 0, 1))
+				return false;
+
+			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 4)
+				return false;
+
+			readInBuffer(buffer);
 			return true;
 		}
 
 		public bool readLinkFirmwareVersion(out byte version)
 		{
-			version = 2;
+			version = 0;
+
+			if (!writePortLinkControl(new byte[] { LinkOpcodes.RD_FVER }, 0, 1))
+				return false;
+
+			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+				return false;
+
+			version = interfacePortTalk.Read();
 			return true;
 		}
 
