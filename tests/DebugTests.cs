@@ -10,7 +10,10 @@ namespace Tests
     public class DebugTests
     {
         // The parts with on-chip debug; the others keep their own answers for its members.
-        static readonly string[] OcdParts = { "AT89LP213", "AT89LP428", "AT89LP828", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2" };
+        static readonly string[] OcdParts =
+        {
+            "AT89LP213", "AT89LP428", "AT89LP828", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2", "AT89LP214", "AT89LP216", "AT89LP3240",
+        };
         // The parts that answer the clock tools themselves, without the link.
         static readonly string[] NoClockToolParts = { "AT89S51", "AT89S52", "AT89LP2052", "AT89LP4052" };
 
@@ -93,10 +96,10 @@ namespace Tests
                 Assert.True(ocd.OrSFRLocation(0xE0, 0x40));
                 Assert.Equal(0x4C, ocd.ReadSFRLocation(0xE0));
 
-                // XRAM and code are reached at the target's DPTR; AT89LP213 has no XRAM.
+                // XRAM and code are reached at the target's DPTR; AT89LP213, 214 and 216 have no XRAM.
                 Assert.True(ocd.WriteSFRLocation(0x83, 0x01));
                 Assert.True(ocd.WriteSFRLocation(0x82, 0x20));
-                bool xram = name != "AT89LP213";
+                bool xram = Array.IndexOf(new[] { "AT89LP213", "AT89LP214", "AT89LP216" }, name) < 0;
                 Assert.Equal(xram, ocd.WriteXRamLocation(0x99));
                 Assert.Equal(xram ? 0x99 : 0, ocd.ReadXRamLocation());
                 Assert.True(ocd.WriteCodeFdataLocation(0x42));

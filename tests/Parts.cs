@@ -11,7 +11,7 @@ namespace Tests
         public static readonly string[] Names =
         {
             "AT89S51", "AT89S52", "AT89LP51", "AT89LP52", "AT89LP213", "AT89LP428", "AT89LP828",
-            "AT89LP2052", "AT89LP4052", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2",
+            "AT89LP2052", "AT89LP4052", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2", "AT89LP214", "AT89LP216", "AT89LP3240",
         };
 
         public static IEnumerable<object[]> All => Names.Select(name => new object[] { name });

@@ -61,6 +61,9 @@ namespace Tests
         [InlineData("AT89LP6440", -1)]
         [InlineData("AT89LP51ED2", -1)]
         [InlineData("AT89LP51RD2", -1)]
+        [InlineData("AT89LP214", 1)]
+        [InlineData("AT89LP216", 1)]
+        [InlineData("AT89LP3240", -1)]
         public void TargetOcdIsEnabledWithAClockSourceThePartTakes(string name, int refused)
         {
             var ocd = (IOCDAT89LP)Parts.Create(name);

@@ -530,7 +530,7 @@ namespace AT89Devices
 				
 				byte[] LCLCmdBuffer = 
 				{
-					AT89LPLinkOpcodes.ERASE_WRITE_CODE_PAGE,
+					AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -673,7 +673,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.LOAD_USER_CONFIGURATION_BYTE,
+					AT89LPLinkOpcodes.WRITE_USER_FUSES,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -717,7 +717,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.ERASE_WRITE_USER_CONFIGURATION_BYTE,
+					AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -761,7 +761,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.READ_USER_CONFIGURATION_BYTE,
+					AT89LPLinkOpcodes.READ_USER_FUSES,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -825,7 +825,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.LOAD_LOCK_BYTE,
+					AT89LPLinkOpcodes.WRITE_LOCK_BITS,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -866,7 +866,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.READ_LOCK_BYTE,
+					AT89LPLinkOpcodes.READ_LOCK_BITS,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -926,7 +926,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.LOAD_USER_SIGNATURE_BYTE,
+					AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -970,7 +970,7 @@ namespace AT89Devices
 				
 				byte[] LCLCmdBuffer = 
 				{
-					AT89LPLinkOpcodes.ERASE_WRITE_USER_SIGNATURE_BYTE,
+					AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -1085,7 +1085,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.READ_SIGNATURE_BYTE,
+					AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -1124,7 +1124,7 @@ namespace AT89Devices
 			
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.LOAD_MONITOR_ROW,
+					AT89LPLinkOpcodes.WRITE_MROW,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -1165,7 +1165,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.ERASE_WRITE_MONITOR_ROW,
+					AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -1207,7 +1207,7 @@ namespace AT89Devices
 				
 				byte[] CmdBuffer = 
 				{
-					AT89LPLinkOpcodes.READ_MONITOR_ROW,
+					AT89LPLinkOpcodes.READ_MROW,
 					AddressHigh, 
 					AddressLo, 
 					Bytes
@@ -1312,7 +1312,7 @@ namespace AT89Devices
 
 			// The negotiation byte is sent only when version 2 is requested. An echo of 0xAA means
 			// refusal, 0x55 means acceptance, and anything else fails.
-			if(LinkVersion == AT89LPLinkOpcodes.VERSION_2)
+			if(LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
 			{
 				byte[] NegotiationByte1		= new byte[] {0xAA};
 				if(LocalPortTalk.Write(NegotiationByte1, 0, 1) == false)
@@ -1345,7 +1345,7 @@ namespace AT89Devices
 			}
 
 			// Set bidirectional mode on the target
-			byte[] LinkCntlBytes		= new byte[] {AT89LPLinkOpcodes.INITIALIZE_BIDIRECTIONAL};
+			byte[] LinkCntlBytes		= new byte[] {AT89LPLinkOpcodes.SET_BAUD_RATE};
 		
 			if(_WritePortLinkControl(LinkCntlBytes, 0, 1) == false)
 			{
@@ -1376,7 +1376,7 @@ namespace AT89Devices
 				return false;
 			}
 
-			byte[] BytesToWrite		= new byte[] {AT89LPLinkOpcodes.CONFIGURE};
+			byte[] BytesToWrite		= new byte[] {AT89LPLinkOpcodes.SET_TARGET_WR_TYPE};
 			if(_WritePortLinkControl(BytesToWrite, 0, 1) == false)
 			{
 				return false;
@@ -1466,17 +1466,17 @@ namespace AT89Devices
 	     
 			// Fuse bytes 0 and 1 select the clock source: both 0x00, 0x00 then 0xFF, or both 0xFF.
 			// Any other supported source leaves them as read.
-			if(ClockSource == AT89LPLinkOpcodes.XTAL_CLOCK_SOURCE)
+			if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
 			{
 				FuseBuffer[0] = 0x0;
 				FuseBuffer[1] = 0x0;
 			}
-			else if(ClockSource == AT89LPLinkOpcodes.RC_2000KHZ_CLOCK_SOURCE)
+			else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
 			{
 				FuseBuffer[0] = 0x0;
 				FuseBuffer[1] = 0xFF;
 			}
-			else if(ClockSource == AT89LPLinkOpcodes.RC_12000KHZ_CLOCK_SOURCE)
+			else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
 			{
 				FuseBuffer[0] = 0xFF;
 				FuseBuffer[1] = 0xFF;
@@ -1550,21 +1550,21 @@ namespace AT89Devices
 							
 			// A check fails only when both fuse bytes differ from what was written for the clock
 			// source.
-			if(ClockSource == AT89LPLinkOpcodes.XTAL_CLOCK_SOURCE)
+			if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
 			{
 				if((TestFuseBuffer[0] != 0x0) && (TestFuseBuffer[1] != 0x0))
 				{
 					return false;
 				}
 			}
-			else if(ClockSource == AT89LPLinkOpcodes.RC_2000KHZ_CLOCK_SOURCE)
+			else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
 			{
 				if((TestFuseBuffer[0] != 0x0) && (TestFuseBuffer[1] != 0xFF))
 				{
 					return false;
 				}
 			}
-			else if(ClockSource == AT89LPLinkOpcodes.RC_12000KHZ_CLOCK_SOURCE)
+			else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
 			{
 				if((TestFuseBuffer[0] != 0xFF) && (TestFuseBuffer[1] != 0xFF))
 				{

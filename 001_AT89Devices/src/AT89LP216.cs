@@ -474,7 +474,7 @@ namespace AT89Devices
                 byte[] temp = new byte[4 + Buffer.GetLength(0)];
 				
 				// opcode
-				temp[0] = (byte) AT89LPLinkOpcodes.WRITE_CODE;
+				temp[0] = (byte) AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				// AddressHi
 				temp[1] = AddressHigh;
 				// AddressLo
@@ -530,7 +530,7 @@ namespace AT89Devices
 				byte [] temp = new byte[4 + Buffer.GetLength(0)];
 				
 				// opcode
-				temp[0] = (byte) AT89LPLinkOpcodes.ERASE_WRITE_CODE;
+				temp[0] = (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				// AddressHi
 				temp[1] = AddressHigh;
 				// AddressLo
@@ -581,7 +581,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble the read command in a byte[]-type Buffer for communication to OCD
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_CODE,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_CODE_PAGE,
 								AddressHigh,
 								AddressLo,
 								Length };
@@ -689,7 +689,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.WRITE_FUSES,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.WRITE_USER_FUSES,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -728,7 +728,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.ERASE_WRITE_FUSES,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
 								 AddressHigh,
 								 AddressLo,
 								 Length };			
@@ -766,7 +766,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_FUSES,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_USER_FUSES,
  								 AddressHigh,
  								 AddressLo,
  								 Length };
@@ -842,7 +842,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.WRITE_LOCK,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.WRITE_LOCK_BITS,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -881,7 +881,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_LOCK,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_LOCK_BITS,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -952,7 +952,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] payload = { (byte) AT89LPLinkOpcodes.WRITE_SIGNATURE,
+				byte [] payload = { (byte) AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
 								AddressHigh,
 								AddressLo,
 								Length };
@@ -997,7 +997,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.ERASE_WRITE_SIGNATURE,
+				byte [] temp = { (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1039,7 +1039,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] payload = { (byte) AT89LPLinkOpcodes.READ_SIGNATURE,
+				byte [] payload = { (byte) AT89LPLinkOpcodes.READ_USER_SIGNATURE,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1170,7 +1170,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Assemble byte string
-				byte [] temp1 = { (byte) AT89LPLinkOpcodes.WRITE_MONITOR_ROW,
+				byte [] temp1 = { (byte) AT89LPLinkOpcodes.WRITE_MROW,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1211,7 +1211,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Assemble byte string
-				byte [] temp1 = { (byte) AT89LPLinkOpcodes.ERASE_WRITE_MONITOR_ROW,
+				byte [] temp1 = { (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
 								 AddressHigh,
 								 AddressLo,
 								 Length
@@ -1250,7 +1250,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Put all that stuff together
-				byte [] temp2 = { (byte) AT89LPLinkOpcodes.READ_MONITOR_ROW,
+				byte [] temp2 = { (byte) AT89LPLinkOpcodes.READ_MROW,
 								  AddressHigh,
 								  AddressLo,
 								  Length };
@@ -1280,7 +1280,7 @@ namespace AT89Devices
 			for (int mapIndex = 0; mapIndex < LP216_SFR_MAP.GetLength(0); mapIndex ++)
 			{
 				// The write link control comand before we actually write the value
-				byte[] temp1 = { (byte) AT89LPLinkOpcodes.WRITE_SFR_MAP };
+				byte[] temp1 = { (byte) AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
 
 				// Write the command to tell the link what to do
 				if (!_WritePortLinkControl(temp1, 0, 1)) {
@@ -1316,14 +1316,14 @@ namespace AT89Devices
 			int	Timeout;
 
 			// Build up the state of things
-			if (ClockSource == (int) CTargetClockMode.CLKMODE_CANNOT_EXTERNAL)
+			if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
 				return (false);
 
 			IPortTalk ipt = _InterfacePortTalk as IPortTalk;
 
 
 			// Initiate OCD communication with the target, first session initiation  byte for the LinkOCD
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.BYTE_INITIALIZE_LINK };
+			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_RESET };
 
 			if (!ipt.Write(CommandByte, 0, 1)) {
 				return false;
@@ -1336,7 +1336,7 @@ namespace AT89Devices
 			// sync and setup link OCD
 			IPortTalk ipt2 = _InterfacePortTalk as IPortTalk;
 
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.SYNC_BYTE };
+			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE };
 
 			if (!ipt2.Write(CommandByte, 0, 1)) {
 				return false;
@@ -1346,7 +1346,7 @@ namespace AT89Devices
 			Reply = _InterfacePortTalk.Read();
 
 			// The link must echo the sync byte back; any other reply aborts the start-up.
-			if (Reply != (byte) AT89LPLinkOpcodes.SYNC_BYTE) {
+			if (Reply != (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE) {
 				return false;
 			}
 
@@ -1356,7 +1356,7 @@ namespace AT89Devices
 
 				IPortTalk ipt3 = _InterfacePortTalk as IPortTalk;
 
-				CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_VERSION_2_SYNC_BYTE };
+				CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
 
 				if (!ipt3.Write(CommandByte, 0, 1)) {
 					return false;
@@ -1366,11 +1366,11 @@ namespace AT89Devices
 				// need to check the reply
 				Reply = _InterfacePortTalk.Read();
 
-				if (Reply == (byte) AT89LPLinkOpcodes.TIME_OUT_SYNC_BYTE) {
+				if (Reply == (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2) {
 					return false;
 				}
 
-				if (Reply != (byte) AT89LPLinkOpcodes.SYNC_BYTE) {
+				if (Reply != (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE) {
 					return false;
 				}
 
@@ -1379,7 +1379,7 @@ namespace AT89Devices
 
 			// send the OCD Ready byte
 			IPortTalk ipt4 = _InterfacePortTalk as IPortTalk;
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_OCD_READY };
+			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
 			if (!ipt4.Write(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1390,7 +1390,7 @@ namespace AT89Devices
 			/* Set target baud rate */
 			// write the LINKOCD command that tells the LinkOCD the next byte will be the baud rate
 
-			CommandByte = new byte[] {(byte) AT89LPLinkOpcodes.CALIBRATE_BAUD_RATE };
+			CommandByte = new byte[] {(byte) AT89LPLinkOpcodes.SET_BAUD_RATE };
 			if (!_WritePortLinkControl(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1414,7 +1414,7 @@ namespace AT89Devices
 				return false;
 
 			// write the command that programs the link OCD to talk with the ISP programmer with the requested reset ploarity
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.SET_TARGET_INFO_ADDR };
+			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
 			if (!_WritePortLinkControl(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1439,7 +1439,7 @@ namespace AT89Devices
 			Reply = _InterfacePortTalk.Read();
 			// After the test break the target must report that it is held in reset before the
 			// session is marked as initialized.
-			if (Reply != (byte) AT89LPLinkOpcodes.TARGET_BUSY_IN_RESET) {
+			if (Reply != (byte) AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) {
 				return false;
 			}
 
@@ -1459,7 +1459,7 @@ namespace AT89Devices
 			Reply = _InterfacePortTalk.Read();
 			// The target should report not-ready at this point, because there is not yet a valid
 			// program loop after the reset.
-			if (Reply != (byte) AT89LPLinkOpcodes.TARGET_NOT_READY) {
+			if (Reply != (byte) AT89LPBreakPointSources.RESET_OR_FORCE_BREAK) {
 				return false;
 			}
 
@@ -1493,19 +1493,19 @@ namespace AT89Devices
 			PageBuffer[6] = 0;
 
 			// Setup the clock mode
-			if (ClockSource == (int) CTargetClockMode.CLKMODE_OCD)
+			if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
 			{
 				PageBuffer[0] = 0;
 				PageBuffer[1] = 0;
 			}
-			else if (ClockSource == (int) CTargetClockMode.CLKMODE_CLK_OUT_FUSE_EXTERNAL)
+			else if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
 			{
 				// xtal setting
 				PageBuffer[0] = 0;
 				PageBuffer[1] = 0xff;
 			}
 			// external
-			else if (ClockSource == (int) CTargetClockMode.CLKMODE_EXTERNAL)
+			else if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
 			{
 				PageBuffer[0] = 0xff;
 				PageBuffer[1] = 0xff;
@@ -1558,7 +1558,7 @@ namespace AT89Devices
 			// check for good status
 			Reply = _GetStatusByteInBuffer();
 
-			if (Reply != (byte) AT89LPLinkOpcodes.TARGET_READY)
+			if (Reply != (byte) AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
 			{
 				return false;
 			}
@@ -1585,7 +1585,7 @@ namespace AT89Devices
 			}
 
 
-			if (ClockSource == (int) CTargetClockMode.CLKMODE_OCD)
+			if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
 			{
 				// Because of the &&, this fails only when both fuse bytes differ from what was
 				// written; a single wrong byte still passes.
@@ -1594,14 +1594,14 @@ namespace AT89Devices
 					return false;
 				}
 			}
-			else if (ClockSource == (int) CTargetClockMode.CLKMODE_CLK_OUT_FUSE_EXTERNAL)
+			else if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
 			{
 				if ((Buffer[0] != 0) && (Buffer[1] != 0xff))
 				{
 					return false;
 				}
 			}
-			else if (ClockSource == (int) CTargetClockMode.CLKMODE_EXTERNAL)
+			else if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
 			{
 				if ((Buffer[0] != 0xff) && (Buffer[1] != 0xff))
 				{
@@ -1620,7 +1620,7 @@ namespace AT89Devices
 			// Link OCD hardware always gets the active-low ISP type; other clients follow the
 			// stored polarity. Both ISP constants are zero, so the byte sent is the same either
 			// way.
-			if (ClientType == (byte) CLinkConnectedTo.LINK_LINKOCD_HW)
+			if (ClientType == (byte) AT89LPLinkOpcodes.CLIENT_OCD)
 				ISPResetPolarity = ISP_TYPE_RESET_ACTIVE_LO;
 
 			else if (_ResetPolarity == LO_RESET_POLARITY)

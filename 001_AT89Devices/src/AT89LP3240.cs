@@ -1219,22 +1219,22 @@ namespace AT89Devices
             UserFusesForREAD[6] = 0x00;
 
             //We will change the fuses 0,1 at page {0000 0000}
-            if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_PERIPHERAL)
+            if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
             {
                 UserFusesForREAD[0] = (byte)0x00;
                 UserFusesForREAD[1] = (byte)0x00;
             }
-            else if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_CRYSTAL)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
             {
                 UserFusesForREAD[0] = (byte)0xFF;
                 UserFusesForREAD[1] = (byte)0x00;
             }
-            else if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_EXTERNAL)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
             {
                 UserFusesForREAD[0] = (byte)0x00;
                 UserFusesForREAD[1] = (byte)0xFF;
             }
-            else if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_INTRCRC)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
             {
                 UserFusesForREAD[0] = (byte)0xFF;
                 UserFusesForREAD[1] = (byte)0xFF;
@@ -1326,7 +1326,7 @@ namespace AT89Devices
                 return false;
             }
 
-            if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_PERIPHERAL)
+            if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
             {
                 // These checks use '&&', so the method fails only when both clock bytes differ
                 // from the expected pair; a single wrong byte still passes.
@@ -1335,21 +1335,21 @@ namespace AT89Devices
                     return false;
                 }
             }
-            else if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_CRYSTAL)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
             {
                 if (VerifyFirstHalfUserFuses[0] != (byte)0xFF && VerifyFirstHalfUserFuses[1] != (byte)0x00)
                 {
                     return false;
                 }
             }
-            else if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_EXTERNAL)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
             {
                 if (VerifyFirstHalfUserFuses[0] != (byte)0x00 && VerifyFirstHalfUserFuses[1] != (byte)0xFF)
                 {
                     return false;
                 }
             }
-            else if (ClockSource == (int)ClockSourceCode.CLOCKSOURCE_INTRCRC && VerifyFirstHalfUserFuses[0] != (byte)0xFF && VerifyFirstHalfUserFuses[1] != (byte)0xFF)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF && VerifyFirstHalfUserFuses[0] != (byte)0xFF && VerifyFirstHalfUserFuses[1] != (byte)0xFF)
             {
                 return false;
             }

@@ -24,6 +24,7 @@ namespace AT89Devices
 		public const byte LINK_HANDSHAKE = 0x55;
 		public const byte LINK_HANDSHAKE_OCD = 0x5A;
 		public const byte LINK_HANDSHAKE_ISP = 0xA5;
+		public const byte LINK_HANDSHAKE_VERSION2 = 0xAA;	// echoed back by a link without version 2
 
 		public const byte TEST_BREAK = 0xC0;								// example of a bad command, never use
 
@@ -110,6 +111,13 @@ namespace AT89Devices
 		public const byte EXECUTE_TARGET_OSC_CALIBRATION_APPLICATION = 0x79;
 		public const byte CLEAR_ALL_LINK_BREAKPOINTS = 0x79;
 
+
+		// Clock sources of EnableTargetOCD, named by the clock-select user fuse bytes 0 and 1
+		// that the parts write for them.
+		public const int CLOCK_SOURCE_FUSES_00_00 = 0;
+		public const int CLOCK_SOURCE_FUSES_FF_00 = 1;
+		public const int CLOCK_SOURCE_FUSES_00_FF = 2;
+		public const int CLOCK_SOURCE_FUSES_FF_FF = 3;
 
 		// these are not part of the official Atmel Protocol
 		public const uint DEFAULT_TARGET_CLOCK_DIVISOR = 0x00000001;
