@@ -9,11 +9,8 @@ namespace Tests
     /// <summary>J7, J8 and J9: execution control, target registers and memory, and link queries.</summary>
     public class DebugTests
     {
-        // The parts with on-chip debug; the others keep their own answers for its members.
-        static readonly string[] OcdParts =
-        {
-            "AT89LP213", "AT89LP428", "AT89LP828", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2", "AT89LP214", "AT89LP216", "AT89LP3240",
-        };
+        // The parts without on-chip debug: they keep their own answers for its members.
+        static readonly string[] NoOcdParts = { "AT89S51", "AT89S52", "AT89LP51", "AT89LP52", "AT89LP2052", "AT89LP4052" };
         // The parts that answer the clock tools themselves, without the link.
         static readonly string[] NoClockToolParts = { "AT89S51", "AT89S52", "AT89LP2052", "AT89LP4052" };
 
@@ -39,7 +36,7 @@ namespace Tests
                 Assert.Equal(halted, ocd.TestBreak());
                 Assert.True(ocd.ResumeExecution());
                 Assert.Equal(running, ocd.TestBreak());
-                if (Array.IndexOf(OcdParts, name) < 0)
+                if (Array.IndexOf(NoOcdParts, name) >= 0)
                 {
                     AssertOwnAnswers(port, ocd.ForceBreak(), ocd.ResumeAndExecuteSingleStep(), ocd.ResumeAndRunBySteps(),
                         ocd.WriteLinkBreakPoint(1, 0x1234), ocd.ClearAllLinkBreakPoints());
@@ -76,7 +73,7 @@ namespace Tests
             {
                 var ocd = (IOCDAT89LP)part;
                 var common = (ILPCommon)part;
-                if (Array.IndexOf(OcdParts, name) < 0)
+                if (Array.IndexOf(NoOcdParts, name) >= 0)
                 {
                     AssertOwnAnswers(port, ocd.WrR0(1), ocd.RdR0(), ocd.WriteRamLocation(1, 1), ocd.ReadRamLocation(1), ocd.RdACC(),
                         ocd.WriteSFRLocation(0xE0, 1), ocd.ReadSFRLocation(0xE0), ocd.AndSFRLocation(0xE0, 1), ocd.OrSFRLocation(0xE0, 1),

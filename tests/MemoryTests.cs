@@ -32,7 +32,8 @@ namespace Tests
             {
                 int size = Math.Max(common.GetPageSizeData(), 1), pages = common.GetNumberOfDataPages();
                 byte[] first = Link.Pattern(size, 3), second = Link.Pattern(size, 4);
-                bool paged = In(name, "AT89LP51", "AT89LP52", "AT89LP428", "AT89LP828", "AT89LP6440", "AT89LP51ED2", "AT89LP3240");
+                bool paged = In(name, "AT89LP51", "AT89LP52", "AT89LP428", "AT89LP828", "AT89LP6440", "AT89LP51ED2", "AT89LP3240",
+                    "AT89LP51CC01", "AT89LP51CC03", "AT89LP51ID2");
                 Assert.Equal(paged, ocd.WriteDataPage(1, 0, size, first));
                 Assert.Equal(paged ? first : null, ocd.ReadDataPage(1, 0, size));
                 Assert.Equal(paged, ocd.EraseAndWriteDataPage(1, 0, size, second));
@@ -101,8 +102,7 @@ namespace Tests
                 Assert.Equal(lp ? blank : null, ocd.ReadAtmelSignature(0, 0, 8));
                 Assert.Equal(lp ? null : new byte[] { 0xFF, 0xFF }, ocd.ReadAtmelSignatureByte(0, 2));
 
-                bool monitor = In(name, "AT89LP213", "AT89LP428", "AT89LP828", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2", "AT89LP214", "AT89LP216",
-                    "AT89LP3240");
+                bool monitor = !In(name, "AT89S51", "AT89S52", "AT89LP51", "AT89LP52", "AT89LP2052", "AT89LP4052");
                 Assert.Equal(monitor, ocd.WriteMonitorRow(0, 8, row));
                 Assert.Equal(monitor ? row : null, ocd.ReadMonitorRow(0, 8));
                 Assert.Equal(monitor, ocd.EraseAndWriteMonitorRow(0, 8, other));

@@ -12,6 +12,7 @@ namespace Tests
         {
             "AT89S51", "AT89S52", "AT89LP51", "AT89LP52", "AT89LP213", "AT89LP428", "AT89LP828",
             "AT89LP2052", "AT89LP4052", "AT89LP6440", "AT89LP51ED2", "AT89LP51RD2", "AT89LP214", "AT89LP216", "AT89LP3240",
+            "AT89LP51CC01", "AT89LP51CC03", "AT89LP51IC2", "AT89LP51ID2", "AT89LP51RB2", "AT89LP51RC2",
         };
 
         public static IEnumerable<object[]> All => Names.Select(name => new object[] { name });

@@ -64,6 +64,12 @@ namespace Tests
         [InlineData("AT89LP214", 1)]
         [InlineData("AT89LP216", 1)]
         [InlineData("AT89LP3240", -1)]
+        [InlineData("AT89LP51CC01", -1)]
+        [InlineData("AT89LP51CC03", -1)]
+        [InlineData("AT89LP51IC2", -1)]
+        [InlineData("AT89LP51ID2", -1)]
+        [InlineData("AT89LP51RB2", -1)]
+        [InlineData("AT89LP51RC2", -1)]
         public void TargetOcdIsEnabledWithAClockSourceThePartTakes(string name, int refused)
         {
             var ocd = (IOCDAT89LP)Parts.Create(name);

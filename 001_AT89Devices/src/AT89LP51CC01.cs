@@ -753,7 +753,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.ERASE_USER_FUSES,
+            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -972,7 +972,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.ERASE_USER_SIGNATURE,
+            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -1109,7 +1109,7 @@ namespace AT89Devices
         byte[] TempBufferA =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.WRITE_MONITOR_ROW,
+            (byte)AT89LPLinkOpcodes.WRITE_MROW,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -1152,7 +1152,7 @@ namespace AT89Devices
         byte[] TempBufferA =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MONITOR_ROW,
+            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -1192,7 +1192,7 @@ namespace AT89Devices
         byte[] TempBufferA =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_MONITOR_ROW,
+            (byte)AT89LPLinkOpcodes.READ_MROW,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -1249,7 +1249,7 @@ namespace AT89Devices
       byte[] TempBufferA, TempBufferB;
 
       // Send Enable AT89LP Core OCD Command to the host
-      byte[] TempOpcodeEnableTargetOCD = new byte[] { (byte)AT89LPLinkOpcodes.ENABLE_TARGET_AT89LP_CORE_OCD };
+      byte[] TempOpcodeEnableTargetOCD = new byte[] { (byte)AT89LPLinkOpcodes.LINK_RESET };
       if (! myPortTalk.Write(TempOpcodeEnableTargetOCD, 0, 1) )
       {
         return false;
@@ -1259,7 +1259,7 @@ namespace AT89Devices
       System.Threading.Thread.Sleep(1000);
 
       // Request an ACK when it's time to enter Auto-baud
-      byte[] TempOpcodeSyncAutoBaud = new byte[] { (byte)AT89LPLinkOpcodes.ACKRQ };
+      byte[] TempOpcodeSyncAutoBaud = new byte[] { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE };
       if (!myPortTalk.Write(TempOpcodeSyncAutoBaud, 0, 1))
       {
         return false;
@@ -1268,7 +1268,7 @@ namespace AT89Devices
       // There should be an ACK, time to enter AT89LP OCD Sync.
       TempReadValue = _InterfacePortTalk.Read();
       // 0x55 is expected
-      if( TempReadValue != (byte)AT89LPLinkOpcodes.ACK_MSG_SYNC )
+      if( TempReadValue != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE )
       {
         return false;
       }
@@ -1280,7 +1280,7 @@ namespace AT89Devices
       {
         // Send Sync Char #1
         myPortTalk = _InterfacePortTalk;
-        TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.SYNC_CHAR_1 };
+        TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
         if( ! myPortTalk.Write(TempBufferA, 0, 1))
         {
           return false;
@@ -1288,12 +1288,12 @@ namespace AT89Devices
         // Read Sync Char #1
         TempReadValue = _InterfacePortTalk.Read();
         // an echoed 0xAA is a failure
-        if( TempReadValue == (byte)AT89LPLinkOpcodes.SYNC_CHAR_1 )
+        if( TempReadValue == (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 )
         {
           return false;
         }
         // 0x55 is the protocol
-        if( TempReadValue != (byte)AT89LPLinkOpcodes.SYNC_CHAR_2 )
+        if( TempReadValue != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE )
         {  
           return false;
         }
@@ -1301,7 +1301,7 @@ namespace AT89Devices
 
       // Send the sync opcode
       myPortTalk = _InterfacePortTalk;
-      TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.SYNC_OPCODE_1 };
+      TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
       if( ! myPortTalk.Write(TempBufferA, 0, 1) )
       {
         return false;
@@ -1337,7 +1337,7 @@ namespace AT89Devices
       {
         return false;
       }
-      TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.SYNC_OPCODE_2 };
+      TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
       if(!_WritePortLinkControl(TempBufferA, 0, 1))
       {
         return false;
@@ -1363,7 +1363,7 @@ namespace AT89Devices
       TempReadValue = _InterfacePortTalk.Read();
 
       // I expect to see this ACK at this moment from the target.
-      if( TempReadValue != (byte)AT89LPLinkOpcodes.GO_ACTIVE_TARGET )
+      if( TempReadValue != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE )
       {
         return false;
       }
@@ -1389,7 +1389,7 @@ namespace AT89Devices
       TempReadValue = _InterfacePortTalk.Read();
 
       // I expect to see this ACK at this moment from the target.
-      if( TempReadValue != (byte)AT89LPLinkOpcodes.PROCESS_BREAK_EXIT )
+      if( TempReadValue != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK )
       {
         return false;
       }
@@ -1437,22 +1437,22 @@ namespace AT89Devices
       ReadBytes1[9] = 0x0;
 
       // Setting Fuse 1 begin
-      if( ClockSource == (int)ClockSourceSelection.InternalAuto )
+      if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00 )
       {
         ReadBytes1[0] = (byte)0x00;
         ReadBytes1[1] = (byte)0x00;
       }
-      else if( ClockSource == (int)ClockSourceSelection.ExternalCrystal )
+      else if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00 )
       {
         ReadBytes1[0] = (byte)0xFF;
         ReadBytes1[1] = (byte)0x00;
       }
-      else if( ClockSource == (int)ClockSourceSelection.ExternalClock )
+      else if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF )
       {
         ReadBytes1[0] = (byte)0x00;
         ReadBytes1[1] = (byte)0xFF;
       }
-      else if( ClockSource == (int)ClockSourceSelection.InternalRC )
+      else if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF )
       {
         ReadBytes1[0] = (byte)0xFF;
         ReadBytes1[1] = (byte)0xFF;
@@ -1531,7 +1531,7 @@ namespace AT89Devices
       // Determining the status
       TempReadValue = _GetStatusByteInBuffer();
 
-      if( TempReadValue != (byte)IStatus.Normal )
+      if( TempReadValue != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK )
       {
         return false;
       }
@@ -1551,7 +1551,7 @@ namespace AT89Devices
 
       // Verifying that the setting were set properly for the clock source.
 
-      if(ClockSource == (int)ClockSourceSelection.InternalAuto)
+      if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
       {
         // The && passes when either byte matches; both must differ from the expected values for
         // setup to fail.
@@ -1560,21 +1560,21 @@ namespace AT89Devices
           return false;
         }
       }
-      else if(ClockSource == (int)ClockSourceSelection.ExternalCrystal)
+      else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
       {            
         if( (ReFFBytes1[0] != 0xFF) && (ReFFBytes1[1] != 0x0))
         {
           return false;
         }
       }
-      else if(ClockSource == (int)ClockSourceSelection.ExternalClock)
+      else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
       {
         if( (ReFFBytes1[0] != 0x0) && (ReFFBytes1[1] != 0xFF))
         {
           return false;
         }
       }
-      else if(ClockSource == (int)ClockSourceSelection.InternalRC)
+      else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
       {
         if( (ReFFBytes1[0] != 0xFF) && (ReFFBytes1[1] != 0xFF))
         {
@@ -1595,7 +1595,7 @@ namespace AT89Devices
 
       // JENNIE clients get ISP type 0x11, the same value as OCD_WR_TYPE; all other clients get a
       // type from the reset polarity, where any nonzero polarity counts as active high.
-      if( ClientType == (byte)AT89LPClientType.JENNIE )
+      if( ClientType == (byte)AT89LPLinkOpcodes.CLIENT_OCD )
       {
         TargetISPType = 0x11;
       }

@@ -575,7 +575,7 @@ namespace AT89Devices
              
                 byte[] outbuf = new byte[4 + Buffer.GetLength(0)];
 
-                outbuf[0] = (byte)AT89LPLinkOpcodes.WRITE_CAN_PAGE;
+                outbuf[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
@@ -621,7 +621,7 @@ namespace AT89Devices
 
                 byte[] outbuf = new byte[4 + Buffer.GetLength(0)];
 
-                outbuf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CAN_PAGE;
+                outbuf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
@@ -668,7 +668,7 @@ namespace AT89Devices
                 byte numbytes = (byte)NumberOfBytes;
                 
                 byte[] outbuf = { 
-                                  (byte)AT89LPLinkOpcodes.READ_CAN_PAGE, addresshigh, 
+                                  (byte)AT89LPLinkOpcodes.READ_DATA_PAGE, addresshigh, 
                                   addresslo, numbytes
                               };
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
@@ -722,7 +722,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_FUSES, 
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES, 
                                   addresshigh, addresslo, numbytes
                               };
                  // WRITE_FUSES
@@ -756,7 +756,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
               
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_FUSES, 
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, 
                                   addresshigh, addresslo, numbytes
                               };
                 // ERASE_AND_WRITE_FUSES
@@ -790,7 +790,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_FUSES, addresshigh, addresslo, numbytes };
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_USER_FUSES, addresshigh, addresslo, numbytes };
 
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
                 
@@ -842,7 +842,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_LOCKBITS, 
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, 
                                   addresshigh, addresslo, numbytes
                               };
                  // WRITE_LOCKBITS
@@ -874,7 +874,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_LOCKBITS, addresshigh,
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_LOCK_BITS, addresshigh,
                                   addresslo, numbytes
                               };
                  // READ_LOCKBITS
@@ -894,7 +894,7 @@ namespace AT89Devices
         public byte ReadLockBitsByte()
         {
             // This makes no device access and always returns the LOCK_BITS_PGM_MODE code.
-            byte ret = (byte)AT89LPLinkReturnCodes.LOCK_BITS_PGM_MODE;
+            byte ret = (byte)AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             return ret;
         }
 
@@ -925,7 +925,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_SIGROW, 
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, 
                                   addresshigh, addresslo, numbytes
                               };
                 // WRITE_SIGROW
@@ -961,7 +961,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
              
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_SIGROW, 
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, 
                                   addresshigh, addresslo, numbytes
                               };
                 // ERASE_AND_WRITE_SIGROW
@@ -998,7 +998,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_SIGROW, addresshigh, addresslo, numbytes };
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE, addresshigh, addresslo, numbytes };
 
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
                 ret = new byte[NumberOfBytes];
@@ -1061,7 +1061,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_VENDORROM,
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
                                   addresshigh, addresslo, numbytes
                               };
 
@@ -1096,7 +1096,7 @@ namespace AT89Devices
                 numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = {
-                                    (byte)AT89LPLinkOpcodes.WRITE_MONITOR_ROW,
+                                    (byte)AT89LPLinkOpcodes.WRITE_MROW,
                                     addresshigh, addresslo, numbytes
                                 };
 
@@ -1136,7 +1136,7 @@ namespace AT89Devices
                 numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = {
-                                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MONITOR_ROW,
+                                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
                                     addresshigh, addresslo, numbytes
                                 };
 
@@ -1175,7 +1175,7 @@ namespace AT89Devices
                 numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = {
-                                    (byte)AT89LPLinkOpcodes.READ_MONITOR_ROW,
+                                    (byte)AT89LPLinkOpcodes.READ_MROW,
                                     addresshigh, addresslo, numbytes
                                 };
 
@@ -1201,7 +1201,7 @@ namespace AT89Devices
             {
                 byte setbyte;
                 // First send the cmd byte
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.SET_CAN_ENABLES };
+                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 // SET CAN ENABLES
                 if (!(_WritePortLinkControl(outbuf, 0, 1)))
                     return (false);
@@ -1250,7 +1250,7 @@ namespace AT89Devices
             //-----------------------------------------------
             // First make sure we can talk to the device!
             //-----------------------------------------------
-            byte[] cmd1 = { (byte)AT89LPLinkOpcodes.ENABLE_POLLING };
+            byte[] cmd1 = { (byte)AT89LPLinkOpcodes.LINK_RESET };
             if (!IPT.Write(cmd1, 0, 1))
                 return (false);
             
@@ -1260,7 +1260,7 @@ namespace AT89Devices
             //-----------------------------------------------
             // Send out the handy SYNC and BackSync byties.
             //-----------------------------------------------
-            byte[] cmd2 = { (byte)AT89LPLinkOpcodes.SYNC };
+            byte[] cmd2 = { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE };
             // SYNC
             if (!(IPT.Write(cmd2, 0, 1))) 
                 return (false);
@@ -1269,7 +1269,7 @@ namespace AT89Devices
             // Check the ResyncReadBack.
             //-----------------------------------------------
             tmp = _InterfacePortTalk.Read();
-            if (tmp != (byte)AT89LPLinkOpcodes.BACKSYNC) // SYNC_BACK
+            if (tmp != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE) // SYNC_BACK
             {
                 // fail. protocol error or serial port communication mishap.
                 return (false);
@@ -1277,7 +1277,7 @@ namespace AT89Devices
 
             // Checking for version 2.0 protocol just requires an extra
             // send for frequency tuning.
-            if (LinkVersion == (int)AT89LPLinkOpcodes.TWOHANDSHAKE_TARGET_LINK_VERSION_2)
+            if (LinkVersion == (int)AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 // Link version 2 needs this extra 0xAA byte for frequency tuning. An echo of 0xAA
                 // means the link did not acknowledge, and any value other than BACKSYNC is also
@@ -1296,7 +1296,7 @@ namespace AT89Devices
                     // target link under link mode 2 did not acknowledge.
                     return (false);
                 }
-                else if (tmp != (byte)AT89LPLinkOpcodes.BACKSYNC) // SYNC_BACK
+                else if (tmp != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE) // SYNC_BACK
                 {
                     // Fail
                     return (false);
@@ -1305,13 +1305,13 @@ namespace AT89Devices
 
 
             // this is key
-            byte[] cmd4 = { (byte)AT89LPLinkOpcodes.ENABLE_PROGRAMMING };
+            byte[] cmd4 = { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             // ENABLE_PROG
             if (!(IPT.Write(cmd4, 0, 1))) 
                 return (false);
 
             // go out and reset the target...this does not require reply packet.
-            byte[] cmd5 = { (byte)AT89LPLinkOpcodes.RESET_TARGET };
+            byte[] cmd5 = { (byte)AT89LPLinkOpcodes.SET_BAUD_RATE };
             // RESET_TARGET
             if (!(_WritePortLinkControl(cmd5, 0, 1))) // RESET_TARGET
                 return (false);
@@ -1332,13 +1332,13 @@ namespace AT89Devices
             //-----------------------------------------------
             // Select Reset Polarity
             //-----------------------------------------------
-            SetResetPolarity((int)AT89LPChipSetupConstants.ACTIVE_LO_RESET_POLARITY);
+            SetResetPolarity((int)LO_RESET_POLARITY);
             isp_type = 0x00;
-            if (_ResetPolarity == (int)AT89LPChipSetupConstants.ACTIVE_LO_RESET_POLARITY)
+            if (_ResetPolarity == (int)LO_RESET_POLARITY)
             {
                 isp_type = ISP_TYPE_RESET_ACTIVE_LO;
             }
-            else if (_ResetPolarity == (int)AT89LPChipSetupConstants.ACTIVE_HI_RESET_POLARITY)
+            else if (_ResetPolarity == (int)HI_RESET_POLARITY)
             {
                 isp_type = ISP_TYPE_RESET_ACTIVE_HI;
             }
@@ -1346,7 +1346,7 @@ namespace AT89Devices
             {
                 return (false);
             }
-            byte[] cmd7 = { (byte)AT89LPLinkOpcodes.SET_ISP_SETUP };
+            byte[] cmd7 = { (byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
             // SET ISP MODE  0x00 is LO RESET ACTIVE with ISP TYPE
             if (!(_WritePortLinkControl(cmd7, 0, 1)))
                 return (false);
@@ -1369,7 +1369,7 @@ namespace AT89Devices
             // target counts as halted only if it replies with TEST_BREAK_S.
             tmp = 0xCC; 
             tmp = _InterfacePortTalk.Read();
-            if (tmp != (byte)AT89LPLinkOpcodes.TEST_BREAK_S) // 0xF0 target breaked
+            if (tmp != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) // 0xF0 target breaked
             {
                 // error target link cannot test BREAK; bad tune? selected wrong chip?
                           return false;
@@ -1454,22 +1454,22 @@ namespace AT89Devices
 
 
             // Setup the clock source.
-            if (ClockSource == (int)(AT89LPClockSourceConstants.EXT_CLOCK_GEN))
+            if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00))
             {
                 memarray[0] = 0x00;
                 memarray[1] = 0x00;
             }
-            else if (ClockSource == (int)(AT89LPClockSourceConstants.EXT_OSCILLATOR))
+            else if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00))
             {
                 memarray[0] = 0xFF;
                 memarray[1] = 0x00;
             }
-            else if (ClockSource == (int)(AT89LPClockSourceConstants.INT_CLOCK_GEN))
+            else if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF))
             {
                 memarray[0] = 0x00;
                 memarray[1] = 0xFF;
             }
-            else if (ClockSource == (int)(AT89LPClockSourceConstants.INT_OSCILLATOR))
+            else if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF))
             {
                 memarray[0] = 0xFF;
                 memarray[1] = 0xFF;
@@ -1580,7 +1580,7 @@ namespace AT89Devices
             }
 
             // Test the clock source           
-            if (ClockSource == (int)(AT89LPClockSourceConstants.EXT_CLOCK_GEN))
+            if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00))
             {
                 if ((data[0] != 0x00) || (data[1] != 0x00))
                 {
@@ -1588,7 +1588,7 @@ namespace AT89Devices
                     return (false);
                 }
             }
-            else if (ClockSource == (int)(AT89LPClockSourceConstants.EXT_OSCILLATOR))
+            else if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00))
             {
                 if ((data[0] != 0xFF) || (data[1] != 0x00))
                 {
@@ -1596,7 +1596,7 @@ namespace AT89Devices
                     return (false);
                 }
             }
-            else if (ClockSource == (int)(AT89LPClockSourceConstants.INT_CLOCK_GEN))
+            else if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF))
             {
                 if ((data[0] != 0x00) || (data[1] != 0xFF))
                 {
@@ -1604,7 +1604,7 @@ namespace AT89Devices
                     return (false);
                 }
             }
-            else if (ClockSource == (int)(AT89LPClockSourceConstants.INT_OSCILLATOR))
+            else if (ClockSource == (int)(AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF))
             {
                 if ((data[0] != 0xFF) || (data[1] != 0xFF))
                 {
@@ -1622,7 +1622,7 @@ namespace AT89Devices
             byte ISPType = 0x00;
 
             // client type is found in the .Net application (i.e. called from the UI).
-            if (ClientType == (int)AT89LPClientImplementations.AT89ISP)
+            if (ClientType == (int)AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 // An AT89ISP client always gets OCD_WR_TYPE, whatever the reset polarity. Other
                 // clients get a type chosen by polarity, where any value other than active-low
@@ -1631,7 +1631,7 @@ namespace AT89Devices
             }
             else
             {
-                if (_ResetPolarity == (int)AT89LPChipSetupConstants.ACTIVE_LO_RESET_POLARITY)
+                if (_ResetPolarity == (int)LO_RESET_POLARITY)
                 {
                     ISPType = 0x00;
                 }
@@ -1702,7 +1702,7 @@ namespace AT89Devices
         {
             byte isp_type = 0x00;
 
-            if (_ResetPolarity == (int)AT89LPChipSetupConstants.ACTIVE_LO_RESET_POLARITY)
+            if (_ResetPolarity == (int)LO_RESET_POLARITY)
             {
                 isp_type = ISP_TYPE_RESET_ACTIVE_LO;
             }

@@ -353,7 +353,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf = new byte[4 + Buffer.GetLength(0)];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.WR_PM;
+                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -379,7 +379,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf = new byte[4 + Buffer.GetLength(0)];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.EWR_PM;
+                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -415,7 +415,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_PM;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -462,7 +462,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf = new byte[4 + Buffer.GetLength(0)];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.WR_DM;
+                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -501,7 +501,7 @@ namespace AT89Devices
 
                 byte[] buf = new byte[4 + Buffer.GetLength(0)];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.EWR_DM;
+                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -537,7 +537,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_DM;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -589,7 +589,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WR_USER_FUSE_PAGE;
+                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -620,7 +620,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.EWR_USER_FUSE_PAGE;
+                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -650,7 +650,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_USER_FUSE_PAGE;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_USER_FUSES;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -710,7 +710,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WR_LOCK_BITS;
+                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -740,7 +740,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_LOCK_BITS;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_LOCK_BITS;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -792,7 +792,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WR_USER_SIGNATURE;
+                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -823,7 +823,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.EWR_USER_SIGNATURE;
+                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -855,7 +855,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_USER_SIGNATURE;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -935,7 +935,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_ATMEL_SIGNATURE_ROW;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -977,7 +977,7 @@ namespace AT89Devices
                 byte[] buf, buf2;
                 int i;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WR_MONITOR_ROW;
+                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_MROW;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -1012,7 +1012,7 @@ namespace AT89Devices
                 byte[] buf, buf2;
                 int i;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.EWR_MONITOR_ROW;
+                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -1046,7 +1046,7 @@ namespace AT89Devices
                 byte num = (byte)NumberOfBytes;
 
                 byte[] buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.RD_MONITOR_ROW;
+                buf[0] = (byte)AT89LPLinkOpcodes.READ_MROW;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;

@@ -341,7 +341,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WR_PAGE;
+				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -380,7 +380,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERWR_PAGE;
+				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -422,7 +422,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_PAGE,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_CODE_PAGE,
 												   bAddressHigh,
 												   bAddressLo,
 												   bNumberOfBytes};
@@ -468,7 +468,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WR_DATA_PAGE;
+				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -507,7 +507,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERWR_DATA_PAGE;
+				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -545,7 +545,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_DATA);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_DATA_PAGE,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_DATA_PAGE,
 												   bAddressHigh,
 												   bAddressLo,
 												   bNumberOfBytes};
@@ -591,7 +591,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				// The header write's result is ignored. If it fails, the payload is still sent.
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WR_USER_FUSES,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_USER_FUSES,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -621,7 +621,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERWR_USER_FUSES,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -650,7 +650,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_USER_FUSES,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_USER_FUSES,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -694,7 +694,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WR_LOCK_BITS,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -724,7 +724,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_LOCK_BITS,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_LOCK_BITS,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -745,7 +745,7 @@ namespace AT89Devices
 		/// </summary>
 		public byte ReadLockBitsByte()
 		{
-			return (byte)AT89LPCoreLockBitsValue.LPLOCKBITDEFAULT;
+			return (byte)AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
 		}
 
 
@@ -776,7 +776,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WR_USER_SIG_1,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -810,7 +810,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERWR_USER_SIG_1,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -843,7 +843,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_USER_SIG_1,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -901,7 +901,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_ATMEL_SIG,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -931,7 +931,7 @@ namespace AT89Devices
 				byte bAddressLow = (byte)Address;
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WR_MONITOR_RAM,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_MROW,
 				 									bAddressHigh,
 				 									bAddressLow,
 				 									bNumberOfBytes};
@@ -967,7 +967,7 @@ namespace AT89Devices
 				byte bAddressLow = (byte)Address;
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERWR_MONITOR_RAM,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
 				 									bAddressHigh,
 				 									bAddressLow,
 				 									bNumberOfBytes};
@@ -1004,7 +1004,7 @@ namespace AT89Devices
 				byte bAddressLo = (byte)Address;
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.RD_MONITOR_RAM,
+				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_MROW,
 				 								   bAddressHigh,
 				 								   bAddressLo,
 				 								   bNumberOfBytes};
@@ -1058,7 +1058,7 @@ namespace AT89Devices
 			IPortTalk _Port = _InterfacePortTalk;
 			byte bRetVal;
 
-			if( _Port.Write(new byte[] {(byte)AT89LPLinkOpcodes.SET_PULSE},0,1) == false )
+			if( _Port.Write(new byte[] {(byte)AT89LPLinkOpcodes.LINK_RESET},0,1) == false )
 			{
 				return false;
 			}
@@ -1111,7 +1111,7 @@ namespace AT89Devices
 			{			
 				// TEST_SETUP_OCD is sent on the control channel. The byte that follows on the data
 				// channel is taken as the baud value, so the two must stay in this order.
-				byte[] LinkOpcode = new byte[] {(byte)AT89LPLinkOpcodes.TEST_SETUP_OCD};
+				byte[] LinkOpcode = new byte[] {(byte)AT89LPLinkOpcodes.SET_BAUD_RATE};
 				if(_WritePortLinkControl(LinkOpcode,0,1) == false )
 				{
 					return false;
@@ -1144,7 +1144,7 @@ namespace AT89Devices
 
 			{			
 				// TEST_ISP_TYPE must come before the ISP type byte on the data channel.
-				byte[] LinkOpcode = {(byte)AT89LPLinkOpcodes.TEST_ISP_TYPE};
+				byte[] LinkOpcode = {(byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE};
 				if(_WritePortLinkControl(LinkOpcode,0,1) == false )
 				{
 					return false;
@@ -1220,22 +1220,22 @@ namespace AT89Devices
 			// Bytes 0 and 1 select the clock source: 00/00 external, FF/00 internal 2, 00/FF
 			// internal 6, FF/FF internal 12. Any other ClockSource leaves both bytes as they were
 			// read.
-			if( ClockSource == AT89LPClockSource.EXTERAL )
+			if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00 )
 			{
 				LPFuseA_1[0] = ((byte)0x00);	
 				LPFuseA_1[1] = ((byte)0x00);	
 			}
-			else if( ClockSource == AT89LPClockSource.INTERNAL_2 )
+			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00 )
 			{
 				LPFuseA_1[0] = ((byte)0xFF);	
 				LPFuseA_1[1] = ((byte)0x00);
 			}
-			else if( ClockSource == AT89LPClockSource.INTERNAL_6 )
+			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF )
 			{
 				LPFuseA_1[0] = ((byte)0x00);
 				LPFuseA_1[1] = ((byte)0xFF);
 			}
-			else if( ClockSource == AT89LPClockSource.INTERNAL_12 )
+			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF )
 			{
 				LPFuseA_1[0] = ((byte)0xFF);
 				LPFuseA_1[1] = ((byte)0xFF);
@@ -1318,28 +1318,28 @@ namespace AT89Devices
 				return false;
 			}
 
-			if( ClockSource == AT89LPClockSource.EXTERAL )
+			if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00 )
 			{
 				if( (RBuffer1[0] != 0x00) && (RBuffer1[1] != 0x00) )
 				{
 					return false;
 				}
 			}
-			else if( ClockSource == AT89LPClockSource.INTERNAL_2 )
+			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00 )
 			{
 				if( (RBuffer1[0] != 0xFF) && (RBuffer1[1] != 0x00) )
 				{
 					return false;
 				}
 			}
-			else if( ClockSource == AT89LPClockSource.INTERNAL_6 )
+			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF )
 			{
 				if( (RBuffer1[0] != 0x00) && (RBuffer1[1] != 0xFF) )
 				{
 					return false;
 				}
 			}
-			else if( ClockSource == AT89LPClockSource.INTERNAL_12 )
+			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF )
 			{
 				if( (RBuffer1[0] != 0xFF) && (RBuffer1[1] != 0xFF) )
 				{
@@ -1359,17 +1359,17 @@ namespace AT89Devices
 		public byte ResetLink(byte ClientType, int LinkVersion)
 		{
 			byte bResetIspCode = 0;
-			if (ClientType == (byte)AT89LPClientType.TEST_MODE)
+			if (ClientType == (byte)AT89LPLinkOpcodes.CLIENT_OCD)
 			{
 				bResetIspCode = 0x01;
 			}
 			else if (_ResetPolarity == 0)
 			{
-				bResetIspCode = (byte)AT89LPTargetISPType.RESET_ACTIVE_LO;
+				bResetIspCode = (byte)ISP_TYPE_RESET_ACTIVE_LO;
 			}
 			else
 			{
-				bResetIspCode = (byte)AT89LPTargetISPType.RESET_ACTIVE_HI;
+				bResetIspCode = (byte)ISP_TYPE_RESET_ACTIVE_HI;
 			}
 
 			return base.ResetLinkCore(ClientType, LinkVersion, bResetIspCode);

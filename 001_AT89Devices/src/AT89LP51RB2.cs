@@ -362,7 +362,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4+Buffer.GetLength(0)];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.LINK_WRITE_CODE_NOERASE;
+                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -397,7 +397,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4 + Buffer.GetLength(0)];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.LINK_WRITE_CODE_ERASE;
+                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -435,7 +435,7 @@ namespace AT89Devices
                 // The read is one 4-byte request followed by a blocking fill of exactly
                 // NumberOfBytes bytes. The result of the request write is not checked, so a failed
                 // send still returns a buffer.
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_CODE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -474,7 +474,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4 + Buffer.GetLength(0)];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.LINK_WRITE_DATA_NOERASE;
+                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -509,7 +509,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4 + Buffer.GetLength(0)];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.LINK_WRITE_DATA_ERASE;
+                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -544,7 +544,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_DATA, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_DATA_PAGE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -579,7 +579,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_CONFIGURATION_PAGES_NOERASE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 // The header and the payload go out as two separate writes. Only the second result
                 // decides the return value.
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
@@ -606,7 +606,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_CONFIGURATION_PAGES_ERASE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
 
                 rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
@@ -631,7 +631,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_CONFIGURATION_PAGES, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -668,7 +668,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
             }
@@ -692,7 +692,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -731,7 +731,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_USER_SIGNATURE_NOERASE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
             }
@@ -759,7 +759,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_USER_SIGNATURE_ERASE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
             }
@@ -787,7 +787,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -832,7 +832,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_ATMEL_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -853,7 +853,7 @@ namespace AT89Devices
                 byte AddressHigh = (byte)(Address >> 8);
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
-                byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_MONITOR_ROW_NOERASE, AddressHigh, AddressLo, NumberOfBytesByte };
+                byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
                 byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + Buffer.GetLength(0)];
 
                 // The header and the payload are joined into a single buffer so they go out in one
@@ -881,7 +881,7 @@ namespace AT89Devices
                 byte AddressHigh = (byte)(Address >> 8);
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
-                byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_WRITE_MONITOR_ROW_ERASE, AddressHigh, AddressLo, NumberOfBytesByte };
+                byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
                 byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + Buffer.GetLength(0)];
 
                 for (int i = 0; i < BufferToWrite.GetLength(0); i++)
@@ -909,7 +909,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.LINK_READ_MONITOR_ROW, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -928,7 +928,7 @@ namespace AT89Devices
             // updated table.
             for (int SFRByteOffset = 0; SFRByteOffset < LP51RB2_SFR_MAP.GetLength(0); SFRByteOffset++)
             {
-                byte[] BufferToWrite = new byte[1] { (byte)AT89LPLinkOpcodes.LINK_WRITE_SFRMAP_TABLE };
+                byte[] BufferToWrite = new byte[1] { (byte)AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 if (!_WritePortLinkControl(BufferToWrite, 0, 1))
                 {
                     return false;
@@ -1000,7 +1000,7 @@ namespace AT89Devices
             
             //Step 1 and 3.
             byte[] buffer1 = new byte[1];
-            buffer1[0] = AT89LPLinkOpcodes.LINK_WRT_UART_LINK_CTRL_REG;
+            buffer1[0] = AT89LPLinkOpcodes.SET_BAUD_RATE;
             if (!_WritePortLinkControl(buffer1, 0, 1))
             {
                 return false;
@@ -1032,7 +1032,7 @@ namespace AT89Devices
 
             //Step 8 and 9
             byte[] buffer3 = new byte[1];
-            buffer3[0] = AT89LPLinkOpcodes.LINK_WRT_CFG_REG;
+            buffer3[0] = AT89LPLinkOpcodes.SET_TARGET_WR_TYPE;
             if (!_WritePortLinkControl(buffer3, 0, 1))
             {
                 return false;
@@ -1070,7 +1070,7 @@ namespace AT89Devices
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
             Barr = 0xCC;
             Barr = MyPortTalk.Read();
-            if (Barr != (byte)AT89LPStatusBytes.S_OK)
+            if (Barr != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1195,7 +1195,7 @@ namespace AT89Devices
                 return false;
             }
             Barr = (byte)_GetStatusByteInBuffer();
-            if (Barr != (byte)AT89LPStatusBytes.S_OK)
+            if (Barr != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1250,9 +1250,9 @@ namespace AT89Devices
             byte TargetISPType = 0x00;
             // The Blue client sends its own client type as the ISP type. Other clients derive it
             // from the reset polarity, where anything not low is treated as high.
-            if (ClientType == (byte)AT89LPOCDClient.Blue)
+            if (ClientType == (byte)AT89LPLinkOpcodes.CLIENT_OCD)
             {
-                TargetISPType = (byte)AT89LPOCDClient.Blue;
+                TargetISPType = (byte)AT89LPLinkOpcodes.CLIENT_OCD;
             }
             else
             {

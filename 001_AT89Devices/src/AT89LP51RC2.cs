@@ -453,7 +453,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_WRITE_CODE, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 // Wire format: a 4-byte header (opcode, address high, address low, count) followed
@@ -508,7 +508,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_ERASE_AND_WRITE_CODE, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[4 + Buffer.GetLength(0)];
@@ -560,7 +560,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_CODE, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.READ_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 // The write result is ignored. The reply is read into a buffer sized to
@@ -628,7 +628,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_WRITE_PE_DATA, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[4 + Buffer.GetLength(0)];
@@ -678,7 +678,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_ERASE_AND_WRITE_PE_DATA, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[4 + Buffer.GetLength(0)];
@@ -729,7 +729,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_PE_DATA, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.READ_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Opcode, 0, Opcode.GetLength(0));
@@ -793,7 +793,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_WRITE_UCF, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES, AddrHi, AddrLo, NumB
                 };
 
                 // The header and the data go out as two writes. Only the result of the second
@@ -834,7 +834,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_ERASE_AND_WRITE_UCF, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -873,7 +873,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_UCF, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.READ_USER_FUSES, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -958,7 +958,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_WRITE_LOCKBITS, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -997,7 +997,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_LOCKBITS, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.READ_LOCK_BITS, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1073,7 +1073,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_WRITE_UDR, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1114,7 +1114,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_ERASE_AND_WRITE_UDR, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1155,7 +1155,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_UDR, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1238,7 +1238,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_SIGNATURE, AddrHi, AddrLo, NumB
+                (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddrHi, AddrLo, NumB
             };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1284,7 +1284,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_WRITE_MONITOR_ROW, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.WRITE_MROW, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[Opcode.GetLength(0) + Buffer.GetLength(0)];
@@ -1329,7 +1329,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_ERASE_AND_WRITE_MONITOR_ROW, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[Opcode.GetLength(0) + Buffer.GetLength(0)];
@@ -1369,7 +1369,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)OCD_COMMAND_BYTES2_IS.OCD_READ_MONITOR_ROW, AddrHi, AddrLo, NumB
+                    (byte)AT89LPLinkOpcodes.READ_MROW, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1399,7 +1399,7 @@ namespace AT89Devices
                 byte Map = (byte)LP51RC2_SFR_MAP.GetValue(i);
                 byte[] Msg;
 
-                byte[] MsgLnk = { (byte)OCD_PORT2_LNK_OPCODES.LNK_OCD_SFR_MAP }; // Write onto the sfr map table
+                byte[] MsgLnk = { (byte)AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE }; // Write onto the sfr map table
 
 
                 if (!_WritePortLinkControl(MsgLnk, 0, 1))
@@ -1445,7 +1445,7 @@ namespace AT89Devices
 
             // Sync up the link
             IPortTalk _localPortTalk1 = _InterfacePortTalk;
-            byte[] tempbuffer1 = { SYNC_BYTE };
+            byte[] tempbuffer1 = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
 
             if (!_localPortTalk1.Write(tempbuffer1, 0, 1))
             {
@@ -1455,7 +1455,7 @@ namespace AT89Devices
             // The adapter must echo the sync byte; anything else means the link is not in step and
             // the enable sequence is abandoned.
             InByte = _InterfacePortTalk.Read();
-            if (InByte != SYNC_BYTE)
+            if (InByte != AT89LPLinkOpcodes.LINK_HANDSHAKE)
             {
                 return false;
             }
@@ -1463,7 +1463,7 @@ namespace AT89Devices
             if (LinkVersion == 2)
             {
                 IPortTalk _localPortTalk2 = _InterfacePortTalk;
-                byte[] tempbuffer1b = { SYNC_BYTE_VER2 };
+                byte[] tempbuffer1b = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
                 if (!_localPortTalk2.Write(tempbuffer1b, 0, 1))
                 {
                     return false;
@@ -1473,12 +1473,12 @@ namespace AT89Devices
                 // SYNC_BYTE_VER2 is treated as an adapter without Link2 support, and both that and
                 // any other reply fail.
                 InByte = _InterfacePortTalk.Read();
-                if (InByte == SYNC_BYTE_VER2)
+                if (InByte == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                 {
                     // the 52rclnk does not implement Link2, it cannot respond back with the 170 byte!
                     return false;
                 }
-                else if (InByte != SYNC_BYTE)
+                else if (InByte != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                 {
                     // Error!
                     // Buffer should return 170 ("Got it"), then 85 ("Ready")
@@ -1488,7 +1488,7 @@ namespace AT89Devices
 
             // Declare OCD to the programmer hardware
             IPortTalk _localPortTalk3 = _InterfacePortTalk;
-            byte[] tempbuffer2 = { OCD_BYTE };
+            byte[] tempbuffer2 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             if (!_localPortTalk3.Write(tempbuffer2, 0, 1))
             {
                 return false;
@@ -1497,7 +1497,7 @@ namespace AT89Devices
 
 
             // Set Link control to write baud rate
-            byte[] MsgSetBaud = { (byte)OCD_PORT2_LNK_OPCODES.LNK_OCD_BAUD };
+            byte[] MsgSetBaud = { (byte)AT89LPLinkOpcodes.SET_BAUD_RATE };
             if (!_WritePortLinkControl(MsgSetBaud, 0, 1))
             {
                 return false;
@@ -1529,7 +1529,7 @@ namespace AT89Devices
             }
 
             // Set for hw-define OCD
-            byte[] MsgSetType = { (byte)OCD_PORT2_LNK_OPCODES.LNK_OCD_TARGET_TYPE };
+            byte[] MsgSetType = { (byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
             if (!_WritePortLinkControl(MsgSetType, 0, 1))
             {
                 return false;
@@ -1545,7 +1545,7 @@ namespace AT89Devices
 
             // Run the Enable Protocol to get to TRAPPED. The programmer hw will do the work.
             System.Diagnostics.Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            byte[] MsgBreak = { (byte)LP_CMDS_LNK_ENABLE_OCD.TEST_BREAK };
+            byte[] MsgBreak = { (byte)AT89LPLinkOpcodes.TEST_BREAK };
             if (!_WritePortData(MsgBreak, 0, 1))
             {
                 return false;
@@ -1553,11 +1553,11 @@ namespace AT89Devices
 
             // The lnk writes back 0xF0 to show it got an OCD _TEST_BREAK
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            InByte = RESP_TEST_BREAK_FAILED;
+            InByte = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             // The preset value is overwritten straight away by the read; the test-break is
             // accepted only when the adapter reports LNK_OCD_PREVIOUS_STATUS.
             InByte = _InterfacePortTalk.Read();
-            if (InByte != (byte)RESP_LNK2_LINK_STATUS.LNK_OCD_PREVIOUS_STATUS)
+            if (InByte != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
             {
                 return false;
             }
@@ -1575,9 +1575,9 @@ namespace AT89Devices
 
             // Purge by reading the status from the lnk firmware
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
-            InByte = RESP_TEST_BREAK_FAILED;
+            InByte = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             InByte = _InterfacePortTalk.Read();
-            if (InByte != (byte)RESP_LNK2_LINK_STATUS.LNK_OCD_NO_ERROR)
+            if (InByte != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1734,7 +1734,7 @@ namespace AT89Devices
             // Check to make sure the target is in standby (- verify the link status)
             InByte = _GetStatusByteInBuffer();
 
-            if (InByte != (byte)RESP_LNK2_LINK_STATUS.LNK_OCD_NO_ERROR)
+            if (InByte != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1808,7 +1808,7 @@ namespace AT89Devices
 
             // OCD clients always use OCD_WR_TYPE. For other clients only a polarity of exactly 0
             // selects active-low reset; every other value selects active-high.
-            if (ClientType == TARGET_TYPE_OCD)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 ISPType = OCD_WR_TYPE;
             }
