@@ -57,20 +57,32 @@ namespace Tests
         public void TraceFileIsCreatedAndWritten()
         {
             var port = new PortTalk();
+            TraceIsCreatedAndWritten(port.CreateTraceFile, port.EnableTrace);
+        }
+
+        [Fact]
+        public void UsbLayerTraceFileIsCreatedAndWritten()
+        {
+            var usb = new AlnoNix.UsbIO();
+            TraceIsCreatedAndWritten(usb.CreateTraceFile, usb.EnableTrace);
+        }
+
+        static void TraceIsCreatedAndWritten(Func<string, bool> createTraceFile, Func<bool, bool> enableTrace)
+        {
             string folder = Path.Combine(Path.GetTempPath(), "at89trace" + Guid.NewGuid().ToString("N"));
-            Assert.False(port.CreateTraceFile(folder));
+            Assert.False(createTraceFile(folder));
             Directory.CreateDirectory(folder);
             try
             {
-                Assert.False(port.EnableTrace(true));
-                Assert.True(port.CreateTraceFile(folder));
+                Assert.False(enableTrace(true));
+                Assert.True(createTraceFile(folder));
                 string file = Path.Combine(folder, "trace", "Trace.txt");
                 Assert.True(File.Exists(file));
-                Assert.False(port.EnableTrace(false));
-                Assert.True(port.EnableTrace(true));
-                Assert.False(port.EnableTrace(true));
+                Assert.False(enableTrace(false));
+                Assert.True(enableTrace(true));
+                Assert.False(enableTrace(true));
                 System.Diagnostics.Trace.WriteLine("a line while the trace is on");
-                Assert.True(port.EnableTrace(false));
+                Assert.True(enableTrace(false));
                 string text = File.ReadAllText(file);
                 Assert.Contains("a line while the trace is on", text);
                 Assert.Contains("Trace is now disabled", text);
