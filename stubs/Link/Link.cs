@@ -31,7 +31,7 @@ namespace LinkStandIn
 
         bool _synced, _session, _updateMode, _programming, _programmingEnabled, _running, _clientOcd;
         bool _lastWasOcdClient;
-        byte _breakCause, _baud, _writeType;
+        byte _breakCause, _baud;
         byte _bootFlag = 0xFF, _firmwareVersion = 2;
         byte[] _firmwareDate = Date(DateTime.Now);
 
@@ -243,7 +243,6 @@ namespace LinkStandIn
                 case 0x70: _sfrMap[c[1] & 0x0F] = c[2]; break;
                 case 0x71: _breakpoints[c[1]] = (c[2] << 8) | c[3]; break;
                 case 0x72: _baud = c[1]; break;
-                case 0x73: _writeType = c[1]; break;
                 case 0x74:
                     for (int i = 0; i < 128; i++)
                         if ((_sfrMap[i / 8] >> (i % 8) & 1) == 1)
