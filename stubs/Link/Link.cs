@@ -9,6 +9,18 @@
 // by the link's state: 0x78 clears the SFR map table while one is written, else it runs the
 // oscillator counter; 0x79 clears the breakpoints while any are set, else it runs the oscillator
 // calibration with the two data bytes that follow. A link reset (0x80) clears both tables.
+// What it answers beyond shared/LINK.md: a reset keeps update mode unless the boot flag is 0xFF;
+// 0xC0 after the OCD client byte enters update mode with the boot flag 0x00. Read status (0x60)
+// is 0x01 while programming is enabled, else 0x00. The firmware status (0x77) has bit 0 update
+// mode, 1 a session, 2 the OCD client, 3 programming, 4 the target running, 5 breakpoints set.
+// The oscillator counter is 44236 / (256 - the session's baud value), the calibration that count
+// plus the word sent; the second byte of each comes once the first is read. R0 is RAM at PSW &
+// 0x18, ACC is SFR 0xE0, XRAM and code are at DPTR (a code read at DPTR plus the offset). Load
+// page buffer fills a 32-byte page buffer that the next code page write programs with its page.
+// In update mode the boot flag write answers 80 for 0xFF, else 0x00; the version write answers
+// 80 (refused) while the boot flag is 0xFF, else 0x00; a firmware page write answers 65 below
+// 0x0800, 68 past 8 KB, else 0x00; the date (0x75) is day, month, century and year of the last
+// firmware page written.
 using System;
 using System.Collections.Generic;
 
