@@ -1,6 +1,5 @@
 using System;
 using AT89Devices;
-using IxbeTo;
 using Xunit;
 
 namespace Tests
@@ -17,13 +16,10 @@ namespace Tests
         [MemberData(nameof(Parts.All), MemberType = typeof(Parts))]
         public void CodeIsWrittenAndReadBack(string name)
         {
-            var part = Parts.Create(name);
-            var ocd = (IOCDAT89LP)part;
-            var common = (ILPCommon)part;
-            PortTalk port = Link.OpenUsb();
-            try
+            Link.Part(name, (part, port) =>
             {
-                ocd.Initialize(port);
+                var ocd = (IOCDAT89LP)part;
+                var common = (ILPCommon)part;
                 int size = common.GetPageSizeCode();
                 int pages = common.GetNumberOfCodePages();
                 byte[] first = Link.Pattern(size, 1), second = Link.Pattern(size, 2);
@@ -80,11 +76,7 @@ namespace Tests
                 Assert.Equal(1, ocd._WaitOnByteInBuffer());
                 Assert.Equal(0x00, ocd._GetStatusByteInBuffer());
                 Assert.Equal(0, ocd._GetBytesInBuffer());
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
     }
 }

@@ -138,11 +138,9 @@ namespace Tests
         [MemberData(nameof(Parts.All), MemberType = typeof(Parts))]
         public void CommandsGiveTheirDefaultsBeforeASession(string name)
         {
-            var ocd = (IOCDAT89LP)Parts.Create(name);
-            var port = Link.OpenUsb();
-            try
+            Link.Part(name, (part, port) =>
             {
-                ocd.Initialize(port);
+                var ocd = (IOCDAT89LP)part;
                 AssertOwnAnswers(port,
                     ocd.TestBreak(), ocd.ForceBreak(), ocd.RdR0(), ocd.RdACC(), ocd.ReadFirmwareVersion(), ocd.ReadFirmwareStatus(),
                     ocd.ReadRamLocation(1), ocd.ReadSFRLocation(0x80), ocd.ReadXRamLocation(), ocd.ReadCodeLocation(0),
@@ -157,11 +155,7 @@ namespace Tests
                     ocd.WriteUserSignature(0, 0, 1, new byte[1]), ocd.ReadUserSignature(0, 0, 1), ocd.ReadAtmelSignature(0, 0, 1),
                     ocd.ReadAtmelSignatureByte(0, 1), ocd.WriteMonitorRow(0, 1, new byte[1]), ocd.ReadMonitorRow(0, 1),
                     ocd.WriteDataPage(0, 0, 1, new byte[1]), ocd.ReadDataPage(0, 0, 1));
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
     }
 }

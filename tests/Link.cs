@@ -20,15 +20,14 @@ namespace Tests
             return port;
         }
 
-        /// <summary>Runs a job on a part whose session the studio has started with ResetLink.</summary>
-        public static void Session(string name, byte client, Action<AT89LPCoreOcd, PortTalk> job)
+        /// <summary>Runs a job on a part that the studio has handed the USB port, then closes it.</summary>
+        public static void Part(string name, Action<AT89LPCoreOcd, PortTalk> job)
         {
             var part = Parts.Create(name);
             PortTalk port = OpenUsb();
             try
             {
                 part.Initialize(port);
-                Assert.Equal(0, ((IOCDAT89LP)part).ResetLink(client, 2));
                 job(part, port);
             }
             finally
@@ -36,6 +35,16 @@ namespace Tests
                 port.FlushPortReceive();
                 port.ClosePort();
             }
+        }
+
+        /// <summary>Runs a job on a part whose session the studio has started with ResetLink.</summary>
+        public static void Session(string name, byte client, Action<AT89LPCoreOcd, PortTalk> job)
+        {
+            Part(name, (part, port) =>
+            {
+                Assert.Equal(0, ((IOCDAT89LP)part).ResetLink(client, 2));
+                job(part, port);
+            });
         }
 
         public static byte[] Pattern(int length, int seed)

@@ -1,5 +1,4 @@
 using AT89Devices;
-using IxbeTo;
 using Xunit;
 
 namespace Tests
@@ -11,11 +10,9 @@ namespace Tests
         [MemberData(nameof(Parts.All), MemberType = typeof(Parts))]
         public void LinkIsResetForEachClientAndLinkVersion(string name)
         {
-            var ocd = (IOCDAT89LP)Parts.Create(name);
-            PortTalk port = Link.OpenUsb();
-            try
+            Link.Part(name, (part, port) =>
             {
-                ocd.Initialize(port);
+                var ocd = (IOCDAT89LP)part;
                 Assert.False(ocd.IsLinkReset());
                 foreach (int version in new[] { 1, 2 })
                 {
@@ -30,28 +27,17 @@ namespace Tests
                 ocd.ClearLinkReset();
                 Assert.False(ocd.IsLinkReset());
                 Assert.Equal(204, ocd.TestBreak());
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
 
         [Fact]
         public void AnUnknownClientTypeIsRefused()
         {
-            var part = new AT89LP428();
-            PortTalk port = Link.OpenUsb();
-            try
+            Link.Part("AT89LP428", (part, port) =>
             {
-                part.Initialize(port);
                 Assert.Equal(9, part.ResetLinkCore(2, 2, 0));
                 Assert.False(part.IsLinkReset());
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
 
         [Theory]
@@ -72,21 +58,15 @@ namespace Tests
         [InlineData("AT89LP51RC2", -1)]
         public void TargetOcdIsEnabledWithAClockSourceThePartTakes(string name, int refused)
         {
-            var ocd = (IOCDAT89LP)Parts.Create(name);
-            PortTalk port = Link.OpenUsb();
-            try
+            Link.Part(name, (part, port) =>
             {
-                ocd.Initialize(port);
+                var ocd = (IOCDAT89LP)part;
                 if (refused >= 0)
                     Assert.False(ocd.EnableTargetOCD(refused, 2));
                 Assert.True(ocd.EnableTargetOCD(0, 2));
                 Assert.True(ocd.IsLinkReset());
                 Assert.Equal(0, ocd._GetBytesInBuffer());
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
     }
 }

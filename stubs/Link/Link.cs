@@ -234,9 +234,11 @@ namespace LinkStandIn
 
         int ProgrammingLength()
         {
-            if (_command[0] == 0x60 || !Programming.ContainsKey(_command[0]))
-                return _command[0] == 0x60 ? 4 : 1;
-            if (_command.Count < 4 || !Programming[_command[0]].Write)
+            if (_command[0] == 0x60)
+                return 4;
+            if (!Programming.TryGetValue(_command[0], out var op))
+                return 1;
+            if (_command.Count < 4 || !op.Write)
                 return 4;
             return 4 + _command[3];
         }
