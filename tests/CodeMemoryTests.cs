@@ -55,6 +55,10 @@ namespace Tests
                     Assert.Equal(Array.IndexOf(NoEraseAndWriteParts, name) < 0, ocd.EraseAndWriteCodePage(1, 0, size, second));
                     Assert.Equal(Array.IndexOf(NoEraseAndWriteParts, name) < 0 ? second : first, ocd.ReadCodePage(1, 0, size));
 
+                    // A buffer longer than the count sends only the count's bytes.
+                    Assert.True(ocd.WriteCodePage(3, 0, 4, second));
+                    Assert.Equal(second[..4], ocd.ReadCodePage(3, 0, 4));
+
                     // A page or an index past the part's geometry is refused, and nothing is sent.
                     Assert.False(ocd.WriteCodePage(pages, 0, size, first));
                     Assert.Null(ocd.ReadCodePage(pages, 0, size));

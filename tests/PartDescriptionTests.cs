@@ -64,6 +64,10 @@ namespace Tests
                 Assert.True(Equals(Convert.ChangeType(field.GetRawConstantValue(), value.GetType()), value), name + "." + member);
             }
 
+            // The flash length is the code pages' bytes.
+            if (common.GetNumberOfCodePages() > 0)
+                Assert.Equal((uint)(common.GetNumberOfCodePages() * common.GetPageSizeCode()), common.GetFlashLength());
+
             // A part without an SFR map gives null and refuses one.
             var map = common.GetSFRMap() ?? new byte[0];
             Assert.Equal(map.Sum(b => Enumerable.Range(0, 8).Count(bit => (b >> bit & 1) == 1)), common.GetNumberOfSFRRegisters());
@@ -83,6 +87,7 @@ namespace Tests
 
             Assert.False(part.CreateBaud(0, 1));
             Assert.False(part.CreateBaud(frequency, 0));
+            Assert.False(part.CreateBaud(0.1, 1));                  // a reload count above 256
             Assert.Equal(initial, part.GetBaud());
 
             Assert.True(part.CreateBaud(frequency * 4, 1));

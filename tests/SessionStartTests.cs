@@ -40,6 +40,17 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void ACommandWhosePortWriteFailsIsRefused()
+        {
+            Link.Session("AT89LP428", AT89LPLinkOpcodes.CLIENT_ISP, (part, port) =>
+            {
+                Assert.True(port.ClosePort());
+                Assert.False(port.SelectPort(1, 0));                // the parallel port takes no writes
+                Assert.False(((IOCDAT89LP)part).ResumeExecution());
+            });
+        }
+
         [Theory]
         [InlineData("AT89LP213", 1)]
         [InlineData("AT89LP428", -1)]
@@ -56,14 +67,14 @@ namespace Tests
         [InlineData("AT89LP51ID2", -1)]
         [InlineData("AT89LP51RB2", -1)]
         [InlineData("AT89LP51RC2", -1)]
-        public void TargetOcdIsEnabledWithAClockSourceThePartTakes(string name, int refused)
+        public void TargetOcdIsEnabledWithEachClockSourceThePartTakes(string name, int refused)
         {
             Link.Part(name, (part, port) =>
             {
                 var ocd = (IOCDAT89LP)part;
-                if (refused >= 0)
-                    Assert.False(ocd.EnableTargetOCD(refused, 2));
-                Assert.True(ocd.EnableTargetOCD(0, 2));
+                // Each clock source's fuse bytes are written and both read back as written.
+                for (int source = 0; source < 4; source++)
+                    Assert.Equal(source != refused, ocd.EnableTargetOCD(source, 2));
                 Assert.True(ocd.IsLinkReset());
                 Assert.Equal(0, ocd._GetBytesInBuffer());
             });

@@ -23,7 +23,7 @@ namespace AT89Devices
             // link value (0xFA).
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
 
         // GetDeviceClientBuild
@@ -340,7 +340,7 @@ namespace AT89Devices
             // GetBaud stays consistent with GetTargetFrequency and GetTargetMaxDivisor.
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
 
         /// <summary>
@@ -361,14 +361,13 @@ namespace AT89Devices
 
             // The baud value is computed before any field changes, so that frequency, divisor and
             // baud are stored together as one consistent set.
-            byte newBaud = _CalculateBaud(Frequency, Divisor);
+            int newBaud = _CalculateBaud(Frequency, Divisor);
 
-            // A byte always lies in 0x00..0xFF, so this test always passes. Any nonzero frequency
-            // and divisor are therefore accepted, and an out-of-range quotient in _CalculateBaud
-            // shows up as a wrapped value.
+            // A quotient in _CalculateBaud above 256, or a negative frequency, gives a value out
+            // of 0x00..0xFF, which is refused.
             if (newBaud >= (byte)(0x00) && newBaud <= (byte)(0xff))
             {
-                _BaudValue = newBaud;
+                _BaudValue = (byte)newBaud;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 returnVal = true;
@@ -492,16 +491,15 @@ namespace AT89Devices
                 // count of exactly PAGE_SIZE_CODE through.
                 byte CountByte = (byte)(NumberOfBytes);
 
-                // The frame is sized from Buffer's length, not from NumberOfBytes, while the count
-                // byte comes from NumberOfBytes. Callers must keep the two equal, because nothing
-                // here checks that they are.
-                byte[] SendBuffer = new byte[(4) + Buffer.GetLength(0)];
+                // The frame is sized from NumberOfBytes, like the count byte, so only the first
+                // NumberOfBytes bytes of Buffer are sent.
+                byte[] SendBuffer = new byte[(4) + NumberOfBytes];
                 SendBuffer[0] = 0x51;
                 SendBuffer[1] = AddressHigh;
                 SendBuffer[2] = AddressLo;
                 SendBuffer[3] = CountByte;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     SendBuffer[i + 4] = (byte)(Buffer[i]);
                 }
@@ -532,15 +530,15 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte CountByte = (byte)(NumberOfBytes);
 
-                // As in LoadPageBuffer, the payload length comes from Buffer, while the count byte
-                // comes from NumberOfBytes.
-                byte[] SendBuffer = new byte[(4) + Buffer.GetLength(0)];
+                // As in LoadPageBuffer, the payload length and the count byte come from
+                // NumberOfBytes.
+                byte[] SendBuffer = new byte[(4) + NumberOfBytes];
                 SendBuffer[0] = 0x50;
                 SendBuffer[1] = AddressHigh;
                 SendBuffer[2] = AddressLo;
                 SendBuffer[3] = CountByte;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     SendBuffer[i + 4] = (byte)(Buffer[i]);
                 }
@@ -873,7 +871,7 @@ namespace AT89Devices
                 _WritePortData(SendBuffer, 0, SendBuffer.GetLength(0));
 
                 // now write bytes into the page
-                returnValue = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                returnValue = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return (returnValue);
@@ -1099,8 +1097,8 @@ namespace AT89Devices
             uint Mask = 0x000000FF;
             Temp &= Mask;
             // PageIndex is cast to byte and ORed without masking, so an index of 32 or more sets
-            // bits that belong to the page number. The callers only reject indexes greater than
-            // PAGE_SIZE_CODE, so an index of exactly 32 still reaches this line.
+            // bits that belong to the page number. The callers reject indexes from PAGE_SIZE_CODE
+            // up.
             returnValue = (byte)(Temp | (byte)PageIndex);
             return (returnValue);
         }
@@ -1125,11 +1123,11 @@ namespace AT89Devices
         // _CalculateBaud
         //
         // calculate at the beginning to save time
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
-            byte result = 0x00;
+            int result = 0x00;
             // by calculations ..
-            result = (byte)((uint)(0x100) - (uint)(Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency)));
+            result = 0x100 - (int)(Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency));
             return (result);
         }
 

@@ -73,7 +73,7 @@ namespace AT89Devices
             this._TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             // Divisor 1 gives baud value 250 at the default 8.0 frequency.
             this._TargetClockDivisor = 1; //Does not require hardware clock divisor.
-            this._BaudValue = _CalculateBaud(this._TargetFrequency, this._TargetClockDivisor);
+            this._BaudValue = (byte)_CalculateBaud(this._TargetFrequency, this._TargetClockDivisor);
         }
 
         public string GetDeviceClientBuild()
@@ -300,7 +300,7 @@ namespace AT89Devices
         {
             this._TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             this._TargetClockDivisor = 1;
-            this._BaudValue = _CalculateBaud(this._TargetFrequency, this._TargetClockDivisor);
+            this._BaudValue = (byte)_CalculateBaud(this._TargetFrequency, this._TargetClockDivisor);
         }
 
         public Boolean CreateBaud(double Frequency, UInt32 Divisor)
@@ -310,11 +310,11 @@ namespace AT89Devices
             if ((Frequency == 0) || (Divisor == 0))
                 return false;
 
-            Byte NewBaud = _CalculateBaud(Frequency, Divisor);
-            // A byte is always within 0..255, so any nonzero frequency and divisor are accepted.
+            int NewBaud = _CalculateBaud(Frequency, Divisor);
+            // A value outside 0..255 comes from a quotient above 256 and is refused.
             if ((NewBaud >= 0) && (NewBaud <= 255))
             {
-                _BaudValue = NewBaud;
+                _BaudValue = (Byte)NewBaud;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 retVal = true;
@@ -356,14 +356,13 @@ namespace AT89Devices
                 byte AddressHigh = (byte)0x00;  //There is only one code page, so set value to 0.
                 byte AddressLow = _GetAddressLo(0, PageIndex);
                 byte numBytes = (byte)NumberOfBytes;
-                // The frame length follows Buffer's length, not NumberOfBytes, so the count byte
-                // and payload can disagree.
-                Byte[] SipVectorBuffer = new Byte[(4 + Buffer.GetLength(0))];
+                // The frame length follows NumberOfBytes, so the count byte and payload agree.
+                Byte[] SipVectorBuffer = new Byte[(4 + NumberOfBytes)];
                 SipVectorBuffer[0] = (byte)0x51;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     SipVectorBuffer[i + 4] = Buffer[i];
                 }
@@ -393,12 +392,12 @@ namespace AT89Devices
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLow = _GetAddressLo(Page, PageIndex);
                 byte numBytes = (byte)NumberOfBytes;
-                Byte[] SipVectorBuffer = new Byte[(4 + Buffer.GetLength(0))];
+                Byte[] SipVectorBuffer = new Byte[(4 + NumberOfBytes)];
                 SipVectorBuffer[0] = (byte)0x50;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     SipVectorBuffer[i + 4] = Buffer[i];
                 }
@@ -429,12 +428,12 @@ namespace AT89Devices
                 byte AddressLow = _GetAddressLo(Page, PageIndex);
                 byte numBytes = (byte)NumberOfBytes;
 
-                Byte[] SipVectorBuffer = new Byte[(4 + Buffer.GetLength(0))];
+                Byte[] SipVectorBuffer = new Byte[(4 + NumberOfBytes)];
                 SipVectorBuffer[0] = (byte)0x70;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     SipVectorBuffer[i + 4] = Buffer[i];
                 }
@@ -545,7 +544,7 @@ namespace AT89Devices
                 // The header and payload are sent as two separate writes. Only the result of the
                 // payload write is returned.
                 this._WritePortData(SipVectorBuffer, 0, SipVectorBuffer.GetLength(0));
-                retVal = this._WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retVal = this._WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return retVal;
@@ -576,7 +575,7 @@ namespace AT89Devices
                 SipVectorBuffer[3] = numBytes;
 
                 this._WritePortData(SipVectorBuffer, 0, SipVectorBuffer.GetLength(0));
-                retVal = this._WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retVal = this._WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return retVal;
@@ -654,7 +653,7 @@ namespace AT89Devices
                 SipVectorBuffer[3] = numBytes;
 
                 this._WritePortData(SipVectorBuffer, 0, SipVectorBuffer.GetLength(0));
-                retVal = this._WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retVal = this._WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return retVal;
@@ -732,7 +731,7 @@ namespace AT89Devices
                 SipVectorBuffer[3] = numBytes;
 
                 this._WritePortData(SipVectorBuffer, 0, SipVectorBuffer.GetLength(0));
-                retVal = this._WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retVal = this._WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return retVal;
@@ -765,7 +764,7 @@ namespace AT89Devices
                 SipVectorBuffer[3] = numBytes;
 
                 this._WritePortData(SipVectorBuffer, 0, SipVectorBuffer.GetLength(0));
-                retVal = this._WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retVal = this._WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return retVal;
@@ -886,7 +885,7 @@ namespace AT89Devices
 
                 // The header and payload are combined into one buffer so they go out in a single
                 // write.
-                Byte[] ScratchVectorBuffer = new Byte[SipVectorBuffer.GetLength(0) + Buffer.GetLength(0)];
+                Byte[] ScratchVectorBuffer = new Byte[SipVectorBuffer.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < ScratchVectorBuffer.GetLength(0); i++)
                 {
@@ -918,7 +917,7 @@ namespace AT89Devices
                 SipVectorBuffer[2] = SipAddressLo;
                 SipVectorBuffer[3] = SipNumberOfBytes;
 
-                Byte[] ScratchVectorBuffer = new Byte[SipVectorBuffer.GetLength(0) + Buffer.GetLength(0)];
+                Byte[] ScratchVectorBuffer = new Byte[SipVectorBuffer.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < ScratchVectorBuffer.GetLength(0); i++)
                 {
@@ -1217,19 +1216,18 @@ namespace AT89Devices
 
             if (ClockSource == 0)
             {
-                // With &&, the check fails only when both bytes differ from the expected values,
-                // so a single mismatched byte still passes.
-                if (VerifyFuseBuffer[0] != 0x00 && VerifyFuseBuffer[1] != 0x00)
+                // The check fails when either byte differs from the expected values.
+                if (VerifyFuseBuffer[0] != 0x00 || VerifyFuseBuffer[1] != 0x00)
                     return false;
             }
             else if (ClockSource == 0x02)
             {
-                if (VerifyFuseBuffer[0] != 0x00 && VerifyFuseBuffer[1] != 0xFF)
+                if (VerifyFuseBuffer[0] != 0x00 || VerifyFuseBuffer[1] != 0xFF)
                     return false;
             }
             else if (ClockSource == 0x03)
             {
-                if (VerifyFuseBuffer[0] != 0xFF && VerifyFuseBuffer[1] != 0xFF)
+                if (VerifyFuseBuffer[0] != 0xFF || VerifyFuseBuffer[1] != 0xFF)
                     return false;
             }
 
@@ -1309,19 +1307,19 @@ namespace AT89Devices
             return retVal;
         }
 
-        private byte _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
         {
-            byte retVal = (byte)0x00;
+            int retVal = 0x00;
             double Quotient;
-            UInt32 UQuotient;
+            Int32 UQuotient;
             // Baud reload value is 256 minus ceil(44.236 * divisor / frequency). Example: 8.0 at
-            // divisor 1 gives ceil(5.5295) = 6, so the byte is 250. A quotient above 256 wraps
-            // when cast to byte, so the result always passes the 0..255 test in CreateBaud.
+            // divisor 1 gives ceil(5.5295) = 6, so the byte is 250. A quotient above 256 gives
+            // a negative value, which fails the 0..255 test in CreateBaud.
             Quotient = Math.Ceiling((double)((double)44.236 * (TargetDivisor)) / (double)TargetFrequency);
-            UQuotient = (UInt32)Quotient;
-            // The subtraction is done in 32-bit arithmetic and then cast, so a quotient of 256
-            // yields 0 and 257 yields 255.
-            retVal = (byte)(256 - UQuotient);
+            UQuotient = (Int32)Quotient;
+            // The subtraction is done in 32-bit arithmetic, so a quotient of 256 yields 0 and
+            // 257 yields -1.
+            retVal = 256 - UQuotient;
             return retVal;
         }
         [ComRegisterFunction()]

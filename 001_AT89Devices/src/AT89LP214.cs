@@ -25,7 +25,7 @@ namespace AT89Devices
 			_ResetPolarity = AT89LP214.DEFAULT_RESET_POLARITY;
 			_TargetFrequency = AT89LP214.DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
-			_BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+			_BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
 		}
 
 		public string GetDeviceClientBuild()
@@ -327,7 +327,7 @@ namespace AT89Devices
 		{
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor	= 1;
-			_BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+			_BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
 		}
 
 		/// <summary>
@@ -343,11 +343,11 @@ namespace AT89Devices
 				return false;
 			}
 
-			byte CalculatedBaud = _CalculateBaud(Frequency, Divisor);
+			int CalculatedBaud = _CalculateBaud(Frequency, Divisor);
 
 			if(CalculatedBaud >= 0 && CalculatedBaud <= 255)
 			{
-				_BaudValue = CalculatedBaud;
+				_BaudValue = (byte)CalculatedBaud;
 				_TargetFrequency = Frequency;
 				_TargetClockDivisor = Divisor;
 
@@ -379,7 +379,7 @@ namespace AT89Devices
 		/// <summary>
 		/// Loads bytes into the page buffer at offset PageIndex within page 0, so the high address
 		/// byte is always 0. Sends one frame: the opcode, the two address bytes, the count, and
-		/// then all of Buffer.
+		/// then the first NumberOfBytes bytes of Buffer.
 		/// </summary>
 		public bool LoadPageBuffer(int PageIndex, int NumberOfBytes, byte[] Buffer)
 		{
@@ -401,8 +401,7 @@ namespace AT89Devices
 
 				byte AddressHigh	= 0x00;
 				byte AddressLo		= _GetAddressLo(0, PageIndex);
-				// The count comes from NumberOfBytes, not from Buffer's length, yet the whole
-				// Buffer is appended. Callers keep the two equal.
+				// The count and the bytes appended from Buffer both come from NumberOfBytes.
 				byte Bytes			= (byte) (NumberOfBytes);
 				
 				byte[] LCLCmdBuffer = 
@@ -417,7 +416,7 @@ namespace AT89Devices
 
 				// The header and the data are joined into one frame so a single port write carries
 				// the whole command.
-				NewBuffer = new byte[CmdBuffer.GetLength(0) + Buffer.GetLength(0)];
+				NewBuffer = new byte[CmdBuffer.GetLength(0) + NumberOfBytes];
 
 				for (i = 0; i < NewBuffer.GetLength(0); i++)
 				{
@@ -478,7 +477,7 @@ namespace AT89Devices
 
 				CmdBuffer = LCLCmdBuffer;				
 
-				NewBuffer = new byte[CmdBuffer.GetLength(0) + Buffer.GetLength(0)];
+				NewBuffer = new byte[CmdBuffer.GetLength(0) + NumberOfBytes];
 
 				for (i = 0; i < NewBuffer.GetLength(0); i++)
 				{
@@ -538,7 +537,7 @@ namespace AT89Devices
 
 				CmdBuffer = LCLCmdBuffer;				
 
-				NewBuffer = new byte[CmdBuffer.GetLength(0) + Buffer.GetLength(0)];
+				NewBuffer = new byte[CmdBuffer.GetLength(0) + NumberOfBytes];
 
 				for (i = 0; i < NewBuffer.GetLength(0); i++)
 				{
@@ -682,7 +681,7 @@ namespace AT89Devices
 				_WritePortData(CmdBuffer, 0, CmdBuffer.GetLength(0));
 
 				// Here is the "data"
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 
 			return Status;
@@ -726,7 +725,7 @@ namespace AT89Devices
 				_WritePortData(CmdBuffer, 0, CmdBuffer.GetLength(0));
 
 				// Here is the "data"
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 
 			return Status;
@@ -834,7 +833,7 @@ namespace AT89Devices
 				_WritePortData(CmdBuffer, 0, CmdBuffer.GetLength(0));
 
 				// Here is the "data"
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 
 			return Status;
@@ -935,7 +934,7 @@ namespace AT89Devices
 				_WritePortData(CmdBuffer, 0, CmdBuffer.GetLength(0));
 
 				// Here is the "data"
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 
 			return Status;
@@ -980,7 +979,7 @@ namespace AT89Devices
 				_WritePortData(CmdBuffer, 0, CmdBuffer.GetLength(0));
 
 				// Here is the "data"
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 
 			return Status;
@@ -1130,7 +1129,7 @@ namespace AT89Devices
 					Bytes
 				};
 
-				byte[] NewBuffer = new byte[CmdBuffer.GetLength(0) + Buffer.GetLength(0)];
+				byte[] NewBuffer = new byte[CmdBuffer.GetLength(0) + NumberOfBytes];
 
 				for (int i = 0; i < NewBuffer.GetLength(0); i++)
 				{
@@ -1171,7 +1170,7 @@ namespace AT89Devices
 					Bytes
 				};
 
-				byte[] NewBuffer = new byte[CmdBuffer.GetLength(0) + Buffer.GetLength(0)];
+				byte[] NewBuffer = new byte[CmdBuffer.GetLength(0) + NumberOfBytes];
 
 				for (int i = 0; i < NewBuffer.GetLength(0); i++)
 				{
@@ -1548,25 +1547,25 @@ namespace AT89Devices
 				return false;
 			}
 							
-			// A check fails only when both fuse bytes differ from what was written for the clock
+			// A check fails when either fuse byte differs from what was written for the clock
 			// source.
 			if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
 			{
-				if((TestFuseBuffer[0] != 0x0) && (TestFuseBuffer[1] != 0x0))
+				if((TestFuseBuffer[0] != 0x0) || (TestFuseBuffer[1] != 0x0))
 				{
 					return false;
 				}
 			}
 			else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
 			{
-				if((TestFuseBuffer[0] != 0x0) && (TestFuseBuffer[1] != 0xFF))
+				if((TestFuseBuffer[0] != 0x0) || (TestFuseBuffer[1] != 0xFF))
 				{
 					return false;
 				}
 			}
 			else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
 			{
-				if((TestFuseBuffer[0] != 0xFF) && (TestFuseBuffer[1] != 0xFF))
+				if((TestFuseBuffer[0] != 0xFF) || (TestFuseBuffer[1] != 0xFF))
 				{
 					return false;
 				}
@@ -1680,11 +1679,11 @@ namespace AT89Devices
 		/// MHz with divisor 1 gives ceil(5.5295) = 6, so the value is 250. The cast to byte keeps
 		/// only the low eight bits, so a quotient above 256 wraps around.
 		/// </summary>
-		private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{
-			byte LocalResult;
+			int LocalResult;
 
-			LocalResult = (byte) (256 - (uint)Math.Ceiling(44.236 * TargetDivisor / TargetFrequency));
+			LocalResult = 256 - (int)Math.Ceiling(44.236 * TargetDivisor / TargetFrequency);
 
 			return LocalResult;
 		}

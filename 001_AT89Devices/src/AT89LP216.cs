@@ -107,7 +107,7 @@ namespace AT89Devices
 			_ResetPolarity		= DEFAULT_RESET_POLARITY;
 			_TargetFrequency	= DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor	= 1;
-			_BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+			_BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
 		}
 
 		/***********************************************************************************************************
@@ -379,7 +379,7 @@ namespace AT89Devices
 		{
 			_TargetFrequency		= DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor		= 1;
-			_BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+			_BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
 		}
 
 		/***********************************************************************************************************
@@ -388,21 +388,18 @@ namespace AT89Devices
 		public bool CreateBaud(double Frequency, uint Divisor)
 		{
 			bool		CreatedBaud = false;
-			byte		Baud;
+			int			Baud;
 
 			if((Frequency == 0) || (Divisor == 0))
 			{
 				return false;
 			}
 
-			// The int-to-byte cast keeps only the low eight bits, so a quotient above 256 wraps
-			// round instead of failing.
+			// A quotient above 256 gives a value below zero, which fails the byte range test.
 			Baud = _CalculateBaud(Frequency, Divisor);
-			// Baud is a byte, so it always lies within the short range and this test always
-			// passes; any frequency and divisor that get past the zero check are accepted.
-			if((Baud <= short.MaxValue) && (Baud >= short.MinValue))
+			if((Baud <= byte.MaxValue) && (Baud >= byte.MinValue))
 			{
-				_BaudValue = Baud;
+				_BaudValue = (byte)Baud;
 
 				_TargetFrequency	= Frequency;
 				_TargetClockDivisor = Divisor;
@@ -466,12 +463,11 @@ namespace AT89Devices
 				// Calculate AddressHL from Page and PageIndex
 				byte AddressHigh = _GetAddressHigh(Page);
 				byte AddressLo = _GetAddressLo(Page, PageIndex);
-				// Length is cut to one byte, and the frame sends the whole of Buffer whatever
-				// NumberOfBytes says, so the two can disagree.
+				// Length is cut to one byte, and the frame sends NumberOfBytes bytes of Buffer.
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble the write command in a byte[]-type Buffer for communication to OCD
-                byte[] temp = new byte[4 + Buffer.GetLength(0)];
+                byte[] temp = new byte[4 + NumberOfBytes];
 				
 				// opcode
 				temp[0] = (byte) AT89LPLinkOpcodes.WRITE_CODE_PAGE;
@@ -483,7 +479,7 @@ namespace AT89Devices
 				temp[3] = Length;
 				
 				// now grab the bytes from the buffer
-				for (int i = 0; i < Buffer.GetLength(0); i++) {
+				for (int i = 0; i < NumberOfBytes; i++) {
 					temp[i + 4] = Buffer[i];
 				}
 				
@@ -527,7 +523,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble the erase and write command in a byte[]-type Buffer for communication to OCD
-				byte [] temp = new byte[4 + Buffer.GetLength(0)];
+				byte [] temp = new byte[4 + NumberOfBytes];
 				
 				// opcode
 				temp[0] = (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
@@ -539,7 +535,7 @@ namespace AT89Devices
 				temp[3] = Length;
 				
 				// now grab the bytes from the buffer
-				for (int i = 0; i < Buffer.GetLength(0); i++) {
+				for (int i = 0; i < NumberOfBytes; i++) {
 					temp[i + 4] = Buffer[i];
 				}
 				
@@ -698,7 +694,7 @@ namespace AT89Devices
 				_WritePortData(temp, 0, temp.GetLength(0));				
 				
 				// Send the actual bytes via the port data
-				WriteComplete = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				WriteComplete = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			
 			return WriteComplete;
@@ -737,7 +733,7 @@ namespace AT89Devices
 				_WritePortData(temp, 0, temp.GetLength(0));				
 				
 				// Send the actual bytes via the port data
-				WriteComplete = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				WriteComplete = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			
 			return WriteComplete;
@@ -852,7 +848,7 @@ namespace AT89Devices
 				_WritePortData(temp, 0, temp.GetLength(0));				
 				
 				// Send the actual bytes via the port data
-				WriteComplete = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				WriteComplete = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			
 			return WriteComplete;
@@ -961,7 +957,7 @@ namespace AT89Devices
 				_WritePortData(payload, 0, payload.GetLength(0));				
 				
 				// Send the actual bytes via the port data
-				WriteComplete = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				WriteComplete = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 						
 			return WriteComplete;
@@ -1006,7 +1002,7 @@ namespace AT89Devices
 				_WritePortData(temp, 0, temp.GetLength(0));				
 				
 				// Send the actual bytes via the port data
-				WriteComplete = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				WriteComplete = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			
 			return WriteComplete;
@@ -1176,7 +1172,7 @@ namespace AT89Devices
 								 Length };
 
 				// Put in a array of bytes
-				byte [] temp2 = new byte[temp1.GetLength(0) + Buffer.GetLength(0)];
+				byte [] temp2 = new byte[temp1.GetLength(0) + NumberOfBytes];
 
 				// grab the bytes and start copying
 				for (int i = 0; i < temp2.GetLength(0); i ++) {
@@ -1218,7 +1214,7 @@ namespace AT89Devices
 						};
 
 				// Put in a array of bytes
-				byte [] temp2 = new byte[temp1.GetLength(0) + Buffer.GetLength(0)];
+				byte [] temp2 = new byte[temp1.GetLength(0) + NumberOfBytes];
 
 				// grab the bytes and start copying
 				for (int i = 0; i < temp2.GetLength(0); i ++) {
@@ -1587,23 +1583,22 @@ namespace AT89Devices
 
 			if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
 			{
-				// Because of the &&, this fails only when both fuse bytes differ from what was
-				// written; a single wrong byte still passes.
-				if ((Buffer[0] != 0) && (Buffer[1] != 0))
+				// This fails when either fuse byte differs from what was written.
+				if ((Buffer[0] != 0) || (Buffer[1] != 0))
 				{
 					return false;
 				}
 			}
 			else if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
 			{
-				if ((Buffer[0] != 0) && (Buffer[1] != 0xff))
+				if ((Buffer[0] != 0) || (Buffer[1] != 0xff))
 				{
 					return false;
 				}
 			}
 			else if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
 			{
-				if ((Buffer[0] != 0xff) && (Buffer[1] != 0xff))
+				if ((Buffer[0] != 0xff) || (Buffer[1] != 0xff))
 				{
 					return false;
 				}
@@ -1653,8 +1648,6 @@ namespace AT89Devices
 			// address only while PageIndex stays below 32 so it does not overlap the page bits.
 			uint temp1 = (uint) Page << 5;	// mult page no. by 32
 			uint temp2 = (uint) temp1 & 0x00ff;	// grab the lower half of the address
-			// PageIndex equal to PAGE_SIZE_CODE (32) passes the callers' bound checks, and ORing
-			// 0x20 sets the lowest page bit, so the address lands in the next page.
 			AddressLo = (byte) (temp2 | (byte) PageIndex);
 			
 			return AddressLo;
@@ -1685,15 +1678,15 @@ namespace AT89Devices
 			return ISP_TYPE;
 		}
 		
-		private byte	_CalculateBaud(double	TargetFrequency,
+		private int		_CalculateBaud(double	TargetFrequency,
 			uint	TargetDivisor)
 		{
-			byte		Baud = 0;
+			int			Baud = 0;
 			
 			// Baud reload value is 256 minus ceil(44.236 * divisor / frequency); with the default
 			// 8 and divisor 1 that is 256 - ceil(5.53) = 256 - 6 = 250. Frequency and divisor must
 			// be nonzero, which CreateBaud checks before calling.
-			Baud = (byte) (256-(int)System.Math.Ceiling(44.236 * TargetDivisor / TargetFrequency));
+			Baud = 256-(int)System.Math.Ceiling(44.236 * TargetDivisor / TargetFrequency);
 			
 			return (Baud);
 		}		

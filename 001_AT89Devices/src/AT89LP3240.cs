@@ -89,7 +89,7 @@ namespace AT89Devices
             _ResetPolarity = DEFAULT_RESET_POLARITY;
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         #endregion
@@ -322,7 +322,7 @@ namespace AT89Devices
         {
             _TargetFrequency = AT89LP3240.DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         /// <summary>
@@ -335,21 +335,19 @@ namespace AT89Devices
         {
             Boolean isBaudSet = false;
 
-            // Zero frequency would divide by zero, and zero divisor would give a reload of 256
-            // that truncates to 0, so both are rejected before anything is stored.
+            // Zero frequency would divide by zero, and zero divisor would give a reload of 256,
+            // so both are rejected before anything is stored.
             if (Frequency == 0 || Divisor == 0)
             {
                 return false;
             }
 
-            byte tempBaudValue = _CalculateBaud(Frequency, Divisor);
+            int tempBaudValue = _CalculateBaud(Frequency, Divisor);
 
-            // A byte always lies in 0..0xFF, so this test always passes. Only the zero guard above
-            // ever rejects a request, and nothing is range-checked once the result has been
-            // truncated to a byte.
+            // A reload value outside 0..0xFF comes from a too low frequency or too large divisor.
             if (tempBaudValue >= 0 && tempBaudValue <= 0xFF)
             {
-                _BaudValue = tempBaudValue;
+                _BaudValue = (byte)tempBaudValue;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 isBaudSet = true;
@@ -390,16 +388,16 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 // The frame is the opcode, two address bytes, the count byte, and then the
-                // payload. The whole Buffer is copied regardless of NumberOfBytes, so the count
-                // byte and the payload length can differ.
-                byte[] IppBuffer = new byte[4 + Buffer.GetLength(0)];
+                // payload. NumberOfBytes bytes of Buffer are copied, so the count byte and the
+                // payload length agree.
+                byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
                 IppBuffer[0] = (byte)0x50;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     IppBuffer[i + 4] = Buffer[i];
                 }
@@ -433,14 +431,14 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[4 + Buffer.GetLength(0)];
+                byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
                 IppBuffer[0] = (byte)0x70;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     IppBuffer[i + 4] = Buffer[i];
                 }
@@ -518,14 +516,14 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[4 + Buffer.GetLength(0)];
+                byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
                 IppBuffer[0] = (byte)0xD0;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     IppBuffer[i + 4] = Buffer[i];
                 }
@@ -556,14 +554,14 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[4 + Buffer.GetLength(0)];
+                byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
                 IppBuffer[0] = (byte)0xD2;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     IppBuffer[i + 4] = Buffer[i];
                 }
@@ -643,7 +641,7 @@ namespace AT89Devices
                 // separate port writes. Only the payload write decides the return value.
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
-                isCommandWritten = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                isCommandWritten = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return isCommandWritten;
@@ -671,7 +669,7 @@ namespace AT89Devices
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
-                isCommandWritten = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                isCommandWritten = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return isCommandWritten;
         }
@@ -742,7 +740,7 @@ namespace AT89Devices
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
-                isCommandWritten = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                isCommandWritten = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return isCommandWritten;
         }
@@ -814,7 +812,7 @@ namespace AT89Devices
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
                 
-                isCommandWritten = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                isCommandWritten = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return isCommandWritten;
@@ -846,7 +844,7 @@ namespace AT89Devices
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
-                isCommandWritten = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                isCommandWritten = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return isCommandWritten;
 
@@ -957,7 +955,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] IppBuffer = new byte[] { (byte)0x53, AddressHi, AddressLo, NumberOfBytesByte };
-                byte[] TotalBuffer = new byte[IppBuffer.GetLength(0) + Buffer.GetLength(0)];
+                byte[] TotalBuffer = new byte[IppBuffer.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < TotalBuffer.GetLength(0); i++)
                 {
@@ -987,7 +985,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] IppBuffer = new byte[] { (byte)0x73, AddressHi, AddressLo, NumberOfBytesByte };
-                byte[] TotalBuffer = new byte[IppBuffer.GetLength(0) + Buffer.GetLength(0)];
+                byte[] TotalBuffer = new byte[IppBuffer.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < TotalBuffer.GetLength(0); i++)
                 {
@@ -1328,28 +1326,27 @@ namespace AT89Devices
 
             if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
             {
-                // These checks use '&&', so the method fails only when both clock bytes differ
-                // from the expected pair; a single wrong byte still passes.
-                if (VerifyFirstHalfUserFuses[0] != 0 && VerifyFirstHalfUserFuses[1] != 0)
+                // The method fails when either clock byte differs from the expected pair.
+                if (VerifyFirstHalfUserFuses[0] != 0 || VerifyFirstHalfUserFuses[1] != 0)
                 {
                     return false;
                 }
             }
             else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
             {
-                if (VerifyFirstHalfUserFuses[0] != (byte)0xFF && VerifyFirstHalfUserFuses[1] != (byte)0x00)
+                if (VerifyFirstHalfUserFuses[0] != (byte)0xFF || VerifyFirstHalfUserFuses[1] != (byte)0x00)
                 {
                     return false;
                 }
             }
             else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
             {
-                if (VerifyFirstHalfUserFuses[0] != (byte)0x00 && VerifyFirstHalfUserFuses[1] != (byte)0xFF)
+                if (VerifyFirstHalfUserFuses[0] != (byte)0x00 || VerifyFirstHalfUserFuses[1] != (byte)0xFF)
                 {
                     return false;
                 }
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF && VerifyFirstHalfUserFuses[0] != (byte)0xFF && VerifyFirstHalfUserFuses[1] != (byte)0xFF)
+            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF && (VerifyFirstHalfUserFuses[0] != (byte)0xFF || VerifyFirstHalfUserFuses[1] != (byte)0xFF))
             {
                 return false;
             }
@@ -1441,15 +1438,15 @@ namespace AT89Devices
 
         }
 
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
 
-            byte tempBaudValue = (byte)0x00;
+            int tempBaudValue = 0x00;
 
             //This value has to be an integer to be acceptable by the device, hence the 
             //ceiling function. It is not a float.
 
-            tempBaudValue = (byte)((uint)256 - (uint)System.Math.Ceiling((double)(44.236 * TargetDivisor / TargetFrequency)));
+            tempBaudValue = 256 - (int)System.Math.Ceiling((double)(44.236 * TargetDivisor / TargetFrequency));
 
             return tempBaudValue;
 

@@ -71,7 +71,7 @@ namespace AT89Devices
             _TargetClockDivisor = 1;
             // This uses the same defaults as ResetBaud, so a new instance starts with the 8.0
             // default baud byte of 250.
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
         }
         //
         public string GetDeviceClientBuild()
@@ -278,7 +278,7 @@ namespace AT89Devices
         {
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
         }
         //
         public bool CreateBaud(Double Frequency, UInt32 Divisor)
@@ -286,20 +286,19 @@ namespace AT89Devices
             bool Retval = false;
 
             // A zero frequency would divide by zero in _CalculateBaud. A zero divisor would give a
-            // quotient of 0 and a baud byte that wraps to 0.
+            // quotient of 0 and a baud value of 256.
             if ((Frequency == 0) || (Divisor == 0))
             {
                 return (false);
             }
-            Byte Baud = _CalculateBaud(Frequency, Divisor);
+            Int32 Baud = _CalculateBaud(Frequency, Divisor);
 
-            // A Byte is always between 0 and 255, so this test never fails. An out of range
-            // frequency is not caught here; it wraps inside _CalculateBaud.
+            // An out of range frequency gives a value outside 0..255 and is refused here.
             if ((Baud >= 0) && (Baud <= 255))
             {
                 // The baud value, frequency and divisor are only stored together, so GetBaud,
                 // GetTargetFrequency and GetTargetMaxDivisor stay consistent.
-                _BaudValue = Baud;
+                _BaudValue = (Byte)Baud;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 Retval = true;
@@ -405,17 +404,16 @@ namespace AT89Devices
 
                 Byte AddressHi = _GetAddressHigh(Page);
                 Byte AddressLo = _GetAddressLo(Page, PageIndex);
-                // The frame carries the NumberOfBytes argument, but the data sent is the whole
-                // Buffer. The caller must keep the two equal.
+                // The frame carries the NumberOfBytes argument, and that many bytes of Buffer.
                 Byte size = (Byte) NumberOfBytes;
 
                 // 1.  Write
-                Byte[] TempBuffer = new Byte[4 + Buffer.GetLength(0)];
+                Byte[] TempBuffer = new Byte[4 + NumberOfBytes];
                 TempBuffer[0] = 0x50; // Page write
                 TempBuffer[1] = AddressHi;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = size;
-                for (Int32 c1 = 0; c1 < Buffer.GetLength(0); c1++)
+                for (Int32 c1 = 0; c1 < NumberOfBytes; c1++)
                     TempBuffer[c1 + 4] = Buffer[c1];
 
                 Retval = _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
@@ -705,7 +703,7 @@ namespace AT89Devices
                // Only the result of the data write is returned. A failed command write is not
                // reported.
                _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-               Retval = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+               Retval = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return (Retval);
         }
@@ -918,13 +916,13 @@ namespace AT89Devices
             return Retval;
         }
         //
-        private Byte _CalculateBaud(Double TargetFrequency, UInt32 TargetDivisor)
+        private Int32 _CalculateBaud(Double TargetFrequency, UInt32 TargetDivisor)
         {
-            Byte Retval = 0;
+            Int32 Retval = 0;
             // Example: at 8.0 with divisor 1, 44.236 / 8.0 = 5.5295, which rounds up to 6, so the
-            // baud byte is 256 - 6 = 250. The result is cast to a byte, so a quotient above 256
-            // wraps around instead of failing.
-            Retval = (byte)(256u - (uint)Math.Ceiling(44.236 * TargetDivisor / (double)TargetFrequency));
+            // baud byte is 256 - 6 = 250. A quotient above 256 gives a negative value, which
+            // CreateBaud refuses.
+            Retval = 256 - (int)Math.Ceiling(44.236 * TargetDivisor / (double)TargetFrequency);
             return (Retval);
         }
         // SetAtPos is the position to set in LongSrc corresponding to ShortDst

@@ -96,7 +96,7 @@ namespace AT89Devices
             // Only divisor 1 is used. ResetBaud and EnableTargetOCD restore this same pair.
             _TargetClockDivisor = 1; // Our one and only supported mode at this time is X1
             // (Divisor == 1)
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         // Functions that return strings describing the device
@@ -352,7 +352,7 @@ namespace AT89Devices
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1; // Our one and only supported mode at this time is X1
             // (Divisor == 1)
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         public bool CreateBaud(double Frequency, uint Divisor)
@@ -367,11 +367,11 @@ namespace AT89Devices
             if (Frequency == 0 || Divisor == 0)
                 return false;
 
-            byte NewBaud = _CalculateBaud(Frequency, Divisor);
+            int NewBaud = _CalculateBaud(Frequency, Divisor);
             // Read the Manual 20/20 ratio thing is not possible in this context
             if (NewBaud >= 0 && NewBaud <= 255)
             {
-                _BaudValue = NewBaud;
+                _BaudValue = (byte)NewBaud;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 ret = true;
@@ -393,8 +393,6 @@ namespace AT89Devices
             bool ret = false;
             if (_DebugSessionInitialized)
             {
-                // The page bound uses > rather than >=, so Page == 64 passes. Page * 64 then
-                // equals 4096, which is one past the code flash.
                 if (Page >= NUMBER_OF_CODE_PAGES)
                     return false;
                 if (PageIndex >= PAGE_SIZE_CODE)
@@ -407,15 +405,14 @@ namespace AT89Devices
                 // Cast to byte, so NumberOfBytes of 64 or less fits. Negative values wrap.
                 byte Size = (byte)NumberOfBytes;
 
-                // The frame length follows Buffer, not NumberOfBytes. The size byte and the
-                // payload can differ in length.
-                byte[] cmd = new Byte[4 + Buffer.GetLength(0)];
+                // The frame length follows NumberOfBytes, like the size byte.
+                byte[] cmd = new Byte[4 + NumberOfBytes];
                 cmd[0] = 0x50;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     cmd[i + 4] = Buffer[i];
                 }
@@ -441,13 +438,13 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = new Byte[4 + Buffer.GetLength(0)];
+                byte[] cmd = new Byte[4 + NumberOfBytes];
                 cmd[0] = 0x70;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     cmd[i + 4] = Buffer[i];
                 }
@@ -518,13 +515,13 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = new Byte[4 + Buffer.GetLength(0)];
+                byte[] cmd = new Byte[4 + NumberOfBytes];
                 cmd[0] = 0xD0;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     cmd[i + 4] = Buffer[i];
                 }
@@ -550,13 +547,13 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = new Byte[4 + Buffer.GetLength(0)];
+                byte[] cmd = new Byte[4 + NumberOfBytes];
                 cmd[0] = 0xD2;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     cmd[i + 4] = Buffer[i];
                 }
@@ -629,7 +626,7 @@ namespace AT89Devices
                 // The header and the payload go out as two separate writes. Only the payload write
                 // decides the result.
                 _WritePortData(cmd, 0, cmd.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return ret;
@@ -652,7 +649,7 @@ namespace AT89Devices
                 byte[] cmd = { 0xF1, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return ret;
@@ -719,7 +716,7 @@ namespace AT89Devices
                 byte[] cmd = { 0xE4, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
 
 
             }
@@ -785,7 +782,7 @@ namespace AT89Devices
                 byte[] cmd = { 0x52, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -809,7 +806,7 @@ namespace AT89Devices
                 byte[] cmd = { 0x72, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -912,7 +909,7 @@ namespace AT89Devices
                 int xi;
                 // The header and the payload go out as a single frame. The fuse and signature
                 // writes send them as two writes instead.
-                cmd_aux = new Byte[cmd.GetLength(0) + Buffer.GetLength(0)];
+                cmd_aux = new Byte[cmd.GetLength(0) + NumberOfBytes];
                 for (xi = 0; xi < cmd_aux.GetLength(0); xi++)
                 {
                     if (xi < cmd.GetLength(0))
@@ -937,7 +934,7 @@ namespace AT89Devices
                 byte[] cmd = { 0x73, AddresHigh, AddressLo, Size };
                 byte[] cmd_aux;
                 int xi;
-                cmd_aux = new Byte[cmd.GetLength(0) + Buffer.GetLength(0)];
+                cmd_aux = new Byte[cmd.GetLength(0) + NumberOfBytes];
                 for (xi = 0; xi < cmd_aux.GetLength(0); xi++)
                 {
                     if (xi < cmd.GetLength(0))
@@ -1221,24 +1218,23 @@ namespace AT89Devices
             // Sig already confirmed in EnterProgrammingMode
             if (ClockSource == 0) // Internal No Output and Run
             {
-                // Rejects only when both bytes differ from the expected pair. One matching byte is
-                // enough to pass.
-                if ((_Temo[0x00] != 0x00) && (_Temo[0x01] != 0x00))
+                // Rejects when either byte differs from the expected pair.
+                if ((_Temo[0x00] != 0x00) || (_Temo[0x01] != 0x00))
                     return false;
             }
             else if (ClockSource == 1)  // Internal Output and Run
             {
-                if ((_Temo[0x00] != 0xFF) && (_Temo[0x01] != 0x00))
+                if ((_Temo[0x00] != 0xFF) || (_Temo[0x01] != 0x00))
                     return false;
             }
             else if (ClockSource == 2) // External Port
             {
-                if ((_Temo[0x00] != 0x00) && (_Temo[0x01] != 0xFF))
+                if ((_Temo[0x00] != 0x00) || (_Temo[0x01] != 0xFF))
                     return false;
             }
             else if (ClockSource == 3) // Source is the crystal amplifier
             {
-                if ((_Temo[0x00] != 0xFF) && (_Temo[0x01] != 0xFF))
+                if ((_Temo[0x00] != 0xFF) || (_Temo[0x01] != 0xFF))
                     return false;
             }
 
@@ -1338,14 +1334,13 @@ namespace AT89Devices
 
         // AT89LP428
 
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
-            byte t = 0;
+            int t = 0;
             // Reload value from 256 minus ceiling(44.236 * divisor / MHz). At 8 MHz and divisor 1:
-            // 44.236/8 = 5.53, ceiling 6, so the result is 250. The byte cast wraps when the
-            // quotient exceeds 256, so very low frequencies do not fail here but wrap to a
-            // different value.
-            t = (byte)(256 - (uint)Math.Ceiling((44.236 * (double)TargetDivisor) / TargetFrequency));
+            // 44.236/8 = 5.53, ceiling 6, so the result is 250. A quotient above 256 gives a
+            // negative value, which CreateBaud refuses.
+            t = 256 - (int)Math.Ceiling((44.236 * (double)TargetDivisor) / TargetFrequency);
 
             return t;
         }

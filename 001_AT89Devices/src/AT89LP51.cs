@@ -88,7 +88,7 @@ namespace AT89Devices
 			_TargetClockDivisor = AT89LPLinkOpcodes.DEFAULT_TARGET_CLOCK_DIVISOR;
 			// The constructor and ResetBaud must set the same three fields together, so that
 			// GetBaud stays consistent with GetTargetFrequency and GetTargetMaxDivisor.
-			_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, AT89LPLinkOpcodes.DEFAULT_TARGET_CLOCK_DIVISOR);
+			_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, AT89LPLinkOpcodes.DEFAULT_TARGET_CLOCK_DIVISOR);
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace AT89Devices
 		{
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = AT89LPLinkOpcodes.DEFAULT_TARGET_CLOCK_DIVISOR;
-			_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, AT89LPLinkOpcodes.DEFAULT_TARGET_CLOCK_DIVISOR);
+			_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, AT89LPLinkOpcodes.DEFAULT_TARGET_CLOCK_DIVISOR);
 		}
 
 		/// <summary>
@@ -364,13 +364,12 @@ namespace AT89Devices
 				return false;						// This call shouldn't have been made.
 			}
 
-			byte CalcBaud = _CalculateBaud(Frequency, Divisor);
+			int CalcBaud = _CalculateBaud(Frequency, Divisor);
 
-			// CalcBaud is a byte, so this test always passes; a non-zero frequency and divisor are
-			// the only rules CreateBaud applies.
+			// A frequency too low or a divisor too large gives a value outside 0..0xFF.
 			if (CalcBaud >= 0 && CalcBaud <= 0xFF)
 			{
-				_BaudValue = CalcBaud;
+				_BaudValue = (byte)CalcBaud;
 				_TargetFrequency = Frequency;
 				_TargetClockDivisor = Divisor;
 				Status = true;
@@ -492,15 +491,15 @@ namespace AT89Devices
 				byte Size = (byte)NumberOfBytes;
 
 				// The packet is a four-byte header (opcode, high address, low address, size)
-				// followed by the whole caller buffer. Its length comes from Buffer, not
-				// NumberOfBytes, and a null Buffer throws here.
-				byte[] PacketData = new byte[4 + Buffer.GetLength(0)];
+				// followed by NumberOfBytes bytes of the caller buffer; a null Buffer throws in the
+				// copy.
+				byte[] PacketData = new byte[4 + NumberOfBytes];
 				PacketData[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				PacketData[1] = AddrHi;
 				PacketData[2] = AddrLo;
 				PacketData[3] = Size;
 
-				for (int i = 0; i < Buffer.GetLength(0); i++)
+				for (int i = 0; i < NumberOfBytes; i++)
 				{
 					PacketData[i + 4] = Buffer[i];
 				}
@@ -537,13 +536,13 @@ namespace AT89Devices
 				byte AddrLo = _GetAddressLo(Page, PageIndex);
 				byte Size = (byte)NumberOfBytes;
 
-				byte[] PacketData = new byte[4 + Buffer.GetLength(0)];
+				byte[] PacketData = new byte[4 + NumberOfBytes];
 				PacketData[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				PacketData[1] = AddrHi;
 				PacketData[2] = AddrLo;
 				PacketData[3] = Size;
 
-				for (int i = 0; i < Buffer.GetLength(0); i++)
+				for (int i = 0; i < NumberOfBytes; i++)
 				{
 					PacketData[i + 4] = Buffer[i];
 				}
@@ -630,13 +629,13 @@ namespace AT89Devices
 				byte AddrLo = _GetAddressLo(Page, PageIndex);
 				byte Size = (byte)NumberOfBytes;
 
-				byte[] PacketData = new byte[4 + Buffer.GetLength(0)];
+				byte[] PacketData = new byte[4 + NumberOfBytes];
 				PacketData[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
 				PacketData[1] = AddrHi;
 				PacketData[2] = AddrLo;
 				PacketData[3] = Size;
 
-				for (int i = 0; i < Buffer.GetLength(0); i++)
+				for (int i = 0; i < NumberOfBytes; i++)
 				{
 					PacketData[i + 4] = Buffer[i];
 				}
@@ -673,13 +672,13 @@ namespace AT89Devices
 				byte AddrLo = _GetAddressLo(Page, PageIndex);
 				byte Size = (byte)NumberOfBytes;
 
-				byte[] PacketData = new byte[4 + Buffer.GetLength(0)];
+				byte[] PacketData = new byte[4 + NumberOfBytes];
 				PacketData[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
 				PacketData[1] = AddrHi;
 				PacketData[2] = AddrLo;
 				PacketData[3] = Size;
 
-				for (int i = 0; i < Buffer.GetLength(0); i++)
+				for (int i = 0; i < NumberOfBytes; i++)
 				{
 					PacketData[i + 4] = Buffer[i];
 				}
@@ -769,7 +768,7 @@ namespace AT89Devices
 
 				// WRITE USER FUSES Operation
 				_WritePortData(PacketData, 0, PacketData.GetLength(0));
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			return Status;
 		}
@@ -803,7 +802,7 @@ namespace AT89Devices
 
 				// ERASE AND WRITE USER FUSES Operation
 				_WritePortData(PacketData, 0, PacketData.GetLength(0));
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			return Status;
 		}
@@ -887,7 +886,7 @@ namespace AT89Devices
 
 				// WRITE LOCK BITS Operation
 				_WritePortData(PacketData, 0, PacketData.GetLength(0));
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			return Status;
 		}
@@ -973,7 +972,7 @@ namespace AT89Devices
 
 				// WRITE USER SIGNATURE Operation
 				_WritePortData(PacketData, 0, PacketData.GetLength(0));
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			return Status;
 		}
@@ -1013,7 +1012,7 @@ namespace AT89Devices
 
 				// ERASE AND WRITE USER SIGNATURE Operation
 				_WritePortData(PacketData, 0, PacketData.GetLength(0));
-				Status = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+				Status = _WritePortData(Buffer, 0, NumberOfBytes);
 			}
 			return Status;
 		}
@@ -1248,15 +1247,13 @@ namespace AT89Devices
 		/// the defaults 1.8432 and 1 this is ceil(24.0) = 24, so 256 - 24 = 232 (0xE8). The
 		/// quotient is not range-checked, so a result of 256 or more wraps around in the byte cast.
 		/// </summary>
-		private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{
-			byte BaudRate = 0;
+			int BaudRate = 0;
 
-			// The cast to byte keeps only the low eight bits of the difference, so every result
-			// lands in 0..255 whatever the inputs.
-			BaudRate = (byte)(256u - (uint)Math.Ceiling(
+			// The difference is not cast, so CreateBaud can refuse a result outside 0..255.
+			BaudRate = 256 - (int)Math.Ceiling(
 				44.236 * TargetDivisor / (double)TargetFrequency
-				)
 				);
 
 			return BaudRate;

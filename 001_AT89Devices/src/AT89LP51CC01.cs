@@ -109,7 +109,7 @@ namespace AT89Devices
     public AT89LP51CC01()
     {
       // The baud starts from the default frequency and divisor, giving 250.
-      _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+      _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
     }
 
 #endregion
@@ -385,7 +385,7 @@ namespace AT89Devices
     {
       _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
       _TargetClockDivisor = 1;
-      _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+      _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
 
       return;
     }
@@ -395,18 +395,17 @@ namespace AT89Devices
       bool ReturnCode = false;
 
       // Zero frequency would divide by zero inside the baud calculation, and a zero divisor would
-      // give a reload value of 256, which wraps to 0.
+      // give a reload value of 256.
       if ( Frequency == 0 || Divisor == 0 )
       {
         return false;
       }
 
-      byte TempBaudRateValue = _CalculateBaud( Frequency , Divisor);
-      // A byte is always within 0..255, so this branch always accepts; only the zero checks above
-      // can reject a frequency or divisor.
+      int TempBaudRateValue = _CalculateBaud( Frequency , Divisor);
+      // A value outside 0..255 comes from a frequency too low or a divisor too large.
       if (TempBaudRateValue >= 0 && TempBaudRateValue <= 255)
       {
-        _BaudValue = TempBaudRateValue;
+        _BaudValue = (byte)TempBaudRateValue;
         _TargetFrequency = Frequency;
         _TargetClockDivisor = Divisor;
         ReturnCode = true;
@@ -425,8 +424,6 @@ namespace AT89Devices
 
       if (_DebugSessionInitialized)
       {
-        // The bounds checks use > rather than >=, so Page equal to the page count, and PageIndex
-        // or NumberOfBytes equal to the page size, still pass.
         if (Page >= NUMBER_OF_CODE_PAGES)
         {
           return false;
@@ -446,16 +443,15 @@ namespace AT89Devices
         // wraps.
         byte NumberOfBytesToWrite = (byte)NumberOfBytes;
 
-        // The frame is opcode, address high, address low and count, then the whole Buffer; the
-        // count byte comes from NumberOfBytes, not from Buffer's length, so the two must agree for
-        // the target to read the frame correctly.
-        byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+        // The frame is opcode, address high, address low and count, then NumberOfBytes bytes of
+        // Buffer, so the count byte and the payload agree.
+        byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
         TempBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
-        for( int i = 0; i < Buffer.GetLength(0); i++ )
+        for( int i = 0; i < NumberOfBytes; i++ )
         {
           TempBuffer[i + 4] = Buffer[i];
         }
@@ -490,13 +486,13 @@ namespace AT89Devices
         byte AddressLow = _GetAddressLo(Page, PageIndex);
         byte NumberOfBytesToWrite = (byte)NumberOfBytes;
 
-        byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+        byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
         TempBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
-        for (int i = 0; i < Buffer.GetLength(0); i++)
+        for (int i = 0; i < NumberOfBytes; i++)
         {
           TempBuffer[i + 4] = Buffer[i];
         }
@@ -581,13 +577,13 @@ namespace AT89Devices
         byte AddressLow  = _GetAddressLo(Page,PageIndex);
         byte NumberOfBytesToWrite = (byte)NumberOfBytes;
 
-        byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+        byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
         TempBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
-        for( int i = 0; i < Buffer.GetLength(0); i++ )
+        for( int i = 0; i < NumberOfBytes; i++ )
         {
           TempBuffer[i + 4] = Buffer[i];
         }
@@ -621,13 +617,13 @@ namespace AT89Devices
         byte AddressLow  = _GetAddressLo(Page, PageIndex);
         byte NumberOfBytesToWrite = (byte)NumberOfBytes;
 
-        byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+        byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
         TempBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
-        for( int i = 0; i < Buffer.GetLength(0); i++ )
+        for( int i = 0; i < NumberOfBytes; i++ )
         {
           TempBuffer[i + 4] = Buffer[i];
         }
@@ -722,7 +718,7 @@ namespace AT89Devices
         // The header and payload go out as two writes, and only the second write's result is
         // returned.
         _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-        ReturnCode = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+        ReturnCode = _WritePortData(Buffer, 0, NumberOfBytes);
 
       }
 
@@ -760,7 +756,7 @@ namespace AT89Devices
           };
 
         _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-        ReturnCode = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+        ReturnCode = _WritePortData(Buffer, 0, NumberOfBytes);
 
       }
 
@@ -850,7 +846,7 @@ namespace AT89Devices
           };
 
         _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-        ReturnCode = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+        ReturnCode = _WritePortData(Buffer, 0, NumberOfBytes);
 
       }
 
@@ -940,7 +936,7 @@ namespace AT89Devices
           };
 
         _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-        ReturnCode = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+        ReturnCode = _WritePortData(Buffer, 0, NumberOfBytes);
       }
 
       return ReturnCode;
@@ -979,7 +975,7 @@ namespace AT89Devices
           };
 
         _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-        ReturnCode = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+        ReturnCode = _WritePortData(Buffer, 0, NumberOfBytes);
       }
 
       return ReturnCode;
@@ -1118,7 +1114,7 @@ namespace AT89Devices
 				// The header and payload are joined into one buffer, so the target receives the
 				// monitor row in a single write; Address is used directly, with no page conversion
 				// and no range check.
-				byte[] TempBufferB = new byte[TempBufferA.GetLength(0) + Buffer.GetLength(0)];
+				byte[] TempBufferB = new byte[TempBufferA.GetLength(0) + NumberOfBytes];
 
 				int j;
 				for( j = 0; j < TempBufferB.GetLength(0); j++)
@@ -1158,7 +1154,7 @@ namespace AT89Devices
             NumberOfBytesToWrite
           };
 
-				byte[] TempBufferB = new byte[TempBufferA.GetLength(0) + Buffer.GetLength(0)];
+				byte[] TempBufferB = new byte[TempBufferA.GetLength(0) + NumberOfBytes];
 
 				int j;
 				for( j = 0; j < TempBufferB.GetLength(0); j++)
@@ -1553,30 +1549,29 @@ namespace AT89Devices
 
       if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
       {
-        // The && passes when either byte matches; both must differ from the expected values for
-        // setup to fail.
-        if((ReFFBytes1[0] != 0x0) && (ReFFBytes1[1] != 0x0))
+        // Setup fails when either byte differs from the expected values.
+        if((ReFFBytes1[0] != 0x0) || (ReFFBytes1[1] != 0x0))
         {
           return false;
         }
       }
       else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
       {            
-        if( (ReFFBytes1[0] != 0xFF) && (ReFFBytes1[1] != 0x0))
+        if( (ReFFBytes1[0] != 0xFF) || (ReFFBytes1[1] != 0x0))
         {
           return false;
         }
       }
       else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
       {
-        if( (ReFFBytes1[0] != 0x0) && (ReFFBytes1[1] != 0xFF))
+        if( (ReFFBytes1[0] != 0x0) || (ReFFBytes1[1] != 0xFF))
         {
           return false;
         }
       }
       else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
       {
-        if( (ReFFBytes1[0] != 0xFF) && (ReFFBytes1[1] != 0xFF))
+        if( (ReFFBytes1[0] != 0xFF) || (ReFFBytes1[1] != 0xFF))
         {
           return false;
         }
@@ -1696,14 +1691,14 @@ namespace AT89Devices
     }
 
     /// <exclude/>     
-    private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+    private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
     {
-      byte TempInteger = (byte)0;
+      int TempInteger = 0;
 
-      // Reload value is 256 minus ceil(44.236 * divisor / frequency), cast to a byte; e.g. 8 and 1
-      // give ceil(5.5295) = 6, so 250. A quotient above 256 wraps through the byte cast instead of
-      // failing.
-      TempInteger = (byte)(256 - (uint)Math.Ceiling(44.236 * TargetDivisor / TargetFrequency) );
+      // Reload value is 256 minus ceil(44.236 * divisor / frequency); e.g. 8 and 1 give
+      // ceil(5.5295) = 6, so 250. A quotient above 256 gives a negative value, which CreateBaud
+      // refuses.
+      TempInteger = 256 - (int)Math.Ceiling(44.236 * TargetDivisor / TargetFrequency);
 
       return TempInteger;
     }

@@ -35,7 +35,7 @@ namespace AT89Devices
 		/// EEROMBASE places data memory at 0x10000, above the code space.
 		/// </summary>
 		public const uint FLASHBASE = 0x0000;
-        public const uint FLASHLEN = 0x8000;
+        public const uint FLASHLEN = 0x10000;
         public const uint EEROMBASE = 0x10000;
         public const uint EEROMLEN = 0x1800;
         public const uint EDATABASE = 0x0000;
@@ -111,7 +111,7 @@ namespace AT89Devices
             _TargetClockDivisor = 1;
 
             // Calculate the Baud value for default values.
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
 
         public string GetDeviceClientBuild()
@@ -346,7 +346,7 @@ namespace AT89Devices
         {
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);                    
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);                    
         }
         
         public bool CreateBaud(double Frequency, uint Divisor)
@@ -358,12 +358,12 @@ namespace AT89Devices
                 return (false);
             
             // Calculate BaudValue.
-            byte temp = _CalculateBaud(Frequency, Divisor);
+            int temp = _CalculateBaud(Frequency, Divisor);
             
             // If the calculated baudvalue is within range set the appropriate fields.
             if ((temp >= 0x00) && (temp <= 0xFF))
             {
-                _BaudValue = temp;
+                _BaudValue = (byte)temp;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 ret = true;
@@ -405,16 +405,15 @@ namespace AT89Devices
                  byte numbytes = (byte)NumberOfBytes;
                  
                  // The frame is the opcode, the high address, the low address, the count, and then
-                 // the whole Buffer. Buffer's actual length, not NumberOfBytes, sets how many
-                 // bytes follow.
-                 byte[] outbuf = new byte[4 + Buffer.GetLength(0)];
+                 // NumberOfBytes bytes of Buffer.
+                 byte[] outbuf = new byte[4 + NumberOfBytes];
 
                  outbuf[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                  outbuf[1] = addresshigh;
                  outbuf[2] = addresslo;
                  outbuf[3] = numbytes;
 
-                 for (int i = 0; i < Buffer.GetLength(0); i++)
+                 for (int i = 0; i < NumberOfBytes; i++)
                  {
                      outbuf[i + 4] = Buffer[i];
                  }
@@ -464,14 +463,14 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = new byte[4 + Buffer.GetLength(0)];
+                byte[] outbuf = new byte[4 + NumberOfBytes];
 
                 outbuf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     outbuf[i + 4] = Buffer[i];
                 }
@@ -558,7 +557,7 @@ namespace AT89Devices
                 {
                     return false;
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -573,14 +572,14 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
              
-                byte[] outbuf = new byte[4 + Buffer.GetLength(0)];
+                byte[] outbuf = new byte[4 + NumberOfBytes];
 
                 outbuf[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
                 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     outbuf[i + 4] = Buffer[i];
                 }
@@ -604,7 +603,7 @@ namespace AT89Devices
                 {
                     return false;
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -619,14 +618,14 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
 
-                byte[] outbuf = new byte[4 + Buffer.GetLength(0)];
+                byte[] outbuf = new byte[4 + NumberOfBytes];
 
                 outbuf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
                 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     outbuf[i + 4] = Buffer[i];
                 }
@@ -651,7 +650,7 @@ namespace AT89Devices
                 {
                     return (null);
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return (null);
                 }
@@ -707,7 +706,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -727,7 +726,7 @@ namespace AT89Devices
                               };
                  // WRITE_FUSES
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
                 
             }
             return ret;
@@ -743,7 +742,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -761,7 +760,7 @@ namespace AT89Devices
                               };
                 // ERASE_AND_WRITE_FUSES
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
                 
             }
             return ret;
@@ -777,7 +776,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return (null);
                 }
@@ -829,7 +828,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -847,7 +846,7 @@ namespace AT89Devices
                               };
                  // WRITE_LOCKBITS
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -861,7 +860,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized)
             {
                 // Check for error conditions
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return (null);
                 }
@@ -912,7 +911,7 @@ namespace AT89Devices
                 {
                     return false;
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -930,7 +929,7 @@ namespace AT89Devices
                               };
                 // WRITE_SIGROW
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return ret;
@@ -949,7 +948,7 @@ namespace AT89Devices
                 {
                     return false;
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return false;
                 }
@@ -966,7 +965,7 @@ namespace AT89Devices
                               };
                 // ERASE_AND_WRITE_SIGROW
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
                 
             }
             return ret;
@@ -985,7 +984,7 @@ namespace AT89Devices
                 {
                     return (null);
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return (null);
                 }
@@ -1046,7 +1045,7 @@ namespace AT89Devices
                 {
                     return (null);
                 }
-                if (PageIndex > 128)
+                if (PageIndex >= 128)
                 {
                     return (null);
                 }
@@ -1102,7 +1101,7 @@ namespace AT89Devices
 
                 // The 4-byte header and the payload are joined into one buffer and sent in a
                 // single write. Elsewhere the header and data are sent as two separate writes.
-                byte[] newbuf = new byte[outbuf.GetLength(0) + Buffer.GetLength(0)];
+                byte[] newbuf = new byte[outbuf.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < newbuf.GetLength(0); i++)
                 {
@@ -1140,7 +1139,7 @@ namespace AT89Devices
                                     addresshigh, addresslo, numbytes
                                 };
 
-                byte[] newbuf = new byte[outbuf.GetLength(0) + Buffer.GetLength(0)];
+                byte[] newbuf = new byte[outbuf.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < newbuf.GetLength(0); i++)
                 {
@@ -1310,10 +1309,10 @@ namespace AT89Devices
             if (!(IPT.Write(cmd4, 0, 1))) 
                 return (false);
 
-            // go out and reset the target...this does not require reply packet.
+            // tell the link that the baud value follows...this does not require reply packet.
             byte[] cmd5 = { (byte)AT89LPLinkOpcodes.SET_BAUD_RATE };
-            // RESET_TARGET
-            if (!(_WritePortLinkControl(cmd5, 0, 1))) // RESET_TARGET
+            // SET_BAUD_RATE
+            if (!(_WritePortLinkControl(cmd5, 0, 1))) // SET_BAUD_RATE
                 return (false);
 
 
@@ -1715,15 +1714,15 @@ namespace AT89Devices
         }
 
 
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
-            byte baudvalue = 0;
+            int baudvalue = 0;
             
             // The baud byte is 256 - ceil(44.236 * Divisor / Frequency), with Frequency in MHz.
             // Example: the default 8 MHz with divisor 1 gives ceil(5.5295) = 6, so the byte is
-            // 250. The cast to byte wraps the result, so it always falls in 0..255 and no range
-            // check after this call can reject it.
-            baudvalue = (byte)(256 - (uint)Math.Ceiling(((44.236 * (double)TargetDivisor) / TargetFrequency)));
+            // 250. A quotient above 256 gives a negative value, which the range check in
+            // CreateBaud rejects.
+            baudvalue = 256 - (int)Math.Ceiling(((44.236 * (double)TargetDivisor) / TargetFrequency));
          
             return baudvalue;
         }

@@ -130,7 +130,7 @@ namespace AT89Devices
             _TargetClockDivisor = 1;
             // The baud is derived straight away, so GetBaud is valid before CreateBaud or
             // EnableTargetOCD is called.
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         // returns the build number of this DLL file
@@ -442,7 +442,7 @@ namespace AT89Devices
         {
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         // creates the Baud using the sent in Frequency and _ClockDivisor
@@ -451,7 +451,7 @@ namespace AT89Devices
         {
             bool Result = false;
             
-            byte CalculateBaudResult;
+            int CalculateBaudResult;
 
             // A zero divisor would make the ceiling term 0, and a zero frequency would divide by
             // zero. This guard returns before any stored baud state changes.
@@ -462,12 +462,10 @@ namespace AT89Devices
 
             CalculateBaudResult = _CalculateBaud(Frequency, Divisor);
 
-            // A byte is always between 0 and 255, so this test always passes. Frequency and
-            // divisor are stored for any nonzero input, including values whose term wrapped in
-            // _CalculateBaud.
+            // A ceiling term above 256 gives a value below 0, which is refused.
             if (CalculateBaudResult >= 0 && CalculateBaudResult <= 255)
             {
-                _BaudValue = CalculateBaudResult;
+                _BaudValue = (byte)CalculateBaudResult;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 Result = true;
@@ -498,8 +496,7 @@ namespace AT89Devices
             // then this returns the default false.
             if (_DebugSessionInitialized)
             {
-                // Page is compared with >, so a page equal to the page count passes this check.
-                // Negative values are not rejected either.
+                // Negative values are not rejected.
                 if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return (false);
@@ -524,14 +521,14 @@ namespace AT89Devices
                 Count = (byte)(NumberOfBytes);
 
                 // build command
-                CommandBuffer = new byte[4 + Buffer.GetLength(0)]; // [4+0 to 4+128]
+                CommandBuffer = new byte[4 + NumberOfBytes]; // [4+0 to 4+128]
                 CommandBuffer[0] = CommandWrite; // 0x50
                 CommandBuffer[1] = AddressHi;  // address high
                 CommandBuffer[2] = AddressLo;  // address low
                 CommandBuffer[3] = Count; // 0x <# of bytes in buffer>
 
                 // copy from source buffer to command buffer with offset of 4
-                for (int i = 0; i < Buffer.GetLength(0); ++i)
+                for (int i = 0; i < NumberOfBytes; ++i)
                 {
                     CommandBuffer[i + 4] = Buffer[i];
                 }
@@ -581,14 +578,14 @@ namespace AT89Devices
                 Count = (byte)(NumberOfBytes);
 
                 // build command
-                CommandBuffer = new byte[4 + Buffer.GetLength(0)]; // [4+0 to 4+128]
+                CommandBuffer = new byte[4 + NumberOfBytes]; // [4+0 to 4+128]
                 CommandBuffer[0] = CommandEraseWrite; // 0x70
                 CommandBuffer[1] = AddressHi;  // address high
                 CommandBuffer[2] = AddressLo;  // address low
                 CommandBuffer[3] = Count; // 0x <# of bytes in buffer>
 
                 // copy from source buffer to command buffer with offset of 4
-                for (int i = 0; i < Buffer.GetLength(0); ++i)
+                for (int i = 0; i < NumberOfBytes; ++i)
                 {
                     CommandBuffer[i + 4] = Buffer[i];
                 }
@@ -707,14 +704,14 @@ namespace AT89Devices
                 byte CommandWrite = 0xD0;
 
                 // build command
-                byte[] CommandBuffer = new byte[4 + Buffer.GetLength(0)]; // [4+0 to 4+32]
+                byte[] CommandBuffer = new byte[4 + NumberOfBytes]; // [4+0 to 4+32]
                 CommandBuffer[0] = CommandWrite; // 0xD0
                 CommandBuffer[1] = AddressHi;  // address high
                 CommandBuffer[2] = AddressLo;  // address low
                 CommandBuffer[3] = Count; // 0x <# of bytes in buffer>
 
                 // copy from source buffer to command buffer with offset of 4
-                for (int i = 0; i < Buffer.GetLength(0); ++i)
+                for (int i = 0; i < NumberOfBytes; ++i)
                 {
                     CommandBuffer[i + 4] = Buffer[i];
                 }
@@ -760,14 +757,14 @@ namespace AT89Devices
                 byte CommandEraseWrite = 0xD2;
 
                 // build command
-                byte[] CommandBuffer = new byte[4 + Buffer.GetLength(0)]; // [4+0 to 4+32]
+                byte[] CommandBuffer = new byte[4 + NumberOfBytes]; // [4+0 to 4+32]
                 CommandBuffer[0] = CommandEraseWrite; // 0xD2
                 CommandBuffer[1] = AddressHi;  // address high
                 CommandBuffer[2] = AddressLo;  // address low
                 CommandBuffer[3] = Count; // 0x <# of bytes in buffer>
 
                 // copy from source buffer to command buffer with offset of 4
-                for (int i = 0; i < Buffer.GetLength(0); ++i)
+                for (int i = 0; i < NumberOfBytes; ++i)
                 {
                     CommandBuffer[i + 4] = Buffer[i];
                 }
@@ -884,7 +881,7 @@ namespace AT89Devices
                 _WritePortData(CommandBuffer, 0, CommandBuffer.GetLength(0));
 
                 // write the payload
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
 
@@ -931,7 +928,7 @@ namespace AT89Devices
                 _WritePortData(CommandBuffer, 0, CommandBuffer.GetLength(0));
 
                 // write the payload
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
 
@@ -1055,7 +1052,7 @@ namespace AT89Devices
                 _WritePortData(CommandBuffer, 0, CommandBuffer.GetLength(0));
 
                 // write the payload
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
 
@@ -1176,7 +1173,7 @@ namespace AT89Devices
                 _WritePortData(CommandBuffer, 0, CommandBuffer.GetLength(0));
 
                 // write the payload
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return (Result);
@@ -1226,7 +1223,7 @@ namespace AT89Devices
                 _WritePortData(CommandBuffer, 0, CommandBuffer.GetLength(0));
 
                 // write the payload
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return (Result);
@@ -1387,7 +1384,7 @@ namespace AT89Devices
                 CommandBuffer[3] = Count;
 
                 // command followed by the payload
-                byte[] PortBuffer = new byte[CommandBuffer.GetLength(0) + Buffer.GetLength(0)];
+                byte[] PortBuffer = new byte[CommandBuffer.GetLength(0) + NumberOfBytes];
                 // The header and payload are sent in one write, like the code page writes.
                 for (int i = 0; i < PortBuffer.GetLength(0); ++i)
                 {
@@ -1427,7 +1424,7 @@ namespace AT89Devices
                 CommandBuffer[3] = Count;
 
                 // command followed by the payload
-                byte[] PortBuffer = new byte[CommandBuffer.GetLength(0) + Buffer.GetLength(0)];
+                byte[] PortBuffer = new byte[CommandBuffer.GetLength(0) + NumberOfBytes];
                 for (int i = 0; i < PortBuffer.GetLength(0); ++i)
                 {
                     if (i < CommandBuffer.GetLength(0))
@@ -2010,16 +2007,15 @@ namespace AT89Devices
         // TargetDivisor.
         // Result of this forula is a byte-sized number
         // 256 - ceil((44.236 * Divisor) / (TargetFreq))
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
-            byte Result = 0;
+            int Result = 0;
             // Worked example at reset values: 44.236 * 1 / 8.0 = 5.5295, ceil gives 6, and 256 - 6
             // = 250 (0xFA). A larger divisor or a lower frequency makes the subtracted term grow
             // and the baud byte shrink.
-            uint ResultTemp = (uint)Math.Ceiling(((44.236 * (double)TargetDivisor) / (double)TargetFrequency));
-            // The subtraction is done in uint and then cast to byte, so any ResultTemp above 256
-            // wraps instead of failing. With ResultTemp = 0, 256u is cast to byte and gives 0.
-            Result = (byte)(256u - ResultTemp);
+            int ResultTemp = (int)Math.Ceiling(((44.236 * (double)TargetDivisor) / (double)TargetFrequency));
+            // The subtraction is done in int, so any ResultTemp above 256 gives a value below 0.
+            Result = 256 - ResultTemp;
 
             // Result is valid w/i bounds; checking done in CreateBaud method
             return (Result);

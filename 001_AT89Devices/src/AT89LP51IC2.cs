@@ -97,7 +97,7 @@ namespace AT89Devices
             _TargetClockDivisor = 1;
             // The constructor seeds the baud from the same default frequency and divisor that
             // ResetBaud uses, so both paths produce the same byte.
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
         #endregion
 
@@ -301,7 +301,7 @@ namespace AT89Devices
         {
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
         }
         public bool CreateBaud(double Frequency, uint Divisor)
         {
@@ -309,12 +309,11 @@ namespace AT89Devices
             // A zero frequency would divide by zero inside _CalculateBaud, so zero frequency or
             // divisor is rejected and the stored baud, frequency and divisor are left unchanged.
             if ((Frequency == 0) || (Divisor == 0)) return false;
-            byte possibleBaudValue = _CalculateBaud(Frequency, Divisor);
-            // A byte is always between 0x00 and 0xFF, so this test always passes; the only
-            // rejection in this method is the zero check above it.
+            int possibleBaudValue = _CalculateBaud(Frequency, Divisor);
+            // A value outside 0x00..0xFF comes from a frequency too low or a divisor too large.
             if ((possibleBaudValue >= 0x00) && (possibleBaudValue <= 0xff))
             {
-                _BaudValue = possibleBaudValue;
+                _BaudValue = (byte)possibleBaudValue;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 retval = true;
@@ -348,17 +347,17 @@ namespace AT89Devices
                 if (NumberOfBytes > PAGE_SIZE_CODE) { return false; }
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
-                // The count is sent as one byte, so a full page of 128 fits. The frame carries the
-                // whole Buffer no matter what this count says.
+                // The count is sent as one byte, so a full page of 128 fits. The frame carries that
+                // many bytes of Buffer.
                 byte num = (byte)(NumberOfBytes);
-                byte[] buf = new byte[4 + Buffer.GetLength(0)];
+                byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
                 buf[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     buf[i + 4] = Buffer[i];
                 }
@@ -377,14 +376,14 @@ namespace AT89Devices
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
                 byte num = (byte)(NumberOfBytes);
-                byte[] buf = new byte[4 + Buffer.GetLength(0)];
+                byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
                 buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     buf[i + 4] = Buffer[i];
                 }
@@ -460,14 +459,14 @@ namespace AT89Devices
                 byte addressHigh = _GetAddressHigh(Page, PAGE_SIZE_DATA);
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_DATA);
                 byte num = (byte)(NumberOfBytes);
-                byte[] buf = new byte[4 + Buffer.GetLength(0)];
+                byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
                 buf[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     buf[i + 4] = Buffer[i];
                 }
@@ -499,14 +498,14 @@ namespace AT89Devices
                 byte addressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_DATA);
                 byte num = (byte)(NumberOfBytes);
 
-                byte[] buf = new byte[4 + Buffer.GetLength(0)];
+                byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
                 buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     buf[i + 4] = Buffer[i];
                 }
@@ -596,7 +595,7 @@ namespace AT89Devices
                 _WritePortData(buf, 0, buf.GetLength(0));
                 // The header and the payload are sent as two separate port writes. Only the result
                 // of the second one is returned, so a failed header write is not reported.
-                retval = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retval = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return retval;
         }
@@ -625,7 +624,7 @@ namespace AT89Devices
                 buf[2] = addressLo;
                 buf[3] = num;
                 _WritePortData(buf, 0, buf.GetLength(0));
-                retval = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retval = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return retval;
         }
@@ -715,7 +714,7 @@ namespace AT89Devices
                 buf[2] = addressLo;
                 buf[3] = num;
                 _WritePortData(buf, 0, buf.GetLength(0));
-                retval = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retval = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return retval;
         }
@@ -797,7 +796,7 @@ namespace AT89Devices
                 buf[2] = addressLo;
                 buf[3] = num;
                 _WritePortData(buf, 0, buf.GetLength(0));
-                retval = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retval = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return retval;
         }
@@ -828,7 +827,7 @@ namespace AT89Devices
                 buf[2] = addressLo;
                 buf[3] = num;
                 _WritePortData(buf, 0, buf.GetLength(0));
-                retval = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                retval = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return retval;
         }
@@ -981,7 +980,7 @@ namespace AT89Devices
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
-                buf2 = new byte[buf.GetLength(0) + Buffer.GetLength(0)];
+                buf2 = new byte[buf.GetLength(0) + NumberOfBytes];
                 for (i = 0; i < buf2.GetLength(0); i++)
                 {
                     if (i < buf.GetLength(0))
@@ -1016,7 +1015,7 @@ namespace AT89Devices
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
-                buf2 = new byte[buf.GetLength(0) + Buffer.GetLength(0)];
+                buf2 = new byte[buf.GetLength(0) + NumberOfBytes];
                 for (i = 0; i < buf2.GetLength(0); i++)
                 {
                     if (i < buf.GetLength(0))
@@ -1361,14 +1360,14 @@ namespace AT89Devices
             }
             return ispVal;
         }
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
-            byte retval = 0;
+            int retval = 0;
             // Example: at the default 8 (frequency) with divisor 1, 44.236/8 = 5.53, ceiling 6, so
-            // the baud byte is 256 - 6 = 250. The result is cast to byte, so when the ceiling
-            // exceeds 256 the value wraps instead of failing; a frequency of zero is turned away
-            // by CreateBaud before reaching here.
-            retval = (byte)(256 - (uint)Math.Ceiling(((44.23600) * (TargetDivisor)) / (TargetFrequency)));
+            // the baud byte is 256 - 6 = 250. When the ceiling exceeds 256 the value is below
+            // zero, which CreateBaud refuses; a frequency of zero is turned away by CreateBaud
+            // before reaching here.
+            retval = 256 - (int)Math.Ceiling(((44.23600) * (TargetDivisor)) / (TargetFrequency));
             return retval;
         }
         #endregion

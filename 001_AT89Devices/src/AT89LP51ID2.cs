@@ -76,7 +76,7 @@ namespace AT89Devices
 			_ResetPolarity = DEFAULT_RESET_POLARITY;
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
-			_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+			_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
 		}
 
 		public string GetDeviceClientBuild()
@@ -280,7 +280,7 @@ namespace AT89Devices
 		{
 			_TargetFrequency = AT89LP51ID2.DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
-			_BaudValue = _CalculateBaud(AT89LP51ID2.DEFAULT_TARGET_FREQUENCY,1);
+			_BaudValue = (byte)_CalculateBaud(AT89LP51ID2.DEFAULT_TARGET_FREQUENCY,1);
 		}
 		/// <summary>
 		/// A zero frequency or divisor is rejected before the baud is computed, leaving frequency,
@@ -295,11 +295,11 @@ namespace AT89Devices
 				return false;
 			}
 
-			byte BaudValue = _CalculateBaud(Frequency,Divisor);
+			int BaudValue = _CalculateBaud(Frequency,Divisor);
 
 			if( (BaudValue >= 0) && (BaudValue <= 0xFF) )
 			{
-				_BaudValue = BaudValue;
+				_BaudValue = (byte)BaudValue;
 				_TargetFrequency = Frequency;
 				_TargetClockDivisor = Divisor;
 				bRetVal = true;
@@ -314,7 +314,7 @@ namespace AT89Devices
 
 		/// <summary>
 		/// The header (opcode, address high, address low, count) and the payload go out in one
-		/// write. The whole buffer is sent even if it is longer than NumberOfBytes. Without a debug
+		/// write. NumberOfBytes bytes of the buffer are sent. Without a debug
 		/// session it returns false and sends nothing.
 		/// </summary>
 		public bool WriteCodePage(int Page, int PageIndex, int NumberOfBytes, byte[] Buffer)
@@ -340,12 +340,12 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
+				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
 				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
-				for(int ii = 0; ii < Buffer.GetLength(0);ii++)
+				for(int ii = 0; ii < NumberOfBytes;ii++)
 				{
 					bWriteBuffer[ii+4] =  Buffer[ii];
 				}
@@ -379,12 +379,12 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
+				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
 				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
-				for(int ii = 0; ii < Buffer.GetLength(0);ii++)
+				for(int ii = 0; ii < NumberOfBytes;ii++)
 				{
 					bWriteBuffer[ii+4] =  Buffer[ii];
 				}
@@ -467,12 +467,12 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_DATA);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
+				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
 				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
-				for(int ii = 0; ii < Buffer.GetLength(0);ii++)
+				for(int ii = 0; ii < NumberOfBytes;ii++)
 				{
 					bWriteBuffer[ii+4] =  Buffer[ii];
 				}
@@ -506,12 +506,12 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_DATA);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] bWriteBuffer = new byte[4+Buffer.GetLength(0)];
+				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
 				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
-				for(int ii = 0; ii < Buffer.GetLength(0);ii++)
+				for(int ii = 0; ii < NumberOfBytes;ii++)
 				{
 					bWriteBuffer[ii+4] =  Buffer[ii];
 				}
@@ -596,7 +596,7 @@ namespace AT89Devices
 				 									bAddressLo,
 				 									bNumberOfBytes};
 				_WritePortData(WriteBuffer,0,WriteBuffer.GetLength(0));
-				bPortRetVal = _WritePortData(Buffer,0,Buffer.GetLength(0));
+				bPortRetVal = _WritePortData(Buffer,0,NumberOfBytes);
 			}
 
 			return bPortRetVal;
@@ -626,7 +626,7 @@ namespace AT89Devices
 				 									bAddressLo,
 				 									bNumberOfBytes};
 				_WritePortData(WriteBuffer,0,WriteBuffer.GetLength(0));
-				bPortRetVal = _WritePortData(Buffer,0,Buffer.GetLength(0));
+				bPortRetVal = _WritePortData(Buffer,0,NumberOfBytes);
 			}
 			return bPortRetVal;
 		}
@@ -699,7 +699,7 @@ namespace AT89Devices
 				 									bAddressLo,
 				 									bNumberOfBytes};
 				_WritePortData(WriteBuffer,0,WriteBuffer.GetLength(0));
-				bPortRetVal = _WritePortData(Buffer,0,Buffer.GetLength(0));
+				bPortRetVal = _WritePortData(Buffer,0,NumberOfBytes);
 			}
 
 			return bPortRetVal;
@@ -781,7 +781,7 @@ namespace AT89Devices
 				 									bAddressLo,
 				 									bNumberOfBytes};
 				_WritePortData(WriteBuffer,0,WriteBuffer.GetLength(0));
-				bPortRetVal = _WritePortData(Buffer,0,Buffer.GetLength(0));
+				bPortRetVal = _WritePortData(Buffer,0,NumberOfBytes);
 			}
 
 			return bPortRetVal;
@@ -815,7 +815,7 @@ namespace AT89Devices
 				 									bAddressLo,
 				 									bNumberOfBytes};
 				_WritePortData(WriteBuffer,0,WriteBuffer.GetLength(0));
-				bPortRetVal = _WritePortData(Buffer,0,Buffer.GetLength(0));
+				bPortRetVal = _WritePortData(Buffer,0,NumberOfBytes);
 			}
 			return bPortRetVal;
 		}
@@ -938,7 +938,7 @@ namespace AT89Devices
 
 				// The header and payload are joined so that the port receives them in a single
 				// write.
-				byte[] Buffer1 = new byte[WriteBuffer.GetLength(0) + Buffer.GetLength(0)];
+				byte[] Buffer1 = new byte[WriteBuffer.GetLength(0) + NumberOfBytes];
 				for(int ii = 0; ii < Buffer1.GetLength(0);ii++)
 				{
 					if( ii < WriteBuffer.GetLength(0) )
@@ -972,7 +972,7 @@ namespace AT89Devices
 				 									bAddressLow,
 				 									bNumberOfBytes};
 
-				byte[] Buffer1 = new byte[WriteBuffer.GetLength(0) + Buffer.GetLength(0)];
+				byte[] Buffer1 = new byte[WriteBuffer.GetLength(0) + NumberOfBytes];
 				for(int ii = 0; ii < Buffer1.GetLength(0);ii++)
 				{
 					if( ii < WriteBuffer.GetLength(0) )
@@ -1320,28 +1320,28 @@ namespace AT89Devices
 
 			if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00 )
 			{
-				if( (RBuffer1[0] != 0x00) && (RBuffer1[1] != 0x00) )
+				if( (RBuffer1[0] != 0x00) || (RBuffer1[1] != 0x00) )
 				{
 					return false;
 				}
 			}
 			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00 )
 			{
-				if( (RBuffer1[0] != 0xFF) && (RBuffer1[1] != 0x00) )
+				if( (RBuffer1[0] != 0xFF) || (RBuffer1[1] != 0x00) )
 				{
 					return false;
 				}
 			}
 			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF )
 			{
-				if( (RBuffer1[0] != 0x00) && (RBuffer1[1] != 0xFF) )
+				if( (RBuffer1[0] != 0x00) || (RBuffer1[1] != 0xFF) )
 				{
 					return false;
 				}
 			}
 			else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF )
 			{
-				if( (RBuffer1[0] != 0xFF) && (RBuffer1[1] != 0xFF) )
+				if( (RBuffer1[0] != 0xFF) || (RBuffer1[1] != 0xFF) )
 				{
 					return false;
 				}
@@ -1470,11 +1470,11 @@ namespace AT89Devices
 		/// default 8.0 with divisor 1: 44.236 / 8 = 5.5295, which rounds up to 6, so 256 − 6 = 250
 		/// (0xFA). A higher frequency gives a value closer to 256. The frequency must be non-zero.
 		/// </summary>
-		private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{
-			byte BRetVal = 0;
+			int BRetVal = 0;
 
-			BRetVal = (byte)(256u - (uint)Math.Ceiling(44.236 * TargetDivisor / TargetFrequency));
+			BRetVal = 256 - (int)Math.Ceiling(44.236 * TargetDivisor / TargetFrequency);
 
 			return BRetVal;
 		}

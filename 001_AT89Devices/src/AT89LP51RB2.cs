@@ -21,10 +21,10 @@ namespace AT89Devices
         public const string EERomLabel = "";
         public const uint FLASHBASE = 0x00000;
         /// <summary>
-        /// The code space is 32 KB, which equals NUMBER_OF_CODE_PAGES × PAGE_SIZE_CODE as 192 × 128
-        /// would give only 24 KB. The flash label reports 24k.
+        /// The code space is 24 KB, NUMBER_OF_CODE_PAGES × PAGE_SIZE_CODE as 192 × 128, as the
+        /// flash label reports.
         /// </summary>
-        public const uint FLASHLEN = 32 * 1024;
+        public const uint FLASHLEN = 24 * 1024;
         public const uint EEROMBASE = 0;
         public const uint EEROMLEN = 0;
         public const uint EDATABASE = 0;
@@ -104,7 +104,7 @@ namespace AT89Devices
             _ResetPolarity = DEFAULT_RESET_POLARITY;
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
         
         //AT89LP_Core Members and prototypes
@@ -301,14 +301,14 @@ namespace AT89Devices
         {
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
         public bool CreateBaud(double Frequency, uint Divisor)
         {
             bool rv = false;
 
             // A zero frequency would divide by zero in _CalculateBaud, giving infinity before the
-            // casts. A zero divisor would give a reload value of 256, which wraps to 0. Both are
+            // casts. A zero divisor would give a reload value of 256. Both are
             // refused before any field changes, so the stored frequency, divisor and baud stay as
             // they were.
             if (Frequency == 0.0 || Divisor == 0)
@@ -316,12 +316,11 @@ namespace AT89Devices
                 return false;
             }
 
-            byte NewBaudValue = _CalculateBaud(Frequency, Divisor);
-            // A byte always lies in 0..255, so this test always passes. The only rejection
-            // CreateBaud makes is the zero check above it.
+            int NewBaudValue = _CalculateBaud(Frequency, Divisor);
+            // A value outside 0..255 comes from a frequency too low or a divisor too large.
             if ( ( NewBaudValue >= 0 ) && ( NewBaudValue <= 255 ) )
             {
-                _BaudValue = NewBaudValue;
+                _BaudValue = (byte)NewBaudValue;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 rv = true;
@@ -338,9 +337,8 @@ namespace AT89Devices
             bool rv = false;
             if (_DebugSessionInitialized)
             {
-                // These are upper-bound checks only. A page equal to the count, negative values,
-                // or an index plus count that runs past the page end all get through to the
-                // address helpers.
+                // These are upper-bound checks only. Negative values, or an index plus count that
+                // runs past the page end, get through to the address helpers.
                 if (Page >= NUMBER_OF_CODE_PAGES)
                 {
                     return false;
@@ -354,19 +352,18 @@ namespace AT89Devices
                     return false;
                 }
                 // The header carries a 16-bit address split into high and low bytes, plus a
-                // one-byte count. The payload follows in the same write. The count field comes
-                // from NumberOfBytes, while the bytes actually sent come from the length of
-                // Buffer.
+                // one-byte count. The payload follows in the same write. The count field and the
+                // bytes actually sent both come from NumberOfBytes.
                 byte AddressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
                 byte AddressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] BufferToWrite = new Byte[4+Buffer.GetLength(0)];
+                byte[] BufferToWrite = new Byte[4+NumberOfBytes];
                 BufferToWrite[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
-                for (int Index = 0; Index < Buffer.GetLength(0); Index++)
+                for (int Index = 0; Index < NumberOfBytes; Index++)
                 {
                     BufferToWrite[Index + 4] = Buffer[Index];
                 }
@@ -396,12 +393,12 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] BufferToWrite = new Byte[4 + Buffer.GetLength(0)];
+                byte[] BufferToWrite = new Byte[4 + NumberOfBytes];
                 BufferToWrite[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
-                for (int Index = 0; Index < Buffer.GetLength(0); Index++)
+                for (int Index = 0; Index < NumberOfBytes; Index++)
                 {
                     BufferToWrite[Index + 4] = Buffer[Index];
                 }
@@ -473,12 +470,12 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_DATA);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] BufferToWrite = new Byte[4 + Buffer.GetLength(0)];
+                byte[] BufferToWrite = new Byte[4 + NumberOfBytes];
                 BufferToWrite[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
-                for (int Index = 0; Index < Buffer.GetLength(0); Index++)
+                for (int Index = 0; Index < NumberOfBytes; Index++)
                 {
                     BufferToWrite[Index + 4] = Buffer[Index];
                 }
@@ -508,12 +505,12 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex, PAGE_SIZE_DATA);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] BufferToWrite = new Byte[4 + Buffer.GetLength(0)];
+                byte[] BufferToWrite = new Byte[4 + NumberOfBytes];
                 BufferToWrite[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
-                for (int Index = 0; Index < Buffer.GetLength(0); Index++)
+                for (int Index = 0; Index < NumberOfBytes; Index++)
                 {
                     BufferToWrite[Index + 4] = Buffer[Index];
                 }
@@ -584,7 +581,7 @@ namespace AT89Devices
                 // decides the return value.
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
 
-                rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return rv;
         }
@@ -609,7 +606,7 @@ namespace AT89Devices
                 BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
 
-                rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return rv;
         }
@@ -670,7 +667,7 @@ namespace AT89Devices
 
                 BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
-                rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return rv;
         }
@@ -733,7 +730,7 @@ namespace AT89Devices
 
                 BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
-                rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return rv;
         }
@@ -761,7 +758,7 @@ namespace AT89Devices
 
                 BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
-                rv = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return rv;
         }
@@ -854,7 +851,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
-                byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + Buffer.GetLength(0)];
+                byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + NumberOfBytes];
 
                 // The header and the payload are joined into a single buffer so they go out in one
                 // write.
@@ -882,7 +879,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
-                byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + Buffer.GetLength(0)];
+                byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < BufferToWrite.GetLength(0); i++)
                 {
@@ -1213,30 +1210,29 @@ namespace AT89Devices
             }
             if (ClockSource == 0)
             {
-                // With &&, the check fails only when both bytes differ from the expected pattern.
-                // A match on either byte alone lets the call succeed.
-                if ((testNfuse[0] != 0x00) && (testNfuse[1] != 0x00))
+                // The check fails when either byte differs from the expected pattern.
+                if ((testNfuse[0] != 0x00) || (testNfuse[1] != 0x00))
                 {
                     return false;
                 }
             }
             else if (ClockSource == 1)
             {
-                if ((testNfuse[0] != 0xff) && (testNfuse[1] != 0x00))
+                if ((testNfuse[0] != 0xff) || (testNfuse[1] != 0x00))
                 {
                     return false;
                 }
             }
             else if (ClockSource == 2)
             {
-                if ((testNfuse[0] != 0x00) && (testNfuse[1] != 0xff))
+                if ((testNfuse[0] != 0x00) || (testNfuse[1] != 0xff))
                 {
                     return false;
                 }
             }
             else if (ClockSource == 3)
             {   
-                if ((testNfuse[0] != 0xff) && (testNfuse[1] != 0xff))
+                if ((testNfuse[0] != 0xff) || (testNfuse[1] != 0xff))
                 {
                     return false;
                 }
@@ -1347,14 +1343,14 @@ namespace AT89Devices
             }
             return rv;
         }
-        private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
         {
-            byte rv = 0;
+            int rv = 0;
             // Baud reload value is 256 minus the ceiling of 44.236 × divisor / frequency. With the
-            // default 8.0 and divisor 1 this gives ceiling(5.5295) = 6, so the value is 250. The
-            // byte cast wraps if the quotient exceeds 256, so very low frequencies or large
-            // divisors give a small or wrapped value rather than an error.
-            rv = (byte)(256 - (uint)Math.Ceiling(44.236 * TargetDivisor / (double)TargetFrequency));
+            // default 8.0 and divisor 1 this gives ceiling(5.5295) = 6, so the value is 250. A
+            // quotient above 256, from a very low frequency or a large divisor, gives a negative
+            // value, which CreateBaud refuses.
+            rv = 256 - (int)Math.Ceiling(44.236 * TargetDivisor / (double)TargetFrequency);
             return rv;
         }
 

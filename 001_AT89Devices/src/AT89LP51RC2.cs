@@ -143,7 +143,7 @@ namespace AT89Devices
             // _BaudValue is set here as well as in ResetBaud. Both must be given the same
             // frequency and divisor, or the baud state before the first ResetBaud will differ from
             // the state after it.
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         #endregion
@@ -385,7 +385,7 @@ namespace AT89Devices
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
 
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
         /// <summary>
         /// CreateBaud
@@ -395,19 +395,18 @@ namespace AT89Devices
             bool Result = false;
 
             // Zero is rejected here because a zero frequency divides by zero in _CalculateBaud,
-            // and a zero divisor gives 256 - 0, which wraps to a reload value of 0.
+            // and a zero divisor gives 256 - 0, which is no reload value.
             if (Frequency == 0 || Divisor == 0)
             {
                 return false;
             }
 
-            byte Value = _CalculateBaud(Frequency, Divisor);
+            int Value = _CalculateBaud(Frequency, Divisor);
 
-            // A byte is always within 0..255, so this test always passes; any out-of-range result
-            // has already wrapped inside _CalculateBaud.
+            // A count above 256 in _CalculateBaud gives a value below zero, which is refused.
             if (Value >= 0 && Value <= 255)
             {
-                _BaudValue = Value;
+                _BaudValue = (byte)Value;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 Result = true;
@@ -457,16 +456,15 @@ namespace AT89Devices
                 };
 
                 // Wire format: a 4-byte header (opcode, address high, address low, count) followed
-                // by the whole buffer. The count byte comes from NumberOfBytes, but the full
-                // Buffer length is sent regardless.
-                byte[] Msg = new byte[4 + Buffer.GetLength(0)];
+                // by NumberOfBytes bytes of the buffer, as the count byte says.
+                byte[] Msg = new byte[4 + NumberOfBytes];
 
                 for (int i = 0; i < Opcode.GetLength(0); i++)
                 {
                     Msg[i] = Opcode[i];
                 }
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Msg[i + 4] = Buffer[i];
                 }
@@ -511,14 +509,14 @@ namespace AT89Devices
                     (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
-                byte[] Msg = new byte[4 + Buffer.GetLength(0)];
+                byte[] Msg = new byte[4 + NumberOfBytes];
 
                 for (int i = 0; i < Opcode.GetLength(0); i++)
                 {
                     Msg[i] = Opcode[i];
                 }
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Msg[i + 4] = Buffer[i];
                 }
@@ -631,14 +629,14 @@ namespace AT89Devices
                     (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
-                byte[] Msg = new byte[4 + Buffer.GetLength(0)];
+                byte[] Msg = new byte[4 + NumberOfBytes];
 
                 for (int i = 0; i < Opcode.GetLength(0); i++)
                 {
                     Msg[i] = Opcode[i];
                 }
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Msg[i + 4] = Buffer[i];
                 }
@@ -681,14 +679,14 @@ namespace AT89Devices
                     (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
-                byte[] Msg = new byte[4 + Buffer.GetLength(0)];
+                byte[] Msg = new byte[4 + NumberOfBytes];
 
                 for (int i = 0; i < Opcode.GetLength(0); i++)
                 {
                     Msg[i] = Opcode[i];
                 }
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Msg[i + 4] = Buffer[i];
                 }
@@ -799,7 +797,7 @@ namespace AT89Devices
                 // The header and the data go out as two writes. Only the result of the second
                 // write is returned; a failed header write is not reported.
                 _WritePortData(Msg, 0, Msg.GetLength(0));
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return Result;
@@ -838,7 +836,7 @@ namespace AT89Devices
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return Result;
@@ -962,7 +960,7 @@ namespace AT89Devices
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return Result;
@@ -1077,7 +1075,7 @@ namespace AT89Devices
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return Result;
@@ -1118,7 +1116,7 @@ namespace AT89Devices
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
             }
 
             return Result;
@@ -1287,7 +1285,7 @@ namespace AT89Devices
                     (byte)AT89LPLinkOpcodes.WRITE_MROW, AddrHi, AddrLo, NumB
                 };
 
-                byte[] Msg = new byte[Opcode.GetLength(0) + Buffer.GetLength(0)];
+                byte[] Msg = new byte[Opcode.GetLength(0) + NumberOfBytes];
 
                 // The header and the data are copied into a single message so that they go out in
                 // one write.
@@ -1332,7 +1330,7 @@ namespace AT89Devices
                     (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddrHi, AddrLo, NumB
                 };
 
-                byte[] Msg = new byte[Opcode.GetLength(0) + Buffer.GetLength(0)];
+                byte[] Msg = new byte[Opcode.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < Msg.GetLength(0); i++)
                 {
@@ -1760,7 +1758,7 @@ namespace AT89Devices
             if (ClockSource == 0)
             {
                 // Externally created clock source 0.454 to 8 MHz
-                if ((test1[0] != 0x00) && (test1[1] != 0x00))
+                if ((test1[0] != 0x00) || (test1[1] != 0x00))
                 {
                     return false;
                 }
@@ -1768,7 +1766,7 @@ namespace AT89Devices
             else if (ClockSource == 1)
             {
                 // Internal 
-                if ((test1[0] != 0xff) && (test1[1] != 0x00))
+                if ((test1[0] != 0xff) || (test1[1] != 0x00))
                 {
                     return false;
                 }
@@ -1777,7 +1775,7 @@ namespace AT89Devices
             else if (ClockSource == 2)
             {
                 // Crystal
-                if ((test1[0] != 0x00) && (test1[1] != 0xff))
+                if ((test1[0] != 0x00) || (test1[1] != 0xff))
                 {
                     return false;
                 }
@@ -1786,7 +1784,7 @@ namespace AT89Devices
             else if (ClockSource == 3)
             {
                 // Internal, 6x divider, no cpu clock
-                if ((test1[0] != 0xff) && (test1[1] != 0xff))
+                if ((test1[0] != 0xff) || (test1[1] != 0xff))
                 {
                     return false;
                 }
@@ -1931,15 +1929,15 @@ namespace AT89Devices
             return ISPType;
         }
 
-        private byte _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
         {
-            byte Value = 0;
+            int Value = 0;
 
             // Reload value for an 8-bit up-counter: 256 minus the counts per bit. Example: 8.0
-            // MHz, divisor 1 gives ceil(44.236 / 8.0) = 6, so the value is 250. Counts above 256
-            // wrap when cast to byte, so a very low frequency or a large divisor yields a wrapped
-            // value rather than an error.
-            Value = (byte)(256 - (UInt32)Math.Ceiling(44.236 * TargetDivisor / (double)TargetFrequency));
+            // MHz, divisor 1 gives ceil(44.236 / 8.0) = 6, so the value is 250. Counts above 256,
+            // from a very low frequency or a large divisor, give a negative value, which
+            // CreateBaud refuses.
+            Value = 256 - (Int32)Math.Ceiling(44.236 * TargetDivisor / (double)TargetFrequency);
 
             return Value;
         }

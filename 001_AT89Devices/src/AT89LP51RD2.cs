@@ -142,7 +142,7 @@ namespace AT89Devices
 		/// The data memory constant. 
 		/// </summary>
 		/// 
-		public const bool DATA = true;
+		public const bool DATA = false;
 		/// <summary>
 		/// The extended data memory constant. 
 		/// </summary>
@@ -240,7 +240,7 @@ namespace AT89Devices
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
 			// Starts at the default 8.0 frequency with divisor 1, which gives a baud byte of 250.
-			_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY,1);
+			_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY,1);
 		}
 
 		/// <summary>
@@ -673,7 +673,7 @@ namespace AT89Devices
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
 			// Gives the same baud byte as the constructor, 250.
-			_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY,1);
+			_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY,1);
 		}
 
 		/// <summary>
@@ -695,13 +695,12 @@ namespace AT89Devices
 			{
 				return false;
 			}
-			byte BaudValue = 0;
+			int BaudValue = 0;
 			BaudValue = _CalculateBaud(Frequency, Divisor);
-			// A byte always lies in 0..255, so this test always passes. Any frequency and divisor
-			// that get past the zero check are stored.
+			// A frequency too low or a divisor too large gives a value outside 0..255.
 			if(BaudValue >= 0 && BaudValue <= 255)
 			{
-				_BaudValue = BaudValue;
+				_BaudValue = (byte)BaudValue;
 				_TargetFrequency = Frequency;
 				_TargetClockDivisor = Divisor;
 				RetVal = true;
@@ -733,8 +732,6 @@ namespace AT89Devices
 			bool RetVal = false;
 			if(_DebugSessionInitialized)
 			{
-				// The bounds checks use > rather than >=, so Page equal to the page count and
-				// PageIndex equal to the page size both get through.
 				if (Page >= NUMBER_OF_CODE_PAGES)
 				{
 					return false;
@@ -756,14 +753,13 @@ namespace AT89Devices
 				// keeps its value.
 				NumberOfBytes1 = (byte )NumberOfBytes;
 				// The packet is a four-byte header of opcode, address high, address low and count,
-				// followed by all of Buffer. The count byte comes from NumberOfBytes, not from the
-				// length of Buffer.
-				byte[] BufferWriteData = new byte[4 + Buffer.GetLength(0)];
+				// followed by NumberOfBytes bytes of Buffer, as the count byte says.
+				byte[] BufferWriteData = new byte[4 + NumberOfBytes];
 				BufferWriteData[0] = 0x50;
 				BufferWriteData[1] = AddressHigh;
 				BufferWriteData[2] = AddressLo;
 				BufferWriteData[3] = NumberOfBytes1;
-				for(int Index = 0; Index < Buffer.GetLength(0); Index++)
+				for(int Index = 0; Index < NumberOfBytes; Index++)
 				{
 					BufferWriteData[Index + 4] = Buffer[Index];
 				}
@@ -810,14 +806,14 @@ namespace AT89Devices
 				AddressHigh = _GetAddressHigh(Page, PAGE_SIZE_CODE);
 				AddressLo =_GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte )NumberOfBytes;
-				byte[] BufferWriteData = new byte[4 + Buffer.GetLength(0)];
+				byte[] BufferWriteData = new byte[4 + NumberOfBytes];
 				// 0x70 is the erase-and-write form of the 0x50 write opcode. The rest of the
 				// packet layout is the same.
 				BufferWriteData[0] = 0x70;
 				BufferWriteData[1] = AddressHigh;
 				BufferWriteData[2] = AddressLo;
 				BufferWriteData[3] = NumberOfBytes1;
-				for(int Index = 0; Index < Buffer.GetLength(0); Index ++)
+				for(int Index = 0; Index < NumberOfBytes; Index ++)
 				{
 					BufferWriteData[Index + 4] = Buffer[Index];
 				}
@@ -1044,7 +1040,7 @@ namespace AT89Devices
 				// write decides the return value.
 				_WritePortData(BufferWriteUserFuses,0, 
 					BufferWriteUserFuses.GetLength(0));
-				RetVal = _WritePortData(Buffer,0, Buffer.GetLength(0));
+				RetVal = _WritePortData(Buffer,0, NumberOfBytes);
 			}
 			return RetVal;
 		}
@@ -1087,7 +1083,7 @@ namespace AT89Devices
 				BufferWriteUserFuses[3] = NumberOfBytes1;
 				_WritePortData(BufferWriteUserFuses,0, 
 					BufferWriteUserFuses.GetLength(0));
-				RetVal = _WritePortData(Buffer,0, Buffer.GetLength(0));
+				RetVal = _WritePortData(Buffer,0, NumberOfBytes);
 			}	
 			return RetVal;
 		}
@@ -1218,7 +1214,7 @@ namespace AT89Devices
 				BufferWriteLockBits[3] = NumberOfBytes1;
 				_WritePortData(BufferWriteLockBits,0, 
 					BufferWriteLockBits.GetLength(0));
-				RetVal = _WritePortData(Buffer,0, Buffer.GetLength(0));
+				RetVal = _WritePortData(Buffer,0, NumberOfBytes);
 			}	
 			return RetVal;
 		}
@@ -1331,7 +1327,7 @@ namespace AT89Devices
 				BufferWriteUserSignature[3] = NumberOfBytes1;
 				_WritePortData(BufferWriteUserSignature,0, 
 					BufferWriteUserSignature.GetLength(0));
-				RetVal = _WritePortData(Buffer,0, Buffer.GetLength(0));
+				RetVal = _WritePortData(Buffer,0, NumberOfBytes);
 			}	
 			return RetVal;
 		}
@@ -1380,7 +1376,7 @@ namespace AT89Devices
 				BufferWriteUserSignature[3] = NumberOfBytes1;
 				_WritePortData(BufferWriteUserSignature,0, 
 					BufferWriteUserSignature.GetLength(0));
-				RetVal = _WritePortData(Buffer,0, Buffer.GetLength(0));
+				RetVal = _WritePortData(Buffer,0, NumberOfBytes);
 			}	
 			return RetVal;
 		}
@@ -1602,7 +1598,7 @@ namespace AT89Devices
 				byte[] FinalBufferPkt;
 				// Header and data are joined into one packet, so they go out in a single port
 				// write.
-				FinalBufferPkt = new byte[BufferWriteMonitor.GetLength(0) + Buffer.GetLength(0)];
+				FinalBufferPkt = new byte[BufferWriteMonitor.GetLength(0) + NumberOfBytes];
 				int j;
 				for(j = 0 ; j < FinalBufferPkt.GetLength(0) ; j++ )
 				{
@@ -1653,7 +1649,7 @@ namespace AT89Devices
 				BufferWriteMonitor[2] = AddressLo;
 				BufferWriteMonitor[3] = NumberOfBytes1;
 				byte[] FinalBufferPkt;
-				FinalBufferPkt = new byte[BufferWriteMonitor.GetLength(0) + Buffer.GetLength(0)];
+				FinalBufferPkt = new byte[BufferWriteMonitor.GetLength(0) + NumberOfBytes];
 				int j;
 				for(j = 0 ; j < FinalBufferPkt.GetLength(0) ; j++ )
 				{
@@ -2049,30 +2045,29 @@ namespace AT89Devices
 			// now look at bits in ckmod.
 			if(ClockSource == 0x00)
 			{
-				// With &&, this check fails only when both bytes differ from the requested values.
-				// A readback where just one of the two bytes matches still passes.
-				if(TestByteBuffer[0] != 0x00 && TestByteBuffer[1] != 0x00)
+				// This check fails when either byte differs from the requested values.
+				if(TestByteBuffer[0] != 0x00 || TestByteBuffer[1] != 0x00)
 				{
 					return false;
 				}
 			}	
 			else if(ClockSource == 0x01)
 			{
-				if(TestByteBuffer[0] != 0xFF && TestByteBuffer[1] != 0x00)
+				if(TestByteBuffer[0] != 0xFF || TestByteBuffer[1] != 0x00)
 				{
 					return false;
 				}
 			}	
 			else if(ClockSource == 0x02)
 			{
-				if(TestByteBuffer[0] != 0x00 && TestByteBuffer[1] != 0xFF)
+				if(TestByteBuffer[0] != 0x00 || TestByteBuffer[1] != 0xFF)
 				{
 					return false;
 				}
 			}	
 			else if(ClockSource == 0x03)
 			{
-				if(TestByteBuffer[0] != 0xFF && TestByteBuffer[1] != 0xFF)
+				if(TestByteBuffer[0] != 0xFF || TestByteBuffer[1] != 0xFF)
 				{
 					return false;
 				}
@@ -2231,14 +2226,14 @@ namespace AT89Devices
 		/// </param>
 		/// <returns>The baud value.
 		/// </returns>
-		private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{
-			byte RetVal = 0;    
+			int RetVal = 0;    
 			// The baud byte is 256 minus ceil(44.236 * divisor / frequency), so it counts up
 			// toward overflow. At the default 8.0 with divisor 1: ceil(5.5295) = 6, and 256 - 6 =
 			// 250.
-			RetVal = (byte)(256 - (uint)System.Math.Ceiling(
-				(double)44.236*TargetDivisor/TargetFrequency));
+			RetVal = 256 - (int)System.Math.Ceiling(
+				(double)44.236*TargetDivisor/TargetFrequency);
 			return RetVal;
 		}
 

@@ -145,7 +145,7 @@ namespace AT89Devices
             _TargetClockDivisor = 1;
 
             // Calculate baud
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
 
         }
 
@@ -354,7 +354,7 @@ namespace AT89Devices
             // consistent.
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, _TargetClockDivisor);
 
         }
         public bool CreateBaud(double Frequency, UInt32 Divisor)
@@ -368,13 +368,13 @@ namespace AT89Devices
                 return false;
             }
 
-            byte NewByte = _CalculateBaud(Frequency, Divisor);
+            int NewByte = _CalculateBaud(Frequency, Divisor);
 
             if (NewByte >= 0 && NewByte <= 255)
             {
                 // All three fields are updated together. GetTargetFrequency and
                 // GetTargetMaxDivisor must keep describing the current _BaudValue.
-                _BaudValue = NewByte;
+                _BaudValue = (byte)NewByte;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 Result = true;
@@ -498,16 +498,16 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte PageBytes = (byte)NumberOfBytes;
 
-                // The frame length follows Buffer's length, not NumberOfBytes, so every byte of
-                // Buffer is sent after the 4-byte header.
-                byte[] Cmd = new byte[4 + Buffer.GetLength(0)];
+                // The frame length follows NumberOfBytes, so that many bytes of Buffer are sent
+                // after the 4-byte header.
+                byte[] Cmd = new byte[4 + NumberOfBytes];
 
                 Cmd[0] = 0x50;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Cmd[i+4] = Buffer[i];
                 }
@@ -552,14 +552,14 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte PageBytes = (byte)NumberOfBytes;
 
-                byte[] Cmd = new byte[4 + Buffer.GetLength(0)];
+                byte[] Cmd = new byte[4 + NumberOfBytes];
 
                 Cmd[0] = 0x70;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Cmd[i + 4] = Buffer[i];
                 }
@@ -663,14 +663,14 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte PageBytes = (byte)NumberOfBytes;
 
-                byte[] Cmd = new byte[4 + Buffer.GetLength(0)];
+                byte[] Cmd = new byte[4 + NumberOfBytes];
 
                 Cmd[0] = 0xD0;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Cmd[i + 4] = Buffer[i];
                 }
@@ -713,14 +713,14 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte PageBytes = (byte)NumberOfBytes;
 
-                byte[] Cmd = new byte[4 + Buffer.GetLength(0)];
+                byte[] Cmd = new byte[4 + NumberOfBytes];
 
                 Cmd[0] = 0xD2;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     Cmd[i + 4] = Buffer[i];
                 }
@@ -829,7 +829,7 @@ namespace AT89Devices
 
                 // Only the result of this second write is returned. The outcome of the header
                 // write is not checked.
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return Result;
@@ -871,7 +871,7 @@ namespace AT89Devices
 
                 _WritePortData(Cmd, 0, Cmd.GetLength(0));
 
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return Result; 
@@ -980,7 +980,7 @@ namespace AT89Devices
 
                 _WritePortData(Cmd, 0, Cmd.GetLength(0));
 
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
             return Result; 
@@ -1092,7 +1092,7 @@ namespace AT89Devices
 
                 _WritePortData(Cmd, 0, Cmd.GetLength(0));
 
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
 
@@ -1142,7 +1142,7 @@ namespace AT89Devices
 
                 _WritePortData(Cmd, 0, Cmd.GetLength(0));
 
-                Result = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                Result = _WritePortData(Buffer, 0, NumberOfBytes);
 
             }
 
@@ -1456,14 +1456,14 @@ namespace AT89Devices
 
 
         // returns value in BRL register for Target Frequency
-        private byte _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
         {
-            byte Value = 0x00;
+            int Value = 0x00;
 
             // This computes 256 minus the ceiling of (44.236 * divisor / frequency in MHz). With
             // 1.8432 MHz and divisor 1, 44.236 / 1.8432 is about 23.9996, which rounds up to 24,
-            // giving 232 (0xE8). The cast to byte truncates any result outside 0 to 255.
-            Value = (byte)(256 - (UInt32)System.Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency));
+            // giving 232 (0xE8). CreateBaud refuses any result outside 0 to 255.
+            Value = 256 - (Int32)System.Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency);
 
             return Value;
         }

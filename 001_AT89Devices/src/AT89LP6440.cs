@@ -91,7 +91,7 @@ namespace AT89Devices
             _ResetPolarity = DEFAULT_RESET_POLARITY; // doesn't work for OCD interface ..
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
         #endregion
 
@@ -305,7 +305,7 @@ namespace AT89Devices
         {
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(_TargetFrequency, _TargetClockDivisor);
+            _BaudValue = (byte)_CalculateBaud(_TargetFrequency, _TargetClockDivisor);
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace AT89Devices
 
             TempBaud = _CalculateBaud(Frequency, Divisor);
 
-            // _CalculateBaud already returns a byte, so this range check never rejects a value.
+            // A frequency too low or a divisor too large gives a value outside 0..0xFF.
             // The stored frequency and divisor are replaced together with the baud value.
             if ((TempBaud >= 0x00) && (TempBaud <= 0xff))
             {
@@ -361,9 +361,8 @@ namespace AT89Devices
                 byte TempCount = (byte)NumberOfBytes;
 
                 // The frame is opcode, address high, address low, count, then the payload. The
-                // payload length comes from Buffer, not from NumberOfBytes, so the count byte and
-                // the actual data length can differ.
-                byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+                // payload length comes from NumberOfBytes, like the count byte.
+                byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 // 0x50 writes a code page without erasing it. EraseAndWriteCodePage uses 0x70 with
                 // the same frame layout.
                 TempBuffer[0] = 0x50;
@@ -371,7 +370,7 @@ namespace AT89Devices
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     TempBuffer[i + 4] = Buffer[i];
                 }
@@ -392,7 +391,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
 
-                byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+                byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 // 0x70 erases and writes. Apart from the opcode, the frame is identical to
                 // WriteCodePage.
                 TempBuffer[0] = 0x70;
@@ -400,7 +399,7 @@ namespace AT89Devices
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     TempBuffer[i + 4] = Buffer[i];
                 }
@@ -463,7 +462,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
 
-                byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+                byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 // Data page opcodes are 0xD0 (write), 0xD2 (erase and write) and 0xB0 (read). The
                 // address is computed the same way as for code pages.
                 TempBuffer[0] = 0xD0;
@@ -471,7 +470,7 @@ namespace AT89Devices
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     TempBuffer[i + 4] = Buffer[i];
                 }
@@ -492,13 +491,13 @@ namespace AT89Devices
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = new byte[4 + Buffer.GetLength(0)];
+                byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 TempBuffer[0] = 0xD2;
                 TempBuffer[1] = AddressHigh;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
 
-                for (int i = 0; i < Buffer.GetLength(0); i++)
+                for (int i = 0; i < NumberOfBytes; i++)
                 {
                     TempBuffer[i + 4] = Buffer[i];
                 }
@@ -564,7 +563,7 @@ namespace AT89Devices
                 // The header and the payload are sent as two separate writes. Only the result of
                 // the payload write is returned.
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -587,7 +586,7 @@ namespace AT89Devices
                                    };
 
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -652,7 +651,7 @@ namespace AT89Devices
                                    };
 
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -711,7 +710,7 @@ namespace AT89Devices
                                    };
 
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -735,7 +734,7 @@ namespace AT89Devices
                                    };
 
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
-                ret = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+                ret = _WritePortData(Buffer, 0, NumberOfBytes);
             }
             return ret;
         }
@@ -840,9 +839,9 @@ namespace AT89Devices
                                             AddressLo,
                                             TempCount };
 
-                // The 4-byte header is placed first, followed by the whole of Buffer, and
+                // The 4-byte header is placed first, followed by NumberOfBytes bytes of Buffer, and
                 // everything is sent in one write.
-                byte[] TempOutputBuffer = new byte[TempInputBuffer.GetLength(0) + Buffer.GetLength(0)];
+                byte[] TempOutputBuffer = new byte[TempInputBuffer.GetLength(0) + NumberOfBytes];
                 for (int i = 0; i < TempOutputBuffer.GetLength(0); i++)
                 {
                     if (i < TempInputBuffer.GetLength(0))
@@ -882,7 +881,7 @@ namespace AT89Devices
                                             AddressLo,
                                             TempCount };
 
-                byte[] TempOutputBuffer = new byte[TempInputBuffer.GetLength(0) + Buffer.GetLength(0)];
+                byte[] TempOutputBuffer = new byte[TempInputBuffer.GetLength(0) + NumberOfBytes];
                 for (int i = 0; i < TempOutputBuffer.GetLength(0); i++)
                 {
                     if (i < TempInputBuffer.GetLength(0))
@@ -1175,19 +1174,19 @@ namespace AT89Devices
             if (NewUpperHalfFuses[6] != (byte)0x00) { return (false); }  // should be cleared
             if (ClockSource == 0x00)
             {
-                if ((NewUpperHalfFuses[0] != (byte)0x00) && (NewUpperHalfFuses[1] != (byte)0x00)) { return (false); }
+                if ((NewUpperHalfFuses[0] != (byte)0x00) || (NewUpperHalfFuses[1] != (byte)0x00)) { return (false); }
             }
             else if (ClockSource == 1)
             {
-                if ((NewUpperHalfFuses[0] != (byte)0xFF) && (NewUpperHalfFuses[1] != (byte)0x00)) { return (false); }
+                if ((NewUpperHalfFuses[0] != (byte)0xFF) || (NewUpperHalfFuses[1] != (byte)0x00)) { return (false); }
             }
             else if (ClockSource == 2)
             {
-                if ((NewUpperHalfFuses[0] != (byte)0x00) && (NewUpperHalfFuses[1] != (byte)0xFF)) { return (false); }
+                if ((NewUpperHalfFuses[0] != (byte)0x00) || (NewUpperHalfFuses[1] != (byte)0xFF)) { return (false); }
             }
             else if (ClockSource == 3)
             {
-                if ((NewUpperHalfFuses[0] != (byte)0xFF) && (NewUpperHalfFuses[1] != (byte)0xFF)) { return (false); }
+                if ((NewUpperHalfFuses[0] != (byte)0xFF) || (NewUpperHalfFuses[1] != (byte)0xFF)) { return (false); }
             }
 
             // All done - do a final serial port check
@@ -1268,16 +1267,16 @@ namespace AT89Devices
         /// <param name="TargetFrequency"></param>
         /// <param name="TargetDivisor"></param>
         /// <returns>value to be set by host to generate appropriate target interface frequency</returns>
-        private byte _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
+        private Int32 _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
         {
-            byte ret = 0;
+            Int32 ret = 0;
 
             // USER_SIGNATURE_BASE (0x100) is used here as the constant 256, so the result is 256 -
-            // ceil(44.236 * divisor / frequency), and the byte cast wraps it to 8 bits. For
+            // ceil(44.236 * divisor / frequency), which CreateBaud checks for 8 bits. For
             // example, 8.0 MHz with divisor 1 gives 44.236 / 8 = 5.5295, which rounds up to 6, and
             // 256 - 6 = 250 (0xFA). 4.0 MHz with divisor 1 gives ceil(11.059) = 12, which yields
             // 244 (0xF4). Changing USER_SIGNATURE_BASE would change every baud value.
-            ret = (byte)(USER_SIGNATURE_BASE - (UInt32)Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency));
+            ret = (Int32)USER_SIGNATURE_BASE - (Int32)Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency);
 
             Trace.WriteLine("_CalculateBaud() returned: 0x" + ret.ToString("X2"));
             return ret;

@@ -70,7 +70,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		_ResetPolarity = DEFAULT_RESET_POLARITY;
 		_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 		_TargetClockDivisor = 1;
-		_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+		_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
 
 	}
 
@@ -299,7 +299,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	{
 		_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 		_TargetClockDivisor = 1;
-		_BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+		_BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
 	}
 
 	/**********************************************************
@@ -308,7 +308,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	public bool CreateBaud(double Frequency, uint Divisor)
 	{
 		bool results = false;
-		byte baudY;
+		int baudY;
 
 		if (Frequency == 0 || Divisor == 0)
 		{
@@ -319,7 +319,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		if ( (baudY >= 0) && (baudY <=0xFF) )
 		{
-			_BaudValue = baudY;
+			_BaudValue = (byte)baudY;
 
 			_TargetFrequency = Frequency;
 			_TargetClockDivisor = Divisor;
@@ -370,12 +370,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer;
-			WriteBuffer = new byte[4 + Buffer.GetLength(0)];
+			WriteBuffer = new byte[4 + NumberOfBytes];
 			WriteBuffer[0] = 0x50;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
-			for (int i = 0; i < Buffer.GetLength(0); i++)
+			for (int i = 0; i < NumberOfBytes; i++)
 			{
 				WriteBuffer[(i)+4] = Buffer[i];
 			}
@@ -417,13 +417,13 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer;
-			WriteBuffer = new byte[4 + Buffer.GetLength(0)];
+			WriteBuffer = new byte[4 + NumberOfBytes];
 			WriteBuffer[0] = 0x70;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
 
-			for (int i = 0; i < Buffer.GetLength(0); i++)
+			for (int i = 0; i < NumberOfBytes; i++)
 			{
 				WriteBuffer[(i)+4] = Buffer[i];
 			}
@@ -522,12 +522,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 
 			byte[] WriteBuffer;
-			WriteBuffer = new byte[4+Buffer.GetLength(0)];
+			WriteBuffer = new byte[4+NumberOfBytes];
 			WriteBuffer[0] = 0xD0;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
-			for (int i = 0; i < Buffer.GetLength(0); i++)
+			for (int i = 0; i < NumberOfBytes; i++)
 			{
 				WriteBuffer[(i)+4] = Buffer[i];
 			}
@@ -573,13 +573,13 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer;
-			WriteBuffer = new byte[4 + Buffer.GetLength(0)];
+			WriteBuffer = new byte[4 + NumberOfBytes];
 			WriteBuffer[0] = 0xD2;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
 
-			for (int i = 0; i < Buffer.GetLength(0); i++)
+			for (int i = 0; i < NumberOfBytes; i++)
 			{
 				WriteBuffer[(i)+4] = Buffer[i];
 			}
@@ -675,7 +675,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 				numberOfBytes };
 
 			_WritePortData(WriteBuffer, 0, WriteBuffer.GetLength(0));
-			results = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+			results = _WritePortData(Buffer, 0, NumberOfBytes);
 
 		}
 
@@ -712,7 +712,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 				numberOfBytes };
 
 			_WritePortData(WriteBuffer, 0, WriteBuffer.GetLength(0));
-			results = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+			results = _WritePortData(Buffer, 0, NumberOfBytes);
 
 		}
 
@@ -800,7 +800,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 				numberOfBytes };
 
 			_WritePortData(WriteBuffer, 0, WriteBuffer.GetLength(0));
-			results = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+			results = _WritePortData(Buffer, 0, NumberOfBytes);
 
 		}
 
@@ -892,7 +892,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 				numberOfBytes };
 
 			_WritePortData(WriteBuffer, 0, WriteBuffer.GetLength(0));
-			results = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+			results = _WritePortData(Buffer, 0, NumberOfBytes);
 
 		}
 
@@ -934,7 +934,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 				numberOfBytes };
 
 			_WritePortData(WriteBuffer, 0, WriteBuffer.GetLength(0));
-			results = _WritePortData(Buffer, 0, Buffer.GetLength(0));
+			results = _WritePortData(Buffer, 0, NumberOfBytes);
 
 		}
 
@@ -1072,7 +1072,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 						addressLo,
 						numberOfBytes };
 
-			byte[] WriteBuffer = new byte[WriteHeaderBuffer.GetLength(0) + Buffer.GetLength(0)];
+			byte[] WriteBuffer = new byte[WriteHeaderBuffer.GetLength(0) + NumberOfBytes];
 			for (int i = 0; i < WriteBuffer.GetLength(0); i++)
 			{
 				if (i < WriteHeaderBuffer.GetLength(0))
@@ -1111,7 +1111,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 						addressLo,
 						numberOfBytes};
 
-			byte[] WriteBuffer = new byte[WriteHeaderBuffer.GetLength(0) + Buffer.GetLength(0)];
+			byte[] WriteBuffer = new byte[WriteHeaderBuffer.GetLength(0) + NumberOfBytes];
 			for (int i = 0; i < WriteBuffer.GetLength(0); i++)
 			{
 				if (i < WriteHeaderBuffer.GetLength(0))
@@ -1544,28 +1544,28 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		// Clock source testing
 		if (ClockSource == 0)
 		{
-			if (FuseVerifyBuffer[0] != 0x00 && FuseVerifyBuffer[1] != 0x00)
+			if (FuseVerifyBuffer[0] != 0x00 || FuseVerifyBuffer[1] != 0x00)
 			{
 				return(false);
 			}
 		}
 		else if (ClockSource == 1)
 		{
-			if (FuseVerifyBuffer[0] != 0xFF && FuseVerifyBuffer[1] != 0x00)
+			if (FuseVerifyBuffer[0] != 0xFF || FuseVerifyBuffer[1] != 0x00)
 			{
 				return(false);
 			}
 		}
 		else if (ClockSource == 2)
 		{
-			if (FuseVerifyBuffer[0] != 0x00 && FuseVerifyBuffer[1] != 0xFF)
+			if (FuseVerifyBuffer[0] != 0x00 || FuseVerifyBuffer[1] != 0xFF)
 			{
 				return(false);
 			}
 		}
 		else if (ClockSource == 3)
 		{
-			if (FuseVerifyBuffer[0] != 0xFF && FuseVerifyBuffer[1] != 0xFF)
+			if (FuseVerifyBuffer[0] != 0xFF || FuseVerifyBuffer[1] != 0xFF)
 			{
 				return(false);
 			}
@@ -1655,10 +1655,10 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	}
 
 
-	private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+	private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 	{
-		byte results = 0;
-		results=  (byte) (256 - (uint)(System.Math.Ceiling( (44.236 * TargetDivisor)/ TargetFrequency) ) );
+		int results = 0;
+		results=  256 - (int)(System.Math.Ceiling( (44.236 * TargetDivisor)/ TargetFrequency) );
 		return(results);
 	}
 

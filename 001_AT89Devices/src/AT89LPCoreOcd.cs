@@ -867,8 +867,7 @@ namespace AT89Devices
                 localBuffer[(ii * 2) + 1] = (Byte)(localBuffer[(ii * 2) + 1] | (Byte)(Buffer[ii] & 0x0F));
             }
             //Offset is doubled for the Nibble2,3 pair.
-            _WritePort(localBuffer, Offset * 2, NumberOfBytes * 2);
-            return true;
+            return _WritePort(localBuffer, Offset * 2, NumberOfBytes * 2);
         }
 
         public int _WaitOnByteInBuffer()
@@ -918,15 +917,12 @@ namespace AT89Devices
             }
            
             //Offset is doubled for the Nibble2,3 pair.
-            _WritePort(localBuffer, Offset * 2, NumberOfBytes * 2);
-            return true;
+            return _WritePort(localBuffer, Offset * 2, NumberOfBytes * 2);
         }
 
         protected bool _WritePort(byte[] buffer, int Offset, int NumberOfBytes)
         {
-            _InterfacePortTalk.Write(buffer, Offset, NumberOfBytes);
-
-            return true;
+            return _InterfacePortTalk.Write(buffer, Offset, NumberOfBytes);
         }
 
         protected void _ReadInBuffer(Byte[] Buffer)

@@ -75,7 +75,7 @@ namespace AT89Devices
 		    _ResetPolarity = DEFAULT_RESET_POLARITY;
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
-			_BaudValue = _CalculateBaud((double)12,(uint)1);
+			_BaudValue = (byte)_CalculateBaud((double)12,(uint)1);
 		}
 
 		// These strings describe the version.
@@ -419,7 +419,7 @@ namespace AT89Devices
 			// Restores the same state the constructor sets up. Keep the two in step.
 			_TargetFrequency = DEFAULT_TARGET_FREQUENCY;
 			_TargetClockDivisor = 1;
-			_BaudValue = _CalculateBaud((double)12,(uint)1);
+			_BaudValue = (byte)_CalculateBaud((double)12,(uint)1);
 		}
 
 		/// <summary>
@@ -438,13 +438,13 @@ namespace AT89Devices
 			if (Frequency == 0 || Divisor == 0)
 				return false;
 
-			byte BaudValue = _CalculateBaud(Frequency,Divisor);
+			int BaudValue = _CalculateBaud(Frequency,Divisor);
 
 			if (BaudValue >= 0 && BaudValue < 256)
 			{
 				// The three fields are only updated together, so GetBaud always matches
 				// GetTargetFrequency and GetTargetMaxDivisor.
-				_BaudValue = BaudValue;
+				_BaudValue = (byte)BaudValue;
 				_TargetFrequency = Frequency;
 				_TargetClockDivisor = Divisor;
 				success = true;
@@ -514,14 +514,14 @@ namespace AT89Devices
 		/// <param name="TargetFrequency">In MHz</param>
 		/// <param name="TargetDivisor">int</param>
 		/// <returns>byte</returns>
-		private byte _CalculateBaud(double TargetFrequency, uint TargetDivisor)
+		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{
-			byte BaudValue        = 0;
+			int BaudValue        = 0;
 			// The quotient is rounded up before it is subtracted from 256. At 12 MHz with divisor
 			// 1: 44.236 / 12 = 3.69, which rounds to 4, giving 252. At 6 MHz with divisor 2:
 			// 44.236 * 2 / 6 = 14.75, which rounds to 15, giving 241. The cast to byte is
-			// unchecked, so a rounded quotient above 256 wraps modulo 256 instead of failing.
-			BaudValue = (byte)(256 - (int)Math.Ceiling((44.236 * TargetDivisor)/(TargetFrequency)));
+			// left to CreateBaud, so a rounded quotient above 256 gives a value it refuses.
+			BaudValue = 256 - (int)Math.Ceiling((44.236 * TargetDivisor)/(TargetFrequency));
 			return BaudValue ;
 
 		}
@@ -764,13 +764,13 @@ namespace AT89Devices
 				byte AddressHigh = (byte)((byte)(Address >> 8));
 				byte AddressLo   = (byte)((byte)Address);
 				// The count is truncated to one byte, so 256 is sent as 0. The data that follows
-				// is the whole Buffer, whatever NumberOfBytes says.
+				// is NumberOfBytes bytes of Buffer.
 				byte NumBytes    = (byte)NumberOfBytes;
 
 				// Command frame: 0x40, address high, address low, count, then the data bytes, all
 				// sent in one write so the header and payload go out back to back.
 				byte[] CommandHdr = new byte[4] {0x40,AddressHigh,AddressLo,NumBytes};
-				byte[] CommandBuff = new byte[CommandHdr.GetLength(0) + Buffer.GetLength(0)];
+				byte[] CommandBuff = new byte[CommandHdr.GetLength(0) + NumberOfBytes];
 
 				// copy the commmand header and the data into the CommandBuffer
 				for(int i=0; i< CommandBuff.GetLength(0); i++)

@@ -80,7 +80,7 @@ namespace AT89Devices
             _TargetClockDivisor = 1;
             // The baud value is derived from the default frequency when the object is built, so
             // GetBaud is valid before any CreateBaud call.
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
         #endregion
         #region Public Common Methods
@@ -281,7 +281,7 @@ namespace AT89Devices
             // consistent.
             _TargetFrequency = DEFAULT_TARGET_FREQUENCY;
             _TargetClockDivisor = 1;
-            _BaudValue = _CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
+            _BaudValue = (byte)_CalculateBaud(DEFAULT_TARGET_FREQUENCY, 1);
         }
         public bool CreateBaud(double Frequency, UInt32 Divisor)
         {
@@ -298,14 +298,13 @@ namespace AT89Devices
             {
                 return (false);
             }
-            byte TestBaud = _CalculateBaud(Frequency, Divisor);
-            // A byte always lies within 0x00..0xFF, so a call that gets past the zero checks
-            // stores its result.
+            int TestBaud = _CalculateBaud(Frequency, Divisor);
+            // A frequency too low or a divisor too large gives a value outside 0x00..0xFF.
             if ((TestBaud >= 0x00) && (TestBaud <= 0xFF))
             {
                 // Frequency, divisor and baud value are stored together, so the getters always
                 // report the settings that produced the current baud value.
-                _BaudValue = TestBaud;
+                _BaudValue = (byte)TestBaud;
                 _TargetFrequency = Frequency;
                 _TargetClockDivisor = Divisor;
                 Success = true;
@@ -440,9 +439,9 @@ namespace AT89Devices
                 // the count. The address keeps only its low 16 bits. The count is cut to a byte,
                 // so 256 is sent as 0.
                 byte[] TransmitBytesPreamble = new byte[] { (byte)(0x40), (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
-                // The payload length comes from Buffer, not from NumberOfBytes, so the count in
-                // the header and the bytes actually sent can differ. A null Buffer throws here.
-                byte[] TransmitBytes = new byte[TransmitBytesPreamble.GetLength(0) + Buffer.GetLength(0)];
+                // The payload length comes from NumberOfBytes, like the count in the header. A
+                // null Buffer throws in the copy.
+                byte[] TransmitBytes = new byte[TransmitBytesPreamble.GetLength(0) + NumberOfBytes];
                 //  Copy in our Preamble bytes;
                 for (int i = 0; i < TransmitBytes.GetLength(0); i++)
                 {
@@ -770,14 +769,14 @@ namespace AT89Devices
             ISPType = 0x11;
             return (ISPType);
         }
-        private byte _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
+        private int _CalculateBaud(double TargetFrequency, UInt32 TargetDivisor)
         {
-            byte Baud = 0;
+            int Baud = 0;
             // Rounds the cycle count up before subtracting from 256, so the reload value is never
             // above what the clock allows. Example: 12 MHz with divisor 1 gives 44.236 / 12 =
             // 3.686, rounded up to 4, so the result is 256 - 4 = 252 (0xFC). A larger divisor or a
             // lower frequency gives a smaller reload value.
-            Baud = (byte)(256 - (UInt32)System.Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency));
+            Baud = 256 - (Int32)System.Math.Ceiling((44.236 * TargetDivisor) / TargetFrequency);
             return (Baud);
         }
         [ComVisible(true), ComRegisterFunction]
