@@ -33,7 +33,15 @@ namespace Tests
                 Assert.Equal(0x55, port.Read());
                 Assert.Equal(0u, port.WaitOnByteInBuffer());
 
-                // A read of the wrong length takes nothing; a flush drops what waits.
+                // A write from an offset sends the bytes from there; a read takes its length from
+                // what waits, and one longer than that takes nothing.
+                Assert.True(port.Write(new byte[] { 0x00, 0x80, 0x55, 0x55 }, 1, 3));
+                Assert.Equal(2u, port.WaitOnByteInBuffer());
+                Assert.Equal(0x55, port.Read());
+                Assert.Equal(1u, port.GetBytesInBuffer());
+                Assert.Equal(0x55, port.Read());
+
+                // A flush drops what waits.
                 Assert.True(port.Write(new byte[] { 0x55, 0x55 }, 0, 2));
                 var two = new byte[] { 0xCC, 0xCC, 0xCC };
                 port.Read(two);
@@ -54,6 +62,14 @@ namespace Tests
                 Assert.True(port.IsPortCreated());
                 Assert.True(port.Write(new byte[] { 0x80, 0x55 }, 0, 2));
                 Assert.Equal(0x55, port.Read());
+
+                // Another selection leaves the port uncreated; created again, it is closed and set up anew.
+                Assert.False(port.SelectPort(0, 99));
+                Assert.False(port.IsPortCreated());
+                Assert.True(port.SelectPort(2, 0));
+                Assert.True(port.CreatePort());
+                Assert.False(port.IsPortOpen());
+                Assert.True(port.OpenPort());
             }
             finally
             {

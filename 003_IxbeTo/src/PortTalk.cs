@@ -278,7 +278,12 @@ namespace IxbeTo
             }
             // Type and number are stored even when selection fails. The next CreatePort is still
             // refused because _ISPortSelected is false, but GetPortTypeSelected and
-            // GetPortNumberSelected will report the rejected values.
+            // GetPortNumberSelected will report the rejected values. A port created before counts
+            // as created only while it stays the one selected.
+            if ((PortSucessfullySelected == false) || (PortType != _PortType) || (PortNumber != _PortNumber))
+            {
+                _IsPortCreated = false;
+            }
             _ISPortSelected = PortSucessfullySelected;
             _PortType = PortType;
             _PortNumber = PortNumber;

@@ -182,6 +182,7 @@ namespace MinoNix
                 // reaches the file.
                 System.Diagnostics.Trace.Flush();
 
+                Trace.Listeners.Remove(_traceListener);
                 _traceListener.Close();
                 _traceListener = null;
                 _tracefile.Close();
@@ -211,9 +212,9 @@ namespace MinoNix
                 {
                     try
                     {
-                        // FileMode.Open requires the file to exist already. FileShare.Read lets
+                        // FileMode.Append goes on after the existing log. FileShare.Read lets
                         // the log be viewed while the tool is still writing to it.
-                        _tracefile = System.IO.File.Open(_TraceFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Write, System.IO.FileShare.Read);
+                        _tracefile = System.IO.File.Open(_TraceFilePath, System.IO.FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.Read);
                     }
                     catch
                     {
@@ -586,7 +587,7 @@ namespace MinoNix
         }
 
         /// <summary>
-        /// Fills Buffer only when exactly Buffer.Length bytes are waiting, after polling for up to
+        /// Fills Buffer only when Buffer.Length bytes or more are waiting, after polling for up to
         /// about one second. Otherwise it returns without reading and leaves the received bytes in
         /// the port. A null Buffer or a closed port also returns at once.
         /// </summary>
@@ -623,9 +624,9 @@ namespace MinoNix
                 // waiting sleeps until 4 bytes arrive or about 1 s has passed.
                 int bytesavailable = _WaitOnBuffer(byteswritten);
 
-                // Having more bytes than expected also aborts the read. Leftover traffic keeps
-                // later reads of the same length failing until FlushPortReceive clears it.
-                if (bytesavailable != byteswritten)
+                // Having fewer bytes than expected aborts the read; with more, Buffer's length is
+                // read first.
+                if (bytesavailable < byteswritten)
                 {
                     if (_IsTraceEnabled())
                     {
@@ -729,7 +730,7 @@ namespace MinoNix
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        Trace.WriteLine("Wrote byte to serial port: 0x" + buffer[i].ToString("X2"));
+                        Trace.WriteLine("Wrote byte to serial port: 0x" + buffer[offset + i].ToString("X2"));
                     }
                     Trace.Flush();
                 }

@@ -245,6 +245,7 @@ namespace AlnoNix
             // it is the last line to reach the file.
             Trace.WriteLine("Trace is now disabled.");
             Trace.Flush();
+            Trace.Listeners.Remove(_traceListener);
             _traceListener.Close();
             _traceListener = null;
 
@@ -279,11 +280,10 @@ namespace AlnoNix
             {
                try
                {
-                  // FileMode.Open with write access starts writing at offset 0 and does not
-                  // truncate. Text left from a longer earlier run can therefore remain after the
-                  // new lines. FileShare.Read lets other programs read the trace while it is being
-                  // written.
-                  _tracefile = File.Open(_TraceFilePath, FileMode.Open /*For console app, we overright whatever was in Trace.txt. Trust that this is ok*/, FileAccess.Write, FileShare.Read);
+                  // FileMode.Truncate empties the existing file, so no text from a longer earlier
+                  // run remains after the new lines. FileShare.Read lets other programs read the
+                  // trace while it is being written.
+                  _tracefile = File.Open(_TraceFilePath, FileMode.Truncate /*For console app, we overright whatever was in Trace.txt. Trust that this is ok*/, FileAccess.Write, FileShare.Read);
                }
                catch (Exception)
                {
@@ -404,7 +404,7 @@ namespace AlnoNix
 
             if (_IsPortOpen() == true)
             {
-               if (_ClosePort() == true)
+               if (_ClosePort() == false)
                {
                   return false;
                }
@@ -748,10 +748,10 @@ namespace AlnoNix
             // short count.
             int BytesReceived = _WaitOnBuffer(SizeOfAllocation);
 
-            // Only an exact count goes on to the read. On a short count, or when more bytes
-            // arrived than Buffer holds, nothing is read and the bytes stay in the receive queue.
-            // The method returns no status, so Buffer is left as the caller passed it.
-            if (BytesReceived != SizeOfAllocation)
+            // Only a full count goes on to the read. On a short count nothing is read and the
+            // bytes stay in the receive queue. The method returns no status, so Buffer is left as
+            // the caller passed it.
+            if (BytesReceived < SizeOfAllocation)
             {
                if (_IsTraceEnabled() == true)
                {
@@ -804,7 +804,7 @@ namespace AlnoNix
                   Trace.Write("Here are the unexpected bytes on the Rx port:");
                   for (Int32 i = 0; i < ExtraBytes.GetLength(0); i++)
                   {
-                     Trace.Write(" 0x" + Buffer[i].ToString("X2"));
+                     Trace.Write(" 0x" + ExtraBytes[i].ToString("X2"));
                   }
                   Trace.WriteLine("");
                }
@@ -841,7 +841,9 @@ namespace AlnoNix
 
             // NOTE -- there is a BIG assumption here, and it is this: Write(...) returns before the
             // clien receives the last byte.
-            ftStatus = _myFtdiDevice.Write(buffer, count, ref numBytesWritten);
+            byte[] ToSend = new byte[count];
+            Array.Copy(buffer, offset, ToSend, 0, count);
+            ftStatus = _myFtdiDevice.Write(ToSend, count, ref numBytesWritten);
             if (ftStatus != FTDI.FT_STATUS.FT_OK)
             {
                if (_IsTraceEnabled() == true)
@@ -1045,9 +1047,8 @@ namespace AlnoNix
                   String sDescription = ftdiDeviceList[PortNumber].Description.ToString();
                   Trace.WriteLine("Just created sDescription. Description is: " + sDescription);
 
-                  // The first description read is cached. Later calls return that same text for
-                  // any PortNumber, provided the index is in range and the list can be read.
-                  if (_ftdiPortLabel.Length == 0)
+                  // The description of the port asked for is kept as the label.
+                  if (_ftdiPortLabel != sDescription)
                   {
                      _ftdiPortLabel = sDescription;
                      Trace.WriteLine("Assigning _ftdiPortLabel with: " + sDescription);
