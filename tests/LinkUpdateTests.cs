@@ -55,12 +55,19 @@ namespace Tests
                 Assert.Equal((int)FlowExitErrors.FLOW_EXIT_OK, update.updFlowExit());
                 Assert.Equal(2, update.getLinkVersion());
 
-                // Once the boot flag marks the firmware as started (0xFF), the link refuses (80).
+                // Once the boot flag marks the firmware as started (0xFF), the link refuses a
+                // version (80).
                 Assert.Equal((int)FlowInitializeErrors.FLOW_INIT_OK, update.updFlowInitialize());
-                Assert.False(update.writeFirmwareBootStatusFlag(0xFF));
+                Assert.True(update.writeFirmwareBootStatusFlag(0xFF));
                 Assert.False(update.writeFirmwareVersionAndRevision(4, 0));
                 Assert.Equal((int)FlowExitErrors.FLOW_EXIT_OK, update.updFlowExit());
                 Assert.Equal(2, update.getLinkVersion());
+
+                // Outside update mode no page is answered; a port that takes no writes stops the flow.
+                Assert.False(update.readLinkFirmware(out _));
+                Assert.True(port.ClosePort());
+                Assert.False(port.SelectPort(1, 0));
+                Assert.Equal((int)FlowExitErrors.FLOW_EXIT_ERROR_LINK_WR_BOOT_WR, update.updFlowExit());
             }
             finally
             {

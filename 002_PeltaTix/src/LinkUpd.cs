@@ -220,7 +220,7 @@ namespace PeltaTix
 
 		/// <summary>
 		/// Returns false if the port write fails, if not exactly one reply byte waits, or if the
-		/// reply is 80. No null check on the port is made.
+		/// reply is not 80. No null check on the port is made.
 		/// </summary>
 		public bool writeFirmwareBootStatusFlag(byte value)
 		{
@@ -233,8 +233,8 @@ namespace PeltaTix
 			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return false;
 
-			// 80 is treated as a refusal here, while updFlowExit requires 80 as its success reply.
-			if (interfacePortTalk.Read() == 80)
+			// 80 acknowledges the write, as updFlowExit requires.
+			if (interfacePortTalk.Read() != 80)
 				return false;
 
 			return true;
@@ -386,8 +386,13 @@ namespace PeltaTix
 					return false;
 
 				byte[] pageData = new byte[64];
-				// The page is copied into the image whether or not the read filled all 64 bytes.
+				// The page is copied into the image only once the read took all 64 bytes: with no
+				// reply, or a short one left on the port, the read fails.
+				if ((int)interfacePortTalk.WaitOnByteInBuffer() == 0)
+					return false;
 				readInBuffer(pageData);
+				if (interfacePortTalk.GetBytesInBuffer() != 0)
+					return false;
 				Buffer.BlockCopy(pageData, 0, buffer, page * 64, 64);
 			}
 			return true;
@@ -438,8 +443,7 @@ namespace PeltaTix
 			}
 			// The offset applies to the encoded array, not the caller's buffer, and encoding
 			// always starts at index 0, so only offset 0 sends matching bytes.
-			writePort(encoded, offset, numberOfBytes * 2);
-			return true;
+			return writePort(encoded, offset, numberOfBytes * 2);
 		}
 
 		// Sends each byte as two nibbles as data.
@@ -455,14 +459,12 @@ namespace PeltaTix
 				encoded[index * 2] = (byte)(highPrefix | (buffer[index] >> 4));
 				encoded[index * 2 + 1] = (byte)(lowPrefix | (buffer[index] & 0x0F));
 			}
-			writePort(encoded, offset, numberOfBytes * 2);
-			return true;
+			return writePort(encoded, offset, numberOfBytes * 2);
 		}
 
 		private bool writePort(byte[] buffer, int offset, int numberOfBytes)
 		{
-			interfacePortTalk.Write(buffer, offset, numberOfBytes);
-			return true;
+			return interfacePortTalk.Write(buffer, offset, numberOfBytes);
 		}
 
 		private void readInBuffer(byte[] buffer)

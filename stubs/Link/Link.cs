@@ -17,7 +17,7 @@
 // plus the word sent; the second byte of each comes once the first is read. R0 is RAM at PSW &
 // 0x18, ACC is SFR 0xE0, XRAM and code are at DPTR (a code read at DPTR plus the offset). Load
 // page buffer fills a 32-byte page buffer that the next code page write programs with its page.
-// In update mode the boot flag write answers 80 for 0xFF, else 0x00; the version write answers
+// In update mode the boot flag write answers 80, its acknowledge; the version write answers
 // 80 (refused) while the boot flag is 0xFF, else 0x00; a firmware page write answers 65 below
 // 0x0800, 68 past 8 KB, else 0x00; the date (0x75) is day, month, century and year of the last
 // firmware page written.
@@ -365,7 +365,7 @@ namespace LinkStandIn
                 {
                     case 0x70:                      // boot flag: 0xFF starts the firmware at reset
                         _bootFlag = c[1];
-                        Reply(_bootFlag == 0xFF ? (byte)80 : ReplyAccepted);
+                        Reply(80);
                         break;
                     case 0x71:                      // version (and revision), only while the update is open
                         if (_bootFlag != 0xFF)
