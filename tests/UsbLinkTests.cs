@@ -33,8 +33,8 @@ namespace Tests
                 Assert.Equal(0x55, port.Read());
                 Assert.Equal(0u, port.WaitOnByteInBuffer());
 
-                // A write from an offset sends the bytes from there; a read takes its length from
-                // what waits, and one longer than that takes nothing.
+                // A write from an offset sends the bytes from there; a read takes its bytes when at
+                // least that many wait, and one asking more than waits takes nothing.
                 Assert.True(port.Write(new byte[] { 0x00, 0x80, 0x55, 0x55 }, 1, 3));
                 Assert.Equal(2u, port.WaitOnByteInBuffer());
                 Assert.Equal(0x55, port.Read());

@@ -1676,8 +1676,8 @@ namespace AT89Devices
 
 		/// <summary>
 		/// Baud reload value is 256 - ceil(44.236 * divisor / frequency in MHz). For example, 8.0
-		/// MHz with divisor 1 gives ceil(5.5295) = 6, so the value is 250. The cast to byte keeps
-		/// only the low eight bits, so a quotient above 256 wraps around.
+		/// MHz with divisor 1 gives ceil(5.5295) = 6, so the value is 250. A quotient above 256
+		/// gives a negative value, which CreateBaud refuses.
 		/// </summary>
 		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{

@@ -1243,9 +1243,9 @@ namespace AT89Devices
 		}
 
 		/// <summary>
-		/// The reload value is 256 minus ceil(44.236 * divisor / frequency), cast to a byte. With
-		/// the defaults 1.8432 and 1 this is ceil(24.0) = 24, so 256 - 24 = 232 (0xE8). The
-		/// quotient is not range-checked, so a result of 256 or more wraps around in the byte cast.
+		/// The reload value is 256 minus ceil(44.236 * divisor / frequency). With the defaults
+		/// 1.8432 and 1 this is ceil(24.0) = 24, so 256 - 24 = 232 (0xE8). CreateBaud refuses a
+		/// result outside a byte.
 		/// </summary>
 		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{

@@ -513,7 +513,7 @@ namespace AT89Devices
 		/// </summary>
 		/// <param name="TargetFrequency">In MHz</param>
 		/// <param name="TargetDivisor">int</param>
-		/// <returns>byte</returns>
+		/// <returns>int</returns>
 		private int _CalculateBaud(double TargetFrequency, uint TargetDivisor)
 		{
 			int BaudValue        = 0;
