@@ -57,7 +57,7 @@ namespace PeltaTix
 		string getDriverSignature();
 		
 		// Sets the port used to talk to the device.
-		bool initialize(IPortTalk IPortTalk);
+		bool initialize(IPortTalk portTalk);
 		
 		// Get Version of Link.
 		byte getLinkVersion();
@@ -108,9 +108,9 @@ namespace PeltaTix
 			return signature;
 		}
 
-		public bool initialize(IPortTalk IPortTalk)
+		public bool initialize(IPortTalk portTalk)
 		{
-			interfacePortTalk = IPortTalk;
+			interfacePortTalk = portTalk;
 			return true;
 		}
 
