@@ -131,7 +131,7 @@ namespace PeltaTix
 				return 34;
 
 			// Exactly one byte must be waiting, the echo of the sync byte.
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return 35;
 
 			byte response = interfacePortTalk.Read();
@@ -163,7 +163,7 @@ namespace PeltaTix
 			if (!interfacePortTalk.Write(new byte[] { LinkOpcodes.LINK_AUTOBAUD }, 0, 1))
 				return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_AUTOBAUD_WR;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_AUTOBAUD_RD;
 
 			// LINK_AUTOBAUD and LINK_MODE_NORMAL share the value 0x55, and LINK_TEST_MODE and
@@ -174,7 +174,7 @@ namespace PeltaTix
 			if (!interfacePortTalk.Write(new byte[] { LinkOpcodes.LINK_TEST_MODE }, 0, 1))
 				return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_TEST_MODE_WR;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_MODE_RD;
 
 			byte mode = interfacePortTalk.Read();
@@ -198,7 +198,7 @@ namespace PeltaTix
 				if (!interfacePortTalk.Write(new byte[] { LinkOpcodes.LINK_AUTOBAUD }, 0, 1))
 					return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_AUTOBAUD_UPD_WR;
 
-				if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+				if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 					return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_AUTOBAUD_UPD_RD;
 
 				if (interfacePortTalk.Read() != LinkOpcodes.LINK_AUTOBAUD)
@@ -207,7 +207,7 @@ namespace PeltaTix
 				if (!interfacePortTalk.Write(new byte[] { LinkOpcodes.LINK_TEST_MODE }, 0, 1))
 					return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_TEST_MODE_UPD_WR;
 
-				if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+				if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 					return (int)FlowInitializeErrors.FLOW_INIT_ERROR_LINK_MODE_UPD_RD;
 
 				mode = interfacePortTalk.Read();
@@ -230,7 +230,7 @@ namespace PeltaTix
 			if (!writePortData(new byte[] { value }, 0, 1))
 				return false;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return false;
 
 			// 80 acknowledges the write, as updFlowExit requires.
@@ -253,7 +253,7 @@ namespace PeltaTix
 			if (!writePortData(new byte[] { revision }, 0, 1))
 				return false;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return false;
 
 			if (interfacePortTalk.Read() == 80)
@@ -270,7 +270,7 @@ namespace PeltaTix
 			if (!writePortLinkControl(new byte[] { LinkOpcodes.RD_BOOT }, 0, 1))
 				return false;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return false;
 
 			status = interfacePortTalk.Read();
@@ -284,7 +284,7 @@ namespace PeltaTix
 			if (!writePortLinkControl(new byte[] { LinkOpcodes.RD_DATE }, 0, 1))
 				return false;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 4)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 4)
 				return false;
 
 			readInBuffer(buffer);
@@ -298,7 +298,7 @@ namespace PeltaTix
 			if (!writePortLinkControl(new byte[] { LinkOpcodes.RD_FVER }, 0, 1))
 				return false;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return false;
 
 			version = interfacePortTalk.Read();
@@ -312,7 +312,7 @@ namespace PeltaTix
 			if (!writePortLinkControl(new byte[] { LinkOpcodes.RD_FSTT }, 0, 1))
 				return false;
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return false;
 
 			status = interfacePortTalk.Read();
@@ -388,7 +388,7 @@ namespace PeltaTix
 				byte[] pageData = new byte[64];
 				// The page is copied into the image only once the read took all 64 bytes: with no
 				// reply, or a short one left on the port, the read fails.
-				if ((int)interfacePortTalk.WaitOnByteInBuffer() == 0)
+				if (interfacePortTalk.WaitOnByteInBuffer() == 0)
 					return false;
 				readInBuffer(pageData);
 				if (interfacePortTalk.GetBytesInBuffer() != 0)
@@ -414,7 +414,7 @@ namespace PeltaTix
 			// One second is allowed for the device to store the flag before the reply is checked.
 			Thread.Sleep(1000);
 
-			if ((int)interfacePortTalk.WaitOnByteInBuffer() != 1)
+			if (interfacePortTalk.WaitOnByteInBuffer() != 1)
 				return (int)FlowExitErrors.FLOW_EXIT_ERROR_LINK_WR_BOOT_VALUE_RESP;
 
 			if (interfacePortTalk.Read() != 80)
