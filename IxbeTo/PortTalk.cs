@@ -78,8 +78,7 @@ namespace IxbeTo
         public string GetPortClientBuild()
         {
             // Build strings come from the serial layer only, whatever port type is selected.
-            string Build = _Serial.GetPortClientBuild();
-            return Build;
+            return _Serial.GetPortClientBuild();
 
         }
         #endregion
@@ -89,8 +88,7 @@ namespace IxbeTo
         ///</summary>
         public string GetPortBuild()
         {
-            string Build = _Serial.GetPortBuild();
-            return Build;
+            return _Serial.GetPortBuild();
         }
         #endregion
 
@@ -557,10 +555,7 @@ namespace IxbeTo
         ///</summary>
         public bool Write(byte[] buffer, int offset, int count)
         {
-            bool Retval = false;
-
-            Retval = _WriteToLink(buffer, offset, count);
-            return Retval;
+            return _WriteToLink(buffer, offset, count);
         }
         #endregion
         #region GetBytesInBuffer
