@@ -15,7 +15,7 @@ namespace IxbeTo
         string GetPortClientBuild();
         string GetPortBuild();
 
-        bool CreateTraceFile(string Direcotry);
+        bool CreateTraceFile(string Directory);
         bool EnableTrace(bool Enable);
        
         /// <summary>
