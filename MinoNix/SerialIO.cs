@@ -594,7 +594,7 @@ namespace MinoNix
         public void Read(byte[] Buffer)
         {
             bool status = false;
-            int byteswritten = 0;
+            int bytestoread = 0;
             try
             {
                 status = _port.IsOpen;
@@ -613,7 +613,7 @@ namespace MinoNix
             {
                 try
                 {
-                    byteswritten = Buffer.GetLength(0);
+                    bytestoread = Buffer.GetLength(0);
                 }
                 catch
                 {
@@ -622,15 +622,15 @@ namespace MinoNix
 
                 // Polls every 2 ms, up to 500 times. For example, a 4-byte read with 1 byte
                 // waiting sleeps until 4 bytes arrive or about 1 s has passed.
-                int bytesavailable = _WaitOnBuffer(byteswritten);
+                int bytesavailable = _WaitOnBuffer(bytestoread);
 
                 // Having fewer bytes than expected aborts the read; with more, Buffer's length is
                 // read first.
-                if (bytesavailable < byteswritten)
+                if (bytesavailable < bytestoread)
                 {
                     if (_IsTraceEnabled())
                     {
-                        Trace.WriteLine("Error. Unexpected bytes on Rx port. Expected to read: " + byteswritten.ToString() + " byte(s). I received: " + bytesavailable.ToString() + " byte(s)");
+                        Trace.WriteLine("Error. Unexpected bytes on Rx port. Expected to read: " + bytestoread.ToString() + " byte(s). I received: " + bytesavailable.ToString() + " byte(s)");
                     }
 
                     return;
@@ -638,7 +638,7 @@ namespace MinoNix
 
                 try
                 {
-                    _port.Read(Buffer, 0, byteswritten);
+                    _port.Read(Buffer, 0, bytestoread);
                 }
                 catch (TimeoutException)
                 {
@@ -662,7 +662,7 @@ namespace MinoNix
                 // Write out to the log what was read from the port
                 if (_IsTraceEnabled() == true)
                 {
-                    for (int i = 0; i < byteswritten; i++)
+                    for (int i = 0; i < bytestoread; i++)
                     {
                         Trace.WriteLine("Read byte from serial port: 0x" + Buffer[i].ToString("X2"));
                     }
@@ -670,7 +670,7 @@ namespace MinoNix
 
                     // Now, if there was more left on the port, since we're in debug mode, flush out those
                     // extra bytes to show that there are be some extra traffic on the port.
-                    if (bytesavailable > byteswritten)
+                    if (bytesavailable > bytestoread)
                     {
                         byte[] unexpectedbuffer = new byte[_port.BytesToRead];
                         _port.Read(unexpectedbuffer, 0, _port.BytesToRead);
