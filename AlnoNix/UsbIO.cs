@@ -210,8 +210,7 @@ namespace AlnoNix
          _tracefile.Close();
          _tracefile = null;
 
-         String FilePath = _TraceFilePath;
-         if (File.Exists(FilePath) == false)
+         if (File.Exists(_TraceFilePath) == false)
          {
             Trace.WriteLine("UsbIO::CreateTraceFile() 6");
             return false;
@@ -332,9 +331,7 @@ namespace AlnoNix
       /// </summary>
       public UInt32 GetNumberOfPorts()
       {
-         UInt32 Number = _GetNumberOfDevices();
-
-         return Number;
+         return _GetNumberOfDevices();
       }
 
 
@@ -346,7 +343,7 @@ namespace AlnoNix
       /// </summary>
       public String GetPortName(UInt32 PortNumber)
       {
-         return _GetPortName(PortNumber); ;
+         return _GetPortName(PortNumber);
       }
 
       /// <summary>
@@ -371,8 +368,7 @@ namespace AlnoNix
       public UInt32 GetBaudRate()
       {
          // Returns the stored value, not a rate read back from the adapter.
-         UInt32 Kbaud = _BaudRate;
-         return Kbaud;
+         return _BaudRate;
       }
 
 
@@ -531,7 +527,6 @@ namespace AlnoNix
          {
             return false;
          }
-         bool PortIsOpen = false;
 
          // An already open port returns false, the same result as a failed open.
          if (_IsPortOpen() == true)
@@ -555,9 +550,7 @@ namespace AlnoNix
             return false;
          }
 
-         PortIsOpen = _IsPortOpen();
-
-         return PortIsOpen;
+         return _IsPortOpen();
       }
 
 
@@ -720,9 +713,7 @@ namespace AlnoNix
             return;
          }
 
-         bool PortIsOpen = _IsPortOpen();
-
-         if (PortIsOpen == true)
+         if (_IsPortOpen() == true)
          {
 
             int SizeOfAllocation = 0;
@@ -829,9 +820,7 @@ namespace AlnoNix
             return;
          }
 
-         bool PortIsOpen = _IsPortOpen();
-
-         if (PortIsOpen == true)
+         if (_IsPortOpen() == true)
          {
 
             // For FTDI Dlls>= 2.08.01
@@ -1057,7 +1046,7 @@ namespace AlnoNix
                   sDescription = _ftdiPortLabel;
 
 
-                  myStringToReturn = ((String)(sDescription));
+                  myStringToReturn = sDescription;
 
                   Trace.WriteLine("Queried Usb port: " + PortNumber.ToString() + " with name: " + myStringToReturn);
 
@@ -1082,8 +1071,6 @@ namespace AlnoNix
             return 0;
          }
 
-         UInt32 myPortCount = 0;
-
          UInt32 numDevs = 0;
          FTDI.FT_STATUS ftStatus = FTDI.FT_STATUS.FT_OK; //assume we make it through ok
 
@@ -1099,9 +1086,7 @@ namespace AlnoNix
             return 0;
 
          }
-         myPortCount = numDevs;
-
-         return myPortCount;
+         return numDevs;
       }
 
 
@@ -1117,11 +1102,7 @@ namespace AlnoNix
             return false;
          }
 
-         bool PortIsOpen = false;
-
-         PortIsOpen = _myFtdiDevice.IsOpen;
-
-         return PortIsOpen;
+         return _myFtdiDevice.IsOpen;
       }
 
 
