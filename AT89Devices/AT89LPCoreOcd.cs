@@ -24,18 +24,18 @@ namespace AT89Devices
         }
 
         /// <summary>
-        /// Returns 204 when no session is set up, and also when the write reports failure.
-        /// Otherwise it returns the byte the link sends back after 192.
+        /// Returns GARBAGE_BREAK_VALUE when no session is set up, and also when the write reports
+        /// failure. Otherwise it returns the byte the link sends back after TEST_BREAK.
         /// </summary>
         public byte TestBreak()
         {
             bool retVal;
-            byte returnStatus = 204;
+            byte returnStatus = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
 
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 192;
+                Buffer[0] = AT89LPLinkOpcodes.TEST_BREAK;
                 retVal = _WritePortData(Buffer, 0, 1);
 
                 if (retVal == true)
@@ -53,7 +53,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 32;
+                Buffer[0] = AT89LPLinkOpcodes.RESET_TARGET_AND_RESUME;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -61,17 +61,17 @@ namespace AT89Devices
         }
 
         /// <summary>
-        /// Same pattern as TestBreak. The reply to 224 is read and returned, and 204 is returned
-        /// when nothing was sent.
+        /// Same pattern as TestBreak. The reply to FORCE_BREAK is read and returned, and
+        /// GARBAGE_BREAK_VALUE is returned when nothing was sent.
         /// </summary>
         public virtual byte ForceBreak()
         {
             bool retVal;
-            byte returnStatus = 204;
+            byte returnStatus = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 224;
+                Buffer[0] = AT89LPLinkOpcodes.FORCE_BREAK;
                 
                 retVal = _WritePortData(Buffer, 0, 1);
 
@@ -90,7 +90,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 128;
+                Buffer[0] = AT89LPLinkOpcodes.RESUME_EXECUTION;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -104,7 +104,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 160;
+                Buffer[0] = AT89LPLinkOpcodes.RESUME_AND_EXECUTE_SINGLE_STEP;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -117,7 +117,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 168;
+                Buffer[0] = AT89LPLinkOpcodes.RESUME_AND_RUN_BY_STEPS;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -125,16 +125,16 @@ namespace AT89Devices
         }
 
         /// <summary>
-        /// Returns 204 without touching the port when the session is not set up.
+        /// Returns GARBAGE_BREAK_VALUE without touching the port when the session is not set up.
         /// </summary>
         public virtual Byte RdR0()
         {
             bool retVal;
-            byte returnStatus = 204;
+            byte returnStatus = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 64;
+                Buffer[0] = AT89LPLinkOpcodes.READ_RAM_LOCATION_0;
 
                 retVal = _WritePortData(Buffer, 0, 1);
 
@@ -154,7 +154,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[2]
                 {
-                    97,
+                    AT89LPLinkOpcodes.WRITE_RAM_LOCATION_0,
                     Value,
                 };
 
@@ -175,7 +175,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[2]
                 {
-                    0,
+                    AT89LPLinkOpcodes.READ_RAM_LOCATION,
                     Location, 
                 };
 
@@ -193,7 +193,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[3]
                 {
-                    1, //Immediate RW from Link
+                    AT89LPLinkOpcodes.WRITE_RAM_LOCATION, //Immediate RW from Link
                     Location,
                     Value,
                 };
@@ -204,14 +204,14 @@ namespace AT89Devices
 
         public virtual byte RdACC()
         {
-            byte returnStatus = 204;
+            byte returnStatus = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             bool retVal;
 
             if (_DebugSessionInitialized == true)
             {               
                 Byte[] Buffer = new Byte[1]
                 {
-                    30,
+                    AT89LPLinkOpcodes.READ_ACCUMULATOR,
                 };
 
 
@@ -237,7 +237,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[2]
                 {
-                    16, 
+                    AT89LPLinkOpcodes.READ_SFR_LOCATION, 
                     Location, 
                 };
 
@@ -255,7 +255,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[3]
                 {
-                    17, 
+                    AT89LPLinkOpcodes.WRITE_SFR_LOCATION, 
                     Location,
                     Value,
                 };
@@ -277,7 +277,7 @@ namespace AT89Devices
                 Byte Dummy = 0; //Link firmware does not care for this.
                 Byte[] Buffer = new byte[2]
                 {
-                    2,
+                    AT89LPLinkOpcodes.READ_XRAM_LOCATION,
                     Dummy,
                 };
 
@@ -297,7 +297,7 @@ namespace AT89Devices
 
                 Byte[] Buffer = new Byte[3]
                 {
-                    3,
+                    AT89LPLinkOpcodes.WRITE_XRAM_LOCATION,
                     Dummy,
                     Value,
                 };
@@ -317,7 +317,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[2]
                 {
-                    4,
+                    AT89LPLinkOpcodes.READ_CODE_LOCATION,
                     Offset,
                 };
 
@@ -336,7 +336,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[3]
                 {
-                    19, 
+                    AT89LPLinkOpcodes.AND_SFR_LOCATION, 
                     Location,
                     Mask,
                 };
@@ -353,7 +353,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[3]
                 {
-                    21, 
+                    AT89LPLinkOpcodes.OR_SFR_LOCATION, 
                     Location,
                     Mask,
                 };
@@ -372,7 +372,7 @@ namespace AT89Devices
 
                 Byte[] Buffer = new Byte[3]
                 {
-                    5,
+                    AT89LPLinkOpcodes.WRITE_CODE_FDATA_LOCATION,
                     Dummy,
                     Value,
                 };
@@ -388,7 +388,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 33;
+                Buffer[0] = AT89LPLinkOpcodes.ENTER_PROGRAMMING;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -402,7 +402,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 35;
+                Buffer[0] = AT89LPLinkOpcodes.EXIT_PROGRAMMING;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -416,7 +416,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 163;
+                Buffer[0] = AT89LPLinkOpcodes.TEST_ON;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -430,7 +430,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 172;
+                Buffer[0] = AT89LPLinkOpcodes.PROGRAMMING_ENABLE;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -438,17 +438,18 @@ namespace AT89Devices
         }
 
         /// <summary>
-        /// Sends four data bytes and then reads one reply. Returns 204 when no session is set up.
+        /// Sends four data bytes and then reads one reply. Returns GARBAGE_BREAK_VALUE when no
+        /// session is set up.
         /// </summary>
         public virtual Byte ReadStatus()
         {
-            byte returnStatus = 204;
+            byte returnStatus = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
 
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[4]
                 {
-                    96,
+                    AT89LPLinkOpcodes.READ_STATUS,
                     0,
                     0,
                     1,
@@ -467,7 +468,7 @@ namespace AT89Devices
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer = new Byte[1];
-                Buffer[0] = 138;
+                Buffer[0] = AT89LPLinkOpcodes.CHIP_ERASE;
 
                 returnStatus = _WritePortData(Buffer, 0, 1);
             }
@@ -487,7 +488,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer1 = new Byte[1]
                 {
-                    113,
+                    AT89LPLinkOpcodes.WRITE_LINK_BREAKPOINT,
                 };
                 _WritePortLinkControl(Buffer1, 0, 1);
 
@@ -518,7 +519,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer1 = new Byte[1]
                 {
-                    116,
+                    AT89LPLinkOpcodes.SFR_BURST_READ,
                 };
                 _WritePortLinkControl(Buffer1, 0, 1);
                 returnBuffer = new Byte[NumberOfBytes];
@@ -540,7 +541,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer1 = new Byte[1]
                 {
-                    117,
+                    AT89LPLinkOpcodes.RAM_BURST_READ,
                 };
                 _WritePortLinkControl(Buffer1, 0, 1);
 
@@ -559,13 +560,13 @@ namespace AT89Devices
 
         public Byte ReadFirmwareVersion()
         {
-            Byte returnValue = 204;
+            Byte returnValue = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
 
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer1 = new Byte[1]
                 {
-                    118,
+                    AT89LPLinkOpcodes.READ_FIRMWARE_VERSION,
                 };
                 _WritePortLinkControl(Buffer1, 0, 1);
                 returnValue = _InterfacePortTalk.Read();
@@ -576,13 +577,13 @@ namespace AT89Devices
 
         public Byte ReadFirmwareStatus()
         {
-            Byte returnValue = 204;
+            Byte returnValue = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
 
             if (_DebugSessionInitialized == true)
             {
                 Byte[] Buffer1 = new Byte[1]
                 {
-                    119,
+                    AT89LPLinkOpcodes.RD_FSTT,
                 };
                 _WritePortLinkControl(Buffer1, 0, 1);
                 returnValue = _InterfacePortTalk.Read();
@@ -599,7 +600,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[1]
                 {
-                    120,
+                    AT89LPLinkOpcodes.CLEAR_SFR_MAP_TABLE,
                 };
                 returnValue = _WritePortLinkControl(Buffer, 0, 1);
             }
@@ -620,7 +621,7 @@ namespace AT89Devices
 
                 Byte[] Buffer = new Byte[1]
                 {
-                    120,
+                    AT89LPLinkOpcodes.EXECUTE_TARGET_OSC_COUNTER_APPLICATION,
                 };
                 _WritePortLinkControl(Buffer, 0, 1);
                 
@@ -649,7 +650,7 @@ namespace AT89Devices
 
                 Byte[] Buffer1 = new Byte[1]
                 {
-                    121,
+                    AT89LPLinkOpcodes.EXECUTE_TARGET_OSC_CALIBRATION_APPLICATION,
                 };
                 _WritePortLinkControl(Buffer1, 0, 1);
 
@@ -677,7 +678,7 @@ namespace AT89Devices
             {
                 Byte[] Buffer = new Byte[1]
                 {
-                    121,
+                    AT89LPLinkOpcodes.CLEAR_ALL_LINK_BREAKPOINTS,
                 };
                 returnValue = _WritePortLinkControl(Buffer, 0, 1);
             }
@@ -688,9 +689,9 @@ namespace AT89Devices
         /// Only stores the port and never fails. The port must be set before ResetLinkCore or any
         /// command uses it.
         /// </summary>
-        public bool Initialize(IPortTalk IPortTalk)
+        public bool Initialize(IPortTalk InterfacePortTalk)
         {
-            _InterfacePortTalk = IPortTalk;
+            _InterfacePortTalk = InterfacePortTalk;
             return true;
         }
 
@@ -721,7 +722,7 @@ namespace AT89Devices
             Byte retValue, returnStatus;
             Byte[] Buffer = new Byte[1]
                 {
-                    128,
+                    AT89LPLinkOpcodes.LINK_RESET,
                 };
             // This first byte goes out raw, without the nibble encoding that the helpers below
             // add.
@@ -731,31 +732,31 @@ namespace AT89Devices
             }
             // Waits one second after the first byte, before the handshake byte is sent.
             Thread.Sleep(1000);
-            if (_InterfacePortTalk.Write(new Byte[1] { 85 }, 0, 1) == false)
+            if (_InterfacePortTalk.Write(new Byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE }, 0, 1) == false)
             {
                 return 2;
             }
-            // The link must echo 85. Anything else stops the reset with 3.
+            // The link must echo LINK_HANDSHAKE. Anything else stops the reset with 3.
             retValue = _InterfacePortTalk.Read();
-            if (retValue != 85)
+            if (retValue != AT89LPLinkOpcodes.LINK_HANDSHAKE)
             {
                 return 3;
             }
 
-            // Only link version 2 or later gets this second handshake. An echo of 170 ends with 5,
-            // and any reply other than 85 ends with 6.
-            if (LinkVersion >= 2)
+            // Only link version 2 or later gets this second handshake. An echo of
+            // LINK_HANDSHAKE_VERSION2 ends with 5, and any reply other than LINK_HANDSHAKE ends with 6.
+            if (LinkVersion >= AT89LPLinkOpcodes.LINK_VERSION2)
             {
-                if (_InterfacePortTalk.Write(new Byte[1] { 170 }, 0, 1) == false)
+                if (_InterfacePortTalk.Write(new Byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 }, 0, 1) == false)
                 {
                     return 4;
                 }
                 retValue = _InterfacePortTalk.Read();
-                if (retValue == 170)
+                if (retValue == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                 {
                     return 5;
                 }
-                if (retValue != 85)
+                if (retValue != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                 {
                     return 6;
                 }
@@ -763,16 +764,16 @@ namespace AT89Devices
 
             // Only client types 0 and 1 are accepted. Note that type 0 fails with 8 and type 1
             // with 7. Any other type returns 9 before any more bytes are sent.
-            if (ClientType == 0)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_ISP)
             {
-                if (_InterfacePortTalk.Write(new Byte[1] { 165 }, 0, 1) == false)
+                if (_InterfacePortTalk.Write(new Byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP }, 0, 1) == false)
                 {
                     return 8;
                 }
             }
-            else if (ClientType == 1)
+            else if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
-                if (_InterfacePortTalk.Write(new Byte[1] { 90 }, 0, 1) == false)
+                if (_InterfacePortTalk.Write(new Byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_OCD }, 0, 1) == false)
                 {
                     return 7;
                 }
@@ -784,8 +785,8 @@ namespace AT89Devices
             }         
 
 	        // From here on, bytes are nibble-encoded. Each control opcode is followed by its value
-	        // as a data byte: 114 is followed by _BaudValue, and 115 by WrType.
-	        if(_WritePortLinkControl(new Byte[1] { 114 }, 0, 1) == false) 
+	        // as a data byte: SET_BAUD_RATE is followed by _BaudValue, and SET_TARGET_WR_TYPE by WrType.
+	        if(_WritePortLinkControl(new Byte[1] { AT89LPLinkOpcodes.SET_BAUD_RATE }, 0, 1) == false) 
             {
                 return 10;
             }
@@ -793,7 +794,7 @@ namespace AT89Devices
             {
                 return 11;
             }
-	        if(_WritePortLinkControl(new Byte[1] { 115 }, 0, 1) == false) 
+	        if(_WritePortLinkControl(new Byte[1] { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE }, 0, 1) == false) 
             {
                 return 12;
             }
@@ -802,33 +803,30 @@ namespace AT89Devices
                 return 13;
             }
 
-            if (_WritePortData(new Byte[1] { 192 }, 0, 1) == false)
+            if (_WritePortData(new Byte[1] { AT89LPLinkOpcodes.TEST_BREAK }, 0, 1) == false)
             {
                 return 14;
             }
 
-            // The 204 assigned here is overwritten at once by the read.
-            retValue = 204;            
             retValue = _InterfacePortTalk.Read();
-            // For client type 0 the first reply must be 240. Then 32 is sent, and the reply to
-            // that is the one checked against 0 below. For client type 1 the reply to 192 is
-            // checked directly.
-            if (ClientType == 0)
+            // For client type 0 the first reply must be TARGET_IN_EXECUTION_MODE. Then
+            // RESET_TARGET_AND_RESUME is sent, and the reply to that is the one checked against 0
+            // below. For client type 1 the reply to TEST_BREAK is checked directly.
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_ISP)
             {
-                if (retValue != 240)
+                if (retValue != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
 	            {
 		            return 15;
 	            }
-                if (_WritePortData(new Byte[1] { 32 }, 0, 1) == false)
+                if (_WritePortData(new Byte[1] { AT89LPLinkOpcodes.RESET_TARGET_AND_RESUME }, 0, 1) == false)
                 {
                     return 16;
                 }
-                retValue = 204;
                 retValue = _InterfacePortTalk.Read();                                
                 System.Diagnostics.Trace.WriteLine("Client type is ISP. Just Issued AT89LPLinkOpcodes.RESET_TARGET_AND_RESUME");
             }
             
-            if (retValue != 0)
+            if (retValue != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
 	            return 17;
             }
@@ -872,18 +870,12 @@ namespace AT89Devices
 
         public int _WaitOnByteInBuffer()
         {
-            int value = 0;
-
-            value = (int)_InterfacePortTalk.WaitOnByteInBuffer();
-
-            return value;
+            return (int)_InterfacePortTalk.WaitOnByteInBuffer();
         }
 
         public int _GetBytesInBuffer()
         {
-            
-            int value = (int)_InterfacePortTalk.GetBytesInBuffer();
-            return value;
+            return (int)_InterfacePortTalk.GetBytesInBuffer();
         }
 
         /// <summary>
@@ -891,10 +883,7 @@ namespace AT89Devices
         /// </summary>
         public Byte _GetStatusByteInBuffer()
         {
-            Byte ReadBackValue = 204;
-
-            ReadBackValue = _InterfacePortTalk.Read();
-            return ReadBackValue;
+            return _InterfacePortTalk.Read();
         }
 
         /// <summary>
