@@ -494,7 +494,7 @@ namespace AT89Devices
                 // The frame is sized from NumberOfBytes, like the count byte, so only the first
                 // NumberOfBytes bytes of Buffer are sent.
                 byte[] SendBuffer = new byte[(4) + NumberOfBytes];
-                SendBuffer[0] = 0x51;
+                SendBuffer[0] = AT89LPLinkOpcodes.LOAD_PAGE_BUFFER;
                 SendBuffer[1] = AddressHigh;
                 SendBuffer[2] = AddressLo;
                 SendBuffer[3] = CountByte;
@@ -533,7 +533,7 @@ namespace AT89Devices
                 // As in LoadPageBuffer, the payload length and the count byte come from
                 // NumberOfBytes.
                 byte[] SendBuffer = new byte[(4) + NumberOfBytes];
-                SendBuffer[0] = 0x50;
+                SendBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 SendBuffer[1] = AddressHigh;
                 SendBuffer[2] = AddressLo;
                 SendBuffer[3] = CountByte;
@@ -575,7 +575,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte CountByte = (byte)(NumberOfBytes);
 
-                byte[] SendBuffer = { 0x30, AddressHigh, AddressLo, CountByte };
+                byte[] SendBuffer = { AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHigh, AddressLo, CountByte };
 
                 // The command's success is not checked, so the read below always waits for
                 // NumberOfBytes bytes.
@@ -664,7 +664,7 @@ namespace AT89Devices
             byte AddressLo = 0x00;
             byte CountByte = 0x01;    // just one byte as burst
 
-            byte[] SendBuffer1 = { (0xE1), AddressHigh, AddressLo, CountByte };
+            byte[] SendBuffer1 = { AT89LPLinkOpcodes.WRITE_USER_FUSES, AddressHigh, AddressLo, CountByte };
             // The four-byte command frame must go out and succeed before the single packed fuse
             // byte is sent. If the frame fails, the method stops so that no fuse data is sent
             // without its command.
@@ -706,7 +706,7 @@ namespace AT89Devices
             byte AddressLo = 0x00;
             byte CountByte = 0x01; // not the number of fuses - just the BURST mode call
 
-            byte[] SendBuffer = { (0x61), AddressHigh, AddressLo, CountByte };
+            byte[] SendBuffer = { AT89LPLinkOpcodes.READ_USER_FUSES, AddressHigh, AddressLo, CountByte };
             // This write's result is not checked, so a failed command still leads to a read of one
             // byte.
             _WritePortData(SendBuffer, 0, SendBuffer.GetLength(0));
@@ -784,7 +784,7 @@ namespace AT89Devices
             byte AddressLo = 0x00;
             byte CountByte = 0x01;    // just one byte as burst
 
-            byte[] SendBuffer1 = { (0xE4), AddressHigh, AddressLo, CountByte };
+            byte[] SendBuffer1 = { AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHigh, AddressLo, CountByte };
             // The lock-bit command frame is sent first, and the packed byte follows only if the
             // frame was written.
             if (!_WritePortData(SendBuffer1, 0, SendBuffer1.GetLength(0))) return (false);
@@ -812,7 +812,7 @@ namespace AT89Devices
             byte AddressLo = 0x00;
             byte CountByte = 0x01; // not the number of lock bits - just the BURST mode call
 
-            byte[] SendBuffer = { (0x64), AddressHigh, AddressLo, CountByte };
+            byte[] SendBuffer = { AT89LPLinkOpcodes.READ_LOCK_BITS, AddressHigh, AddressLo, CountByte };
             // The result of this write is not checked before the one-byte read.
             _WritePortData(SendBuffer, 0, SendBuffer.GetLength(0));
 
@@ -865,7 +865,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte CountByte = (byte)(NumberOfBytes);
 
-                byte[] SendBuffer = { (0x52), AddressHigh, AddressLo, CountByte };
+                byte[] SendBuffer = { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHigh, AddressLo, CountByte };
                 // The header's result is ignored. The method's result reflects only the data
                 // write.
                 _WritePortData(SendBuffer, 0, SendBuffer.GetLength(0));
@@ -905,7 +905,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte CountByte = (byte)(NumberOfBytes);
 
-                byte[] SendBuffer = { (0x32), AddressHigh, AddressLo, CountByte };
+                byte[] SendBuffer = { AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddressHigh, AddressLo, CountByte };
                 _WritePortData(SendBuffer, 0, SendBuffer.GetLength(0));
 
                 // in this mode no fake bytes are expected to arrive
@@ -955,7 +955,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte CountByte = (byte)(NumberOfBytes);
 
-                byte[] SendBuffer = { (0x38), AddressHigh, AddressLo, CountByte };
+                byte[] SendBuffer = { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddressHigh, AddressLo, CountByte };
                 _WritePortData(SendBuffer, 0, SendBuffer.GetLength(0));
 
                 // in this mode no fake bytes are expected to arrive

@@ -358,7 +358,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
                 // The frame length follows NumberOfBytes, so the count byte and payload agree.
                 Byte[] SipVectorBuffer = new Byte[(4 + NumberOfBytes)];
-                SipVectorBuffer[0] = (byte)0x51;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.LOAD_PAGE_BUFFER;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -393,7 +393,7 @@ namespace AT89Devices
                 byte AddressLow = _GetAddressLo(Page, PageIndex);
                 byte numBytes = (byte)NumberOfBytes;
                 Byte[] SipVectorBuffer = new Byte[(4 + NumberOfBytes)];
-                SipVectorBuffer[0] = (byte)0x50;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -429,7 +429,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[(4 + NumberOfBytes)];
-                SipVectorBuffer[0] = (byte)0x70;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -465,7 +465,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x30;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.READ_CODE_PAGE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -536,7 +536,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0xE1;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.WRITE_USER_FUSES;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -569,7 +569,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0xF1;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -600,7 +600,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x61;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.READ_USER_FUSES;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -647,7 +647,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0xE4;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.WRITE_LOCK_BITS;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -677,7 +677,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x64;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.READ_LOCK_BITS;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -725,7 +725,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x52;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -758,7 +758,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x72;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -790,7 +790,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x32;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.READ_USER_SIGNATURE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -846,7 +846,7 @@ namespace AT89Devices
                 byte numBytes = (byte)NumberOfBytes;
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (byte)0x38;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
                 SipVectorBuffer[1] = AddressHigh;
                 SipVectorBuffer[2] = AddressLow;
                 SipVectorBuffer[3] = numBytes;
@@ -878,7 +878,7 @@ namespace AT89Devices
                 SipNumberOfBytes = (Byte)(NumberOfBytes);
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (Byte)0x53;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.WRITE_MROW;
                 SipVectorBuffer[1] = SipAddressHigh;
                 SipVectorBuffer[2] = SipAddressLo;
                 SipVectorBuffer[3] = SipNumberOfBytes;
@@ -912,7 +912,7 @@ namespace AT89Devices
                 SipNumberOfBytes = (Byte)(NumberOfBytes);
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (Byte)0x73;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW;
                 SipVectorBuffer[1] = SipAddressHigh;
                 SipVectorBuffer[2] = SipAddressLo;
                 SipVectorBuffer[3] = SipNumberOfBytes;
@@ -944,7 +944,7 @@ namespace AT89Devices
                 SipNumberOfBytes = (Byte)(NumberOfBytes);
 
                 Byte[] SipVectorBuffer = new Byte[4];
-                SipVectorBuffer[0] = (Byte)0x33;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.READ_MROW;
                 SipVectorBuffer[1] = SipAddressHigh;
                 SipVectorBuffer[2] = SipAddressLo;
                 SipVectorBuffer[3] = SipNumberOfBytes;
@@ -966,7 +966,7 @@ namespace AT89Devices
             for (int i = 0; i < LP213_SFR_MAP.GetLength(0); i++)
             {
                 // Write to the control channel.
-                SipChannelByte[0] = (Byte)0x70;
+                SipChannelByte[0] = AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE;
 
                 if (_WritePortLinkControl(SipChannelByte, 0, 1) == false)
                     return false;

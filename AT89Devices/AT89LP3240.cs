@@ -392,7 +392,7 @@ namespace AT89Devices
                 // payload length agree.
                 byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
-                IppBuffer[0] = (byte)0x50;
+                IppBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
@@ -433,7 +433,7 @@ namespace AT89Devices
 
                 byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
-                IppBuffer[0] = (byte)0x70;
+                IppBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
@@ -469,7 +469,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x30, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHi, AddressLo, NumberOfBytesByte };
 
                 // The return value of the request write is not checked. If the link fails, the
                 // read below still runs and fills a buffer of NumberOfBytes bytes.
@@ -518,7 +518,7 @@ namespace AT89Devices
 
                 byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
-                IppBuffer[0] = (byte)0xD0;
+                IppBuffer[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
@@ -556,7 +556,7 @@ namespace AT89Devices
 
                 byte[] IppBuffer = new byte[4 + NumberOfBytes];
 
-                IppBuffer[0] = (byte)0xD2;
+                IppBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 IppBuffer[1] = AddressHi;
                 IppBuffer[2] = AddressLo;
                 IppBuffer[3] = NumberOfBytesByte;
@@ -593,7 +593,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0xB0, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_DATA_PAGE, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -635,7 +635,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0xE1, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.WRITE_USER_FUSES, AddressHi, AddressLo, NumberOfBytesByte };
 
                 // Unlike the code and data writers, the header and the payload go out as two
                 // separate port writes. Only the payload write decides the return value.
@@ -665,7 +665,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0,PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0xF1, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -692,7 +692,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x61, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_USER_FUSES, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
                 
@@ -736,7 +736,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0xE4, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -763,7 +763,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x64, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_LOCK_BITS, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -808,7 +808,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page,PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x52, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
                 
@@ -840,7 +840,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x72, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -872,7 +872,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x32, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -927,7 +927,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x38, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -954,7 +954,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x53, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.WRITE_MROW, AddressHi, AddressLo, NumberOfBytesByte };
                 byte[] TotalBuffer = new byte[IppBuffer.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < TotalBuffer.GetLength(0); i++)
@@ -984,7 +984,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x73, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddressHi, AddressLo, NumberOfBytesByte };
                 byte[] TotalBuffer = new byte[IppBuffer.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < TotalBuffer.GetLength(0); i++)
@@ -1013,7 +1013,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
-                byte[] IppBuffer = new byte[] { (byte)0x33, AddressHi, AddressLo, NumberOfBytesByte };
+                byte[] IppBuffer = new byte[] { AT89LPLinkOpcodes.READ_MROW, AddressHi, AddressLo, NumberOfBytesByte };
 
                 _WritePortData(IppBuffer, 0, IppBuffer.GetLength(0));
 
@@ -1038,7 +1038,7 @@ namespace AT89Devices
                     
                     // Every table entry is preceded by its own link-control command 0x70, and then
                     // a pair is sent: the table index, followed by that entry's map byte.
-                    byte[] SetLinkControlMemTable = { (byte)0x70 };
+                    byte[] SetLinkControlMemTable = { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
 
                     // The first communication failure aborts the method and leaves part of the map
                     // written.

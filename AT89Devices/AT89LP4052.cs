@@ -409,7 +409,7 @@ namespace AT89Devices
 
                 // 1.  Write
                 Byte[] TempBuffer = new Byte[4 + NumberOfBytes];
-                TempBuffer[0] = 0x50; // Page write
+                TempBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE; // Page write
                 TempBuffer[1] = AddressHi;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = size;
@@ -445,7 +445,7 @@ namespace AT89Devices
                 Byte AddressLo = _GetAddressLo(Page, PageIndex);
                 Byte size = (Byte)NumberOfBytes;
                 // Write the command first
-                Byte[] TempBuffer = { 0x30, AddressHi, AddressLo, size }; // Page verify
+                Byte[] TempBuffer = { AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHi, AddressLo, size }; // Page verify
                 // The result of the command write is ignored. The read below runs even if the
                 // command was not sent.
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
@@ -527,7 +527,7 @@ namespace AT89Devices
             Byte AddressLo = 0x00;
             Byte NBytes = 0x01;
             //  Create the OCD Write Buffer
-            Byte[] OCDWriteFusesBuffer = { 0xE1, AddressHi, AddressLo, NBytes };
+            Byte[] OCDWriteFusesBuffer = { AT89LPLinkOpcodes.WRITE_USER_FUSES, AddressHi, AddressLo, NBytes };
             if (!_WritePortData(OCDWriteFusesBuffer, 0, OCDWriteFusesBuffer.GetLength(0)))
                 return false;
 
@@ -558,7 +558,7 @@ namespace AT89Devices
             Byte NBytes = (Byte)0x01;
 
             // Create the OCD ReadBuffer 
-            Byte[] OCDReadFusesBuffer = { 0x61, AddressHi, AddressLo, NBytes };
+            Byte[] OCDReadFusesBuffer = { AT89LPLinkOpcodes.READ_USER_FUSES, AddressHi, AddressLo, NBytes };
             // Write the Command
             _WritePortData(OCDReadFusesBuffer, 0, OCDReadFusesBuffer.GetLength(0));
             // Prepare for read
@@ -621,7 +621,7 @@ namespace AT89Devices
             Byte AddressLo = 0x00;
             Byte NBytes = 0x01;
             //  Create the OCD Write Buffer
-            Byte[] OCDWriteFusesBuffer = { 0xE4, AddressHi, AddressLo, NBytes };
+            Byte[] OCDWriteFusesBuffer = { AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHi, AddressLo, NBytes };
             if (!_WritePortData(OCDWriteFusesBuffer, 0, OCDWriteFusesBuffer.GetLength(0)))
                 return false;
 
@@ -646,7 +646,7 @@ namespace AT89Devices
             Byte NBytes = (Byte)0x01;
 
             // Create the OCD ReadBuffer 
-            Byte[] OCDReadLockBitsBuffer = { 0x64, AddressHi, AddressLo, NBytes };
+            Byte[] OCDReadLockBitsBuffer = { AT89LPLinkOpcodes.READ_LOCK_BITS, AddressHi, AddressLo, NBytes };
             // Write the Command
             _WritePortData(OCDReadLockBitsBuffer, 0, OCDReadLockBitsBuffer.GetLength(0));
             // Prepare for read
@@ -699,7 +699,7 @@ namespace AT89Devices
                 Byte AddressLo = _GetAddressLo(Page, PageIndex);
                 Byte size = (Byte)NumberOfBytes;
                 // Write the command first
-                Byte[] TempBuffer = { 0x52, AddressHi, AddressLo, size }; // Page write signatures
+                Byte[] TempBuffer = { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHi, AddressLo, size }; // Page write signatures
                // Only the result of the data write is returned. A failed command write is not
                // reported.
                _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
@@ -732,7 +732,7 @@ namespace AT89Devices
                 Byte AddressLo = _GetAddressLo(Page, PageIndex);
                 Byte size = (Byte)NumberOfBytes;
                 // Write the command first
-                Byte[] TempBuffer = { 0x32, AddressHi, AddressLo, size }; // Page verify user signature
+                Byte[] TempBuffer = { AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddressHi, AddressLo, size }; // Page verify user signature
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
 
                 // Prepare to Read the Data from target
@@ -785,7 +785,7 @@ namespace AT89Devices
                 Byte AddressLo = _GetAddressLo(0, PageIndex);
                 Byte size = (Byte)NumberOfBytes;
                 // Write the command first
-                Byte[] TempBuffer = { 0x38, AddressHi, AddressLo, size }; // Page verify Teltarex signature
+                Byte[] TempBuffer = { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddressHi, AddressLo, size }; // Page verify Teltarex signature
                 _WritePortData(TempBuffer, 0, TempBuffer.GetLength(0));
 
                 // Prepare to Read the Data from target

@@ -407,7 +407,7 @@ namespace AT89Devices
 
                 // The frame length follows NumberOfBytes, like the size byte.
                 byte[] cmd = new Byte[4 + NumberOfBytes];
-                cmd[0] = 0x50;
+                cmd[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
@@ -439,7 +439,7 @@ namespace AT89Devices
                 byte Size = (byte)NumberOfBytes;
 
                 byte[] cmd = new Byte[4 + NumberOfBytes];
-                cmd[0] = 0x70;
+                cmd[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
@@ -473,7 +473,7 @@ namespace AT89Devices
 
                 // Read frame layout is opcode, address high, address low, size. The reply is
                 // expected to fill NumberOfBytes bytes.
-                byte[] cmd = { 0x30, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_CODE_PAGE, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
@@ -516,7 +516,7 @@ namespace AT89Devices
                 byte Size = (byte)NumberOfBytes;
 
                 byte[] cmd = new Byte[4 + NumberOfBytes];
-                cmd[0] = 0xD0;
+                cmd[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
@@ -548,7 +548,7 @@ namespace AT89Devices
                 byte Size = (byte)NumberOfBytes;
 
                 byte[] cmd = new Byte[4 + NumberOfBytes];
-                cmd[0] = 0xD2;
+                cmd[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 cmd[1] = AddresHigh;
                 cmd[2] = AddressLo;
                 cmd[3] = Size;
@@ -581,7 +581,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0xB0, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_DATA_PAGE, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
@@ -621,7 +621,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0xE1, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.WRITE_USER_FUSES, AddresHigh, AddressLo, Size };
 
                 // The header and the payload go out as two separate writes. Only the payload write
                 // decides the result.
@@ -646,7 +646,7 @@ namespace AT89Devices
                 byte AddresHigh = _GetAddressHigh(0);
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte Size = (byte)NumberOfBytes;
-                byte[] cmd = { 0xF1, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
                 ret = _WritePortData(Buffer, 0, NumberOfBytes);
@@ -669,7 +669,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0x61, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_USER_FUSES, AddresHigh, AddressLo, Size };
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
                 ret = new byte[NumberOfBytes];
@@ -713,7 +713,7 @@ namespace AT89Devices
                 byte AddresHigh = _GetAddressHigh(0);
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte Size = (byte)NumberOfBytes;
-                byte[] cmd = { 0xE4, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
                 ret = _WritePortData(Buffer, 0, NumberOfBytes);
@@ -737,7 +737,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0x64, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_LOCK_BITS, AddresHigh, AddressLo, Size };
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
                 ret = new byte[NumberOfBytes];
@@ -779,7 +779,7 @@ namespace AT89Devices
                 // Page 1 gives 0x40 + index, and page 2 gives 0x80.
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
-                byte[] cmd = { 0x52, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
                 ret = _WritePortData(Buffer, 0, NumberOfBytes);
@@ -803,7 +803,7 @@ namespace AT89Devices
                 byte AddresHigh = _GetAddressHigh(0);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
-                byte[] cmd = { 0x72, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
                 ret = _WritePortData(Buffer, 0, NumberOfBytes);
@@ -827,7 +827,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0x32, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddresHigh, AddressLo, Size };
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
                 ret = new byte[NumberOfBytes];
@@ -877,7 +877,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0, PageIndex);
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0x38, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddresHigh, AddressLo, Size };
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
                 ret = new byte[NumberOfBytes];
@@ -904,7 +904,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0x53, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.WRITE_MROW, AddresHigh, AddressLo, Size };
                 byte[] cmd_aux;
                 int xi;
                 // The header and the payload go out as a single frame. The fuse and signature
@@ -931,7 +931,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)Address;
                 byte Size = (byte)NumberOfBytes;
 
-                byte[] cmd = { 0x73, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddresHigh, AddressLo, Size };
                 byte[] cmd_aux;
                 int xi;
                 cmd_aux = new Byte[cmd.GetLength(0) + NumberOfBytes];
@@ -957,7 +957,7 @@ namespace AT89Devices
                 byte AddresHigh = (byte)(Address >> 8);
                 byte AddressLo = (byte)Address;
                 byte Size = (byte)NumberOfBytes;
-                byte[] cmd = { 0x33, AddresHigh, AddressLo, Size };
+                byte[] cmd = { AT89LPLinkOpcodes.READ_MROW, AddresHigh, AddressLo, Size };
 
                 _WritePortData(cmd, 0, cmd.GetLength(0));
 
@@ -978,7 +978,7 @@ namespace AT89Devices
             for (int i = 0; i < LP428_SFR_MAP.GetLength(0); i++)
             {
                 byte sfr;
-                byte[] cmd_aux = { 0x70 };
+                byte[] cmd_aux = { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 if (!_WritePortLinkControl(cmd_aux, 0, 1))
                     return false;
 

@@ -486,7 +486,7 @@ namespace AT89Devices
         {
             bool Result = false;
 
-            byte CommandWrite = 0x50;
+            byte CommandWrite = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
             byte AddressHi;
             byte AddressLo;
             byte Count;
@@ -549,7 +549,7 @@ namespace AT89Devices
         {
             bool Result = false;
 
-            byte CommandEraseWrite = 0x70;
+            byte CommandEraseWrite = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
             byte AddressHi;
             byte AddressLo;
             byte Count;
@@ -605,7 +605,7 @@ namespace AT89Devices
         {
             byte[] Result = null;
 
-            byte CommandRead = 0x30;
+            byte CommandRead = AT89LPLinkOpcodes.READ_CODE_PAGE;
             byte AddressHi;
             byte AddressLo;
             byte Count;
@@ -701,7 +701,7 @@ namespace AT89Devices
                 byte Count = (byte)(NumberOfBytes);
 
                 // compute command
-                byte CommandWrite = 0xD0;
+                byte CommandWrite = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
 
                 // build command
                 byte[] CommandBuffer = new byte[4 + NumberOfBytes]; // [4+0 to 4+32]
@@ -754,7 +754,7 @@ namespace AT89Devices
                 byte Count = (byte)(NumberOfBytes);
 
                 // compute command
-                byte CommandEraseWrite = 0xD2;
+                byte CommandEraseWrite = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
 
                 // build command
                 byte[] CommandBuffer = new byte[4 + NumberOfBytes]; // [4+0 to 4+32]
@@ -807,7 +807,7 @@ namespace AT89Devices
                 byte Count = (byte)(NumberOfBytes);
 
                 // compute command
-                byte CommandRead = 0xB0;
+                byte CommandRead = AT89LPLinkOpcodes.READ_DATA_PAGE;
 
                 // build command
                 byte[] CommandBuffer = new byte[4];
@@ -863,7 +863,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandWrite = 0xE1;
+                byte CommandWrite = AT89LPLinkOpcodes.WRITE_USER_FUSES;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(0x00, PAGE_SIZE_CODE);
@@ -910,7 +910,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandEraseWrite = 0xF1;
+                byte CommandEraseWrite = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(0x00, PAGE_SIZE_CODE);
@@ -955,7 +955,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandRead = 0x61;
+                byte CommandRead = AT89LPLinkOpcodes.READ_USER_FUSES;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(0x00, PAGE_SIZE_CODE);
@@ -1034,7 +1034,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandWrite = 0xE4;
+                byte CommandWrite = AT89LPLinkOpcodes.WRITE_LOCK_BITS;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(0x00, PAGE_SIZE_CODE);
@@ -1079,7 +1079,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandRead = 0x64;
+                byte CommandRead = AT89LPLinkOpcodes.READ_LOCK_BITS;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(0x00, PAGE_SIZE_CODE);
@@ -1155,7 +1155,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandWrite = 0x52;
+                byte CommandWrite = AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(Page, PAGE_SIZE_CODE);
@@ -1205,7 +1205,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandEraseWrite = 0x72;
+                byte CommandEraseWrite = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(Page, PAGE_SIZE_CODE);
@@ -1252,7 +1252,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandRead = 0x32;
+                byte CommandRead = AT89LPLinkOpcodes.READ_USER_SIGNATURE;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(Page, PAGE_SIZE_CODE);
@@ -1330,7 +1330,7 @@ namespace AT89Devices
                 }
 
                 // command
-                byte CommandRead = 0x38;
+                byte CommandRead = AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
 
                 // compute address
                 byte AddressHi = _GetAddressHigh(0x00, PAGE_SIZE_CODE);
@@ -1378,7 +1378,7 @@ namespace AT89Devices
 
                 // build command
                 byte[] CommandBuffer = new byte[4];
-                CommandBuffer[0] = 0x53;
+                CommandBuffer[0] = AT89LPLinkOpcodes.WRITE_MROW;
                 CommandBuffer[1] = AddressHi;
                 CommandBuffer[2] = AddressLo;
                 CommandBuffer[3] = Count;
@@ -1418,7 +1418,7 @@ namespace AT89Devices
 
                 // build command
                 byte[] CommandBuffer = new byte[4];
-                CommandBuffer[0] = 0x73;
+                CommandBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW;
                 CommandBuffer[1] = AddressHi;
                 CommandBuffer[2] = AddressLo;
                 CommandBuffer[3] = Count;
@@ -1457,7 +1457,7 @@ namespace AT89Devices
 
                 // build command
                 byte[] CommandBuffer = new byte[4];
-                CommandBuffer[0] = 0x33;
+                CommandBuffer[0] = AT89LPLinkOpcodes.READ_MROW;
                 CommandBuffer[1] = AddressHi;
                 CommandBuffer[2] = AddressLo;
                 CommandBuffer[3] = Count;
@@ -1488,7 +1488,7 @@ namespace AT89Devices
             // table on the link.
             for (int i = 0; i < LP51ED2_SFR_MAP.GetLength(0); ++i)
             {
-                byte[] CommandLinkControl = { 0x70 };
+                byte[] CommandLinkControl = { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 if (!_WritePortLinkControl(CommandLinkControl, 0, 1))
                 {
                     return (false);

@@ -1032,7 +1032,7 @@ namespace AT89Devices
 			{
 				byte SFRMapValue = (byte)LP51ID2_SFR_MAP.GetValue(ii);
 
-				byte[] LinkOpcode = {0x70};
+				byte[] LinkOpcode = {AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE};
 				if(_WritePortLinkControl(LinkOpcode,0,1) == false )
 				{
 					return false;

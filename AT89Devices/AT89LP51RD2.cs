@@ -755,7 +755,7 @@ namespace AT89Devices
 				// The packet is a four-byte header of opcode, address high, address low and count,
 				// followed by NumberOfBytes bytes of Buffer, as the count byte says.
 				byte[] BufferWriteData = new byte[4 + NumberOfBytes];
-				BufferWriteData[0] = 0x50;
+				BufferWriteData[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				BufferWriteData[1] = AddressHigh;
 				BufferWriteData[2] = AddressLo;
 				BufferWriteData[3] = NumberOfBytes1;
@@ -809,7 +809,7 @@ namespace AT89Devices
 				byte[] BufferWriteData = new byte[4 + NumberOfBytes];
 				// 0x70 is the erase-and-write form of the 0x50 write opcode. The rest of the
 				// packet layout is the same.
-				BufferWriteData[0] = 0x70;
+				BufferWriteData[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				BufferWriteData[1] = AddressHigh;
 				BufferWriteData[2] = AddressLo;
 				BufferWriteData[3] = NumberOfBytes1;
@@ -859,7 +859,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte )NumberOfBytes;
 				byte [] BufferReadData = new byte[4];
-				BufferReadData[0] = 0x30;
+				BufferReadData[0] = AT89LPLinkOpcodes.READ_CODE_PAGE;
 				BufferReadData[1] = AddressHigh;
 				BufferReadData[2] = AddressLo;
 				BufferReadData[3] = NumberOfBytes1;
@@ -1032,7 +1032,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferWriteUserFuses = new byte[4];
-				BufferWriteUserFuses[0] = 0xE1;
+				BufferWriteUserFuses[0] = AT89LPLinkOpcodes.WRITE_USER_FUSES;
 				BufferWriteUserFuses[1] = AddressHigh;
 				BufferWriteUserFuses[2] = AddressLo;
 				BufferWriteUserFuses[3] = NumberOfBytes1;
@@ -1077,7 +1077,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferWriteUserFuses = new byte[4];
-				BufferWriteUserFuses[0] = 0xF1;
+				BufferWriteUserFuses[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
 				BufferWriteUserFuses[1] = AddressHigh;
 				BufferWriteUserFuses[2] = AddressLo;
 				BufferWriteUserFuses[3] = NumberOfBytes1;
@@ -1116,7 +1116,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(0, PageIndex,PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte )NumberOfBytes;
 				byte[] BufferReadUserFuses = new byte[4];
-				BufferReadUserFuses[0] = 0x61;
+				BufferReadUserFuses[0] = AT89LPLinkOpcodes.READ_USER_FUSES;
 				BufferReadUserFuses[1] = AddressHigh;
 				BufferReadUserFuses[2] = AddressLo;
 				BufferReadUserFuses[3] = NumberOfBytes1;
@@ -1208,7 +1208,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferWriteLockBits = new byte[4];
-				BufferWriteLockBits[0] = 0xE4;
+				BufferWriteLockBits[0] = AT89LPLinkOpcodes.WRITE_LOCK_BITS;
 				BufferWriteLockBits[1] = AddressHigh;
 				BufferWriteLockBits[2] = AddressLo;
 				BufferWriteLockBits[3] = NumberOfBytes1;
@@ -1248,7 +1248,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferReadLockBits = new byte[4];
-				BufferReadLockBits[0] = 0x64;
+				BufferReadLockBits[0] = AT89LPLinkOpcodes.READ_LOCK_BITS;
 				BufferReadLockBits[1] = AddressHigh;
 				BufferReadLockBits[2] = AddressLo;
 				BufferReadLockBits[3] = NumberOfBytes1;
@@ -1321,7 +1321,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte )NumberOfBytes;
 				byte[] BufferWriteUserSignature = new byte[4];
-				BufferWriteUserSignature[0] = 0x52;
+				BufferWriteUserSignature[0] = AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
 				BufferWriteUserSignature[1] = AddressHigh;
 				BufferWriteUserSignature[2] = AddressLo;
 				BufferWriteUserSignature[3] = NumberOfBytes1;
@@ -1370,7 +1370,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte )NumberOfBytes;
 				byte[] BufferWriteUserSignature = new byte[4];
-				BufferWriteUserSignature[0] = 0x72;
+				BufferWriteUserSignature[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
 				BufferWriteUserSignature[1] = AddressHigh;
 				BufferWriteUserSignature[2] = AddressLo;
 				BufferWriteUserSignature[3] = NumberOfBytes1;
@@ -1416,7 +1416,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(Page, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte )NumberOfBytes;
 				byte[] BufferReadUserSignature = new byte[4];
-				BufferReadUserSignature[0] = 0x32;
+				BufferReadUserSignature[0] = AT89LPLinkOpcodes.READ_USER_SIGNATURE;
 				BufferReadUserSignature[1] = AddressHigh;
 				BufferReadUserSignature[2] = AddressLo;
 				BufferReadUserSignature[3] = NumberOfBytes1;
@@ -1537,7 +1537,7 @@ namespace AT89Devices
 				AddressLo =_GetAddressLo(0, PageIndex, PAGE_SIZE_CODE);
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferReadAtmelSignature = new byte[4];
-				BufferReadAtmelSignature[0] = 0x38;
+				BufferReadAtmelSignature[0] = AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
 				BufferReadAtmelSignature[1] = AddressHigh;
 				BufferReadAtmelSignature[2] = AddressLo;
 				BufferReadAtmelSignature[3] = NumberOfBytes1;
@@ -1591,7 +1591,7 @@ namespace AT89Devices
 				AddressLo = (byte)Address;
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferWriteMonitor = new byte[4];
-				BufferWriteMonitor[0] = 0x53;
+				BufferWriteMonitor[0] = AT89LPLinkOpcodes.WRITE_MROW;
 				BufferWriteMonitor[1] = AddressHigh;
 				BufferWriteMonitor[2] = AddressLo;
 				BufferWriteMonitor[3] = NumberOfBytes1;
@@ -1644,7 +1644,7 @@ namespace AT89Devices
 				AddressLo = (byte)Address;
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferWriteMonitor = new byte[4];
-				BufferWriteMonitor[0] = 0x73;
+				BufferWriteMonitor[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW;
 				BufferWriteMonitor[1] = AddressHigh;
 				BufferWriteMonitor[2] = AddressLo;
 				BufferWriteMonitor[3] = NumberOfBytes1;
@@ -1689,7 +1689,7 @@ namespace AT89Devices
 				AddressLo = (byte)Address;
 				NumberOfBytes1 = (byte)NumberOfBytes;
 				byte[] BufferReadMonitor = new byte[4];
-				BufferReadMonitor[0] = 0x33;
+				BufferReadMonitor[0] = AT89LPLinkOpcodes.READ_MROW;
 				BufferReadMonitor[1] = AddressHigh;
 				BufferReadMonitor[2] = AddressLo;
 				BufferReadMonitor[3] = NumberOfBytes1;
@@ -1719,7 +1719,7 @@ namespace AT89Devices
 				byte SFR_VALUE;
 				byte[] BufferWriteDataSend;
 				byte[] BufferWriteControlSend = new byte[1];
-				BufferWriteControlSend[0] = 0x70;
+				BufferWriteControlSend[0] = AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE;
 				if(!_WritePortLinkControl(BufferWriteControlSend,0,1))
 				{
 					return false;

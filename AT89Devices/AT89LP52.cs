@@ -502,7 +502,7 @@ namespace AT89Devices
                 // after the 4-byte header.
                 byte[] Cmd = new byte[4 + NumberOfBytes];
 
-                Cmd[0] = 0x50;
+                Cmd[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -554,7 +554,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4 + NumberOfBytes];
 
-                Cmd[0] = 0x70;
+                Cmd[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -606,7 +606,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte PageBytes = (byte)NumberOfBytes;
 
-                byte[] Cmd ={ 0x30, AddressHigh, AddressLo, PageBytes };
+                byte[] Cmd ={ AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHigh, AddressLo, PageBytes };
 
                 // write command ...
                 _WritePortData(Cmd, 0, Cmd.GetLength(0));
@@ -665,7 +665,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4 + NumberOfBytes];
 
-                Cmd[0] = 0xD0;
+                Cmd[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -715,7 +715,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4 + NumberOfBytes];
 
-                Cmd[0] = 0xD2;
+                Cmd[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -765,7 +765,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte PageBytes = (byte)NumberOfBytes;
 
-                byte[] Cmd = { 0xB0, AddressHigh, AddressLo, PageBytes };
+                byte[] Cmd = { AT89LPLinkOpcodes.READ_DATA_PAGE, AddressHigh, AddressLo, PageBytes };
 
                 // write command ...
                 _WritePortData(Cmd, 0, Cmd.GetLength(0));
@@ -819,7 +819,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0xE1;
+                Cmd[0] = AT89LPLinkOpcodes.WRITE_USER_FUSES;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -863,7 +863,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0xF1;
+                Cmd[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -905,7 +905,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0x61;
+                Cmd[0] = AT89LPLinkOpcodes.READ_USER_FUSES;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -972,7 +972,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0xE4;
+                Cmd[0] = AT89LPLinkOpcodes.WRITE_LOCK_BITS;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -1016,7 +1016,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0x64;
+                Cmd[0] = AT89LPLinkOpcodes.READ_LOCK_BITS;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -1084,7 +1084,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0x52;
+                Cmd[0] = AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -1134,7 +1134,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0x72;
+                Cmd[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -1184,7 +1184,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0x32;
+                Cmd[0] = AT89LPLinkOpcodes.READ_USER_SIGNATURE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;
@@ -1267,7 +1267,7 @@ namespace AT89Devices
 
                 byte[] Cmd = new byte[4];
 
-                Cmd[0] = 0x38;
+                Cmd[0] = AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
                 Cmd[1] = AddressHigh;
                 Cmd[2] = AddressLo;
                 Cmd[3] = PageBytes;

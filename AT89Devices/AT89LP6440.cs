@@ -365,7 +365,7 @@ namespace AT89Devices
                 byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 // 0x50 writes a code page without erasing it. EraseAndWriteCodePage uses 0x70 with
                 // the same frame layout.
-                TempBuffer[0] = 0x50;
+                TempBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 TempBuffer[1] = AddressHigh;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
@@ -394,7 +394,7 @@ namespace AT89Devices
                 byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 // 0x70 erases and writes. Apart from the opcode, the frame is identical to
                 // WriteCodePage.
-                TempBuffer[0] = 0x70;
+                TempBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 TempBuffer[1] = AddressHigh;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
@@ -422,7 +422,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
 
-                byte[] TempBuffer = {   0x30,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_CODE_PAGE,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -465,7 +465,7 @@ namespace AT89Devices
                 byte[] TempBuffer = new byte[4 + NumberOfBytes];
                 // Data page opcodes are 0xD0 (write), 0xD2 (erase and write) and 0xB0 (read). The
                 // address is computed the same way as for code pages.
-                TempBuffer[0] = 0xD0;
+                TempBuffer[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 TempBuffer[1] = AddressHigh;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
@@ -492,7 +492,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
                 byte[] TempBuffer = new byte[4 + NumberOfBytes];
-                TempBuffer[0] = 0xD2;
+                TempBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 TempBuffer[1] = AddressHigh;
                 TempBuffer[2] = AddressLo;
                 TempBuffer[3] = TempCount;
@@ -518,7 +518,7 @@ namespace AT89Devices
                 byte AddressHigh = _GetAddressHigh(Page);
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = {   0xB0,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_DATA_PAGE,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -554,7 +554,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
                 // 0xE1 writes the fuses, 0xF1 erases and writes them, and 0x61 reads them.
-                byte[] TempBuffer = {   0xE1,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.WRITE_USER_FUSES,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -579,7 +579,7 @@ namespace AT89Devices
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = {   0xF1,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -601,7 +601,7 @@ namespace AT89Devices
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = {   0x61,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_USER_FUSES,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -644,7 +644,7 @@ namespace AT89Devices
 
                 // Lock bits use 0xE4 to write and 0x64 to read, with the same page-0 addressing as
                 // the fuses.
-                byte[] TempBuffer = {   0xE4,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.WRITE_LOCK_BITS,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -667,7 +667,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
 
-                byte[] TempBuffer = {   0x64,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_LOCK_BITS,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -703,7 +703,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
                 // User signature opcodes are 0x52 (write), 0x72 (erase and write) and 0x32 (read).
-                byte[] TempBuffer = {   0x52,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -727,7 +727,7 @@ namespace AT89Devices
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = {   0x72,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -749,7 +749,7 @@ namespace AT89Devices
                 byte AddressHigh = 0x00;
                 byte AddressLo = _GetAddressLo(Page, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = {   0x32,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_USER_SIGNATURE,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -795,7 +795,7 @@ namespace AT89Devices
                 byte AddressLo = _GetAddressLo(0x00, PageIndex);
                 byte TempCount = (byte)NumberOfBytes;
                 // 0x38 reads the device signature area.
-                byte[] TempBuffer = {   0x38,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount
@@ -834,7 +834,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)(Address);
                 // The count is truncated to one byte, so a value of 256 is sent as 0.
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempInputBuffer = {  0x53,
+                byte[] TempInputBuffer = {  AT89LPLinkOpcodes.WRITE_MROW,
                                             AddressHigh,
                                             AddressLo,
                                             TempCount };
@@ -876,7 +876,7 @@ namespace AT89Devices
                 byte AddressLo = (byte)(Address);
                 byte TempCount = (byte)NumberOfBytes;
                 // 0x73 erases and writes the monitor row. 0x53 writes and 0x33 reads it.
-                byte[] TempInputBuffer = {  0x73,
+                byte[] TempInputBuffer = {  AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
                                             AddressHigh,
                                             AddressLo,
                                             TempCount };
@@ -914,7 +914,7 @@ namespace AT89Devices
                 byte AddressHigh = (byte)(Address >> 8);
                 byte AddressLo = (byte)(Address);
                 byte TempCount = (byte)NumberOfBytes;
-                byte[] TempBuffer = {   0x33,
+                byte[] TempBuffer = {   AT89LPLinkOpcodes.READ_MROW,
                                         AddressHigh,
                                         AddressLo,
                                         TempCount };
@@ -940,7 +940,7 @@ namespace AT89Devices
             for (int i = 0; i < LP6440_SFR_MAP.GetLength(0); i++)
             {
                 byte TempValue = (byte)LP6440_SFR_MAP.GetValue(i);
-                byte[] TempLinkControl = new byte[1] { 0x70 };
+                byte[] TempLinkControl = new byte[1] { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 byte[] TempBuffer = new byte[2] { (byte)i, TempValue };
 
                 if (_WritePortLinkControl(TempLinkControl, 0, 1) == false) { return (false); }

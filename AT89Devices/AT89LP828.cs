@@ -371,7 +371,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 			byte[] WriteBuffer;
 			WriteBuffer = new byte[4 + NumberOfBytes];
-			WriteBuffer[0] = 0x50;
+			WriteBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
@@ -418,7 +418,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 			byte[] WriteBuffer;
 			WriteBuffer = new byte[4 + NumberOfBytes];
-			WriteBuffer[0] = 0x70;
+			WriteBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
@@ -465,7 +465,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0x30,
+				AT89LPLinkOpcodes.READ_CODE_PAGE,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -523,7 +523,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 			byte[] WriteBuffer;
 			WriteBuffer = new byte[4+NumberOfBytes];
-			WriteBuffer[0] = 0xD0;
+			WriteBuffer[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
@@ -574,7 +574,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 			byte[] WriteBuffer;
 			WriteBuffer = new byte[4 + NumberOfBytes];
-			WriteBuffer[0] = 0xD2;
+			WriteBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
 			WriteBuffer[1] = addressHi;
 			WriteBuffer[2] = addressLo;
 			WriteBuffer[3] = numberOfBytes;
@@ -620,7 +620,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0xB0,
+				AT89LPLinkOpcodes.READ_DATA_PAGE,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -669,7 +669,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0xE1,
+				AT89LPLinkOpcodes.WRITE_USER_FUSES,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -706,7 +706,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0xF1,
+				AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -743,7 +743,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0x61,
+				AT89LPLinkOpcodes.READ_USER_FUSES,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -794,7 +794,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0xE4,
+				AT89LPLinkOpcodes.WRITE_LOCK_BITS,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -831,7 +831,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-						0x64,
+						AT89LPLinkOpcodes.READ_LOCK_BITS,
 						addressHi,
 						addressLo,
 						numberOfBytes };
@@ -886,7 +886,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0x52,
+				AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -928,7 +928,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-				0x72,
+				AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
 				addressHi,
 				addressLo,
 				numberOfBytes };
@@ -970,7 +970,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-						0x32,
+						AT89LPLinkOpcodes.READ_USER_SIGNATURE,
 						addressHi,
 						addressLo,
 						numberOfBytes };
@@ -1033,7 +1033,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			addressLo = _GetAddressLo(0, PageIndex);
 			numberOfBytes = (byte) NumberOfBytes;
 			byte[] WriteBuffer = new byte[] { 
-						0x38,
+						AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
 						addressHi,
 						addressLo,
 						numberOfBytes };
@@ -1067,7 +1067,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteHeaderBuffer = new byte[] { 
-						0x53,
+						AT89LPLinkOpcodes.WRITE_MROW,
 						addressHi,
 						addressLo,
 						numberOfBytes };
@@ -1106,7 +1106,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteHeaderBuffer = new byte[] { 
-						0x73,
+						AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
 						addressHi,
 						addressLo,
 						numberOfBytes};
@@ -1146,7 +1146,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			numberOfBytes = (byte) NumberOfBytes;
 
 			byte[] WriteBuffer = new byte[] { 
-						0x33,
+						AT89LPLinkOpcodes.READ_MROW,
 						addressHi,
 						addressLo,
 						numberOfBytes };
@@ -1176,7 +1176,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		for (int i = 0; i < LP828_SFR_MAP.GetLength(0); i++)
 		{
 			
-			WriteBuffer[0] = 0x70;
+			WriteBuffer[0] = AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE;
 			if (!_WritePortLinkControl(WriteBuffer,0,1))
 			{
 				return(false);

@@ -769,7 +769,7 @@ namespace AT89Devices
 
 				// Command frame: 0x40, address high, address low, count, then the data bytes, all
 				// sent in one write so the header and payload go out back to back.
-				byte[] CommandHdr = new byte[4] {0x40,AddressHigh,AddressLo,NumBytes};
+				byte[] CommandHdr = new byte[4] {AT89LPLinkOpcodes.WRITE_CODE_BYTE,AddressHigh,AddressLo,NumBytes};
 				byte[] CommandBuff = new byte[CommandHdr.GetLength(0) + NumberOfBytes];
 
 				// copy the commmand header and the data into the CommandBuffer
@@ -807,7 +807,7 @@ namespace AT89Devices
 
 				// The read request is the same four-byte header with 0x20 and no payload. The
 				// reply is then read into a new buffer sized to NumberOfBytes.
-				byte[] CommandBuff = new byte[4] {0x20,AddressHigh,
+				byte[] CommandBuff = new byte[4] {AT89LPLinkOpcodes.READ_CODE_BYTE,AddressHigh,
 					AddressLo,NumBytes}; 
 				// The request must be sent before the reply is read, because the read waits on the
 				// data this command asks for.
@@ -999,7 +999,7 @@ namespace AT89Devices
 			
 				// The lock-bit write is a fixed header (0xCE, address 0, count 1) followed by the
 				// value as a separate write.
-				byte[] CommandBuff = { 0xCE,AddressHigh,AddressLo,NumBytes};
+				byte[] CommandBuff = { AT89LPLinkOpcodes.WRITE_LOCK_BITS_BYTE,AddressHigh,AddressLo,NumBytes};
 				
 				_WritePortData(CommandBuff,0,CommandBuff.GetLength(0));
 				
@@ -1030,7 +1030,7 @@ namespace AT89Devices
 			
 				// Reads one lock-bit byte using command 0x24 at address 0. The single reply byte
 				// is taken straight from the port.
-				byte[] CommandBuff = {0x24, AddressHigh,AddressLo,NumBytes};
+				byte[] CommandBuff = {AT89LPLinkOpcodes.READ_LOCK_BITS_BYTE, AddressHigh,AddressLo,NumBytes};
 
 				_WritePortData(CommandBuff,0,CommandBuff.GetLength(0));
 				ResultByte = _InterfacePortTalk.Read();
@@ -1167,7 +1167,7 @@ namespace AT89Devices
 			
 				// Same frame layout as ReadCodeByte, with command 0x28 selecting the signature
 				// area.
-				byte[] CommandBuff = new byte[4] {0x28,AddressHigh,
+				byte[] CommandBuff = new byte[4] {AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE_BYTE,AddressHigh,
 												  AddressLo,NumBytes}; 
 				 _WritePortData(CommandBuff,0,CommandBuff.GetLength(0));
 				ResultByte = new byte[NumberOfBytes];

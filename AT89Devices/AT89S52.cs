@@ -438,7 +438,7 @@ namespace AT89Devices
                 // The header is command 0x40, then the address high byte, the address low byte and
                 // the count. The address keeps only its low 16 bits. The count is cut to a byte,
                 // so 256 is sent as 0.
-                byte[] TransmitBytesPreamble = new byte[] { (byte)(0x40), (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
+                byte[] TransmitBytesPreamble = new byte[] { AT89LPLinkOpcodes.WRITE_CODE_BYTE, (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
                 // The payload length comes from NumberOfBytes, like the count in the header. A
                 // null Buffer throws in the copy.
                 byte[] TransmitBytes = new byte[TransmitBytesPreamble.GetLength(0) + NumberOfBytes];
@@ -470,7 +470,7 @@ namespace AT89Devices
                 byte NumBytes = (byte)(NumberOfBytes);
                 // Command 0x20 uses the same four-byte header layout as the write. Example:
                 // Address 0x1234 with 16 bytes sends 20 12 34 10.
-                byte[] TransmitBytes = new byte[] { (byte)(0x20), (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
+                byte[] TransmitBytes = new byte[] { AT89LPLinkOpcodes.READ_CODE_BYTE, (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
                 _WritePortData(TransmitBytes, 0, TransmitBytes.GetLength(0));
                 // The reply buffer is sized from the caller's int count, while the header carries
                 // only its low byte. The result is null when no debug session is active.
@@ -562,7 +562,7 @@ namespace AT89Devices
                 byte NumBytes = (byte)(1);
                 // Command 0xCE is sent with address 0 and count 1. The result of this header write
                 // is not checked.
-                byte[] TransmitBytes = new byte[] { (byte)(0xCE), (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
+                byte[] TransmitBytes = new byte[] { AT89LPLinkOpcodes.WRITE_LOCK_BITS_BYTE, (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
                 _WritePortData(TransmitBytes, 0, TransmitBytes.GetLength(0));
                 byte[] SendByte = new byte[] { (byte)(Value) };
                 // Success reflects only the write of the value byte that follows the header.
@@ -582,7 +582,7 @@ namespace AT89Devices
                 byte AddressHigh = (byte)(0);
                 byte AddressLo = (byte)(0);
                 byte NumBytes = (byte)(1);
-                byte[] TransmitBytes = new byte[] { (byte)(0x24), (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
+                byte[] TransmitBytes = new byte[] { AT89LPLinkOpcodes.READ_LOCK_BITS_BYTE, (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
                 _WritePortData(TransmitBytes, 0, TransmitBytes.GetLength(0));
                 Success = _InterfacePortTalk.Read();
             }
@@ -640,7 +640,7 @@ namespace AT89Devices
                 byte NumBytes = (byte)(NumberOfBytes);
                 // The signature read uses command 0x28 with the same header layout as the code
                 // read. The result is null without a debug session.
-                byte[] TransmitBytes = new byte[] { (byte)(0x28), (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
+                byte[] TransmitBytes = new byte[] { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE_BYTE, (byte)(AddressHigh), (byte)(AddressLo), (byte)(NumBytes) };
                 _WritePortData(TransmitBytes, 0, TransmitBytes.GetLength(0));
                 Buffer = new byte[NumberOfBytes];
                 _ReadInBuffer(Buffer);
