@@ -1004,7 +1004,7 @@ namespace AT89Devices
 
             byte[] SipVectorBuffer = new byte[1];
 
-            SipVectorBuffer[0] = (byte)0x80;
+            SipVectorBuffer[0] = AT89LPLinkOpcodes.LINK_RESET;
             if (_InterfacePortTalk.Write(SipVectorBuffer, 0, 1) == false)
             {
                 return false;
@@ -1013,32 +1013,32 @@ namespace AT89Devices
             // attempted.
             System.Threading.Thread.Sleep(1000);
 
-            SipVectorBuffer[0] = (byte)0x55;
+            SipVectorBuffer[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE;
             if (_InterfacePortTalk.Write(SipVectorBuffer, 0, 1) == false)
                 return false;
 
             // The target must echo 0x55 back before the link is considered alive.
             TempByte = _InterfacePortTalk.Read();
-            if (TempByte != 0x55)
+            if (TempByte != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                 return false;
 
             // Link version 2 adds a second exchange. The target must answer 0xAA with 0x55, and an
             // echoed 0xAA is treated as failure.
-            if (LinkVersion == 0x02)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
-                SipVectorBuffer[0] = (byte)0xAA;
+                SipVectorBuffer[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2;
                 if (_InterfacePortTalk.Write(SipVectorBuffer, 0, 1) == false)
                     return false;
 
                 TempByte = _InterfacePortTalk.Read();
-                if (TempByte == 0xAA)
+                if (TempByte == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                     return false;
 
-                if (TempByte != 0x55)
+                if (TempByte != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                     return false;
             }
 
-            SipVectorBuffer[0] = (byte)0xA5;
+            SipVectorBuffer[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP;
             if (_InterfacePortTalk.Write(SipVectorBuffer, 0, 1) == false)
             {
                 return false;
@@ -1046,7 +1046,7 @@ namespace AT89Devices
 
             // Control byte 0x72 selects the baud channel. The data byte that follows is the reload
             // value.
-            SipVectorBuffer[0] = (byte)0x72;
+            SipVectorBuffer[0] = AT89LPLinkOpcodes.SET_BAUD_RATE;
             if (_WritePortLinkControl(SipVectorBuffer, 0, 1) == false)
             {
                 return false;
@@ -1072,7 +1072,7 @@ namespace AT89Devices
 
             // Control byte 0x73 selects the reset-polarity channel. The data byte that follows is
             // the polarity.
-            SipVectorBuffer[0] = (byte)0x73;
+            SipVectorBuffer[0] = AT89LPLinkOpcodes.SET_TARGET_WR_TYPE;
             if (_WritePortLinkControl(SipVectorBuffer, 0, 1) == false)
             {
                 return false;
@@ -1087,7 +1087,7 @@ namespace AT89Devices
 
             Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
             //Test break
-            SipVectorBuffer[0] = 0xC0;
+            SipVectorBuffer[0] = AT89LPLinkOpcodes.TEST_BREAK;
             if (_WritePortData(SipVectorBuffer, 0, 1) == false)
             {
                 return false;
@@ -1095,10 +1095,9 @@ namespace AT89Devices
 
             Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
             //Read status.
-            TempByte = 0xCC;
             // The test break must be answered with a status byte of 0xF0.
             TempByte = _InterfacePortTalk.Read();
-            if (TempByte != 0xF0)
+            if (TempByte != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
                 return false;
 
             // The flag is set before ResetTargetAndResume and the programming calls that follow,
@@ -1110,7 +1109,6 @@ namespace AT89Devices
 
             Trace.WriteLine("About to read after ResetTargetAndResume()");
             //Read status.
-            TempByte = 0xCC;
             TempByte = _InterfacePortTalk.Read();
             if (TempByte != 0x00)
                 return false;
@@ -1241,7 +1239,7 @@ namespace AT89Devices
         {
             byte TargetResetPolarity;
             // Every branch yields 0x00, so the link is always reset with low polarity.
-            if (ClientType == 0x01)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
                 TargetResetPolarity = 0x00;
             else if (_ResetPolarity == LO_RESET_POLARITY)
                 TargetResetPolarity = 0x00;

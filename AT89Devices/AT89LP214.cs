@@ -1283,7 +1283,7 @@ namespace AT89Devices
 
 			// Reset the hard target:
 						
-			byte[] ResetLine1					= new byte[] {0x80};
+			byte[] ResetLine1					= new byte[] {AT89LPLinkOpcodes.LINK_RESET};
 			if(LocalPortTalk.Write(ResetLine1, 0, 1) == false)
 			{
 				return false;
@@ -1295,7 +1295,7 @@ namespace AT89Devices
 
 			
 			// Start up communications:
-			byte[] StartComsSequence	= new byte[] {0x55};
+			byte[] StartComsSequence	= new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE};
 			if(LocalPortTalk.Write(StartComsSequence, 0, 1) == false)
 			{
 				return false;
@@ -1304,7 +1304,7 @@ namespace AT89Devices
 			// The sync byte must be echoed back unchanged, or no target is taken to be present.
 			WorkingByte = _InterfacePortTalk.Read(); // This should return 0x55 if someone is there.
 
-			if(WorkingByte != 0x55)
+			if(WorkingByte != AT89LPLinkOpcodes.LINK_HANDSHAKE)
 			{
 				return false;
 			}
@@ -1313,7 +1313,7 @@ namespace AT89Devices
 			// refusal, 0x55 means acceptance, and anything else fails.
 			if(LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
 			{
-				byte[] NegotiationByte1		= new byte[] {0xAA};
+				byte[] NegotiationByte1		= new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2};
 				if(LocalPortTalk.Write(NegotiationByte1, 0, 1) == false)
 				{
 					return false;
@@ -1321,12 +1321,12 @@ namespace AT89Devices
 
 				WorkingByte = _InterfacePortTalk.Read(); // returns 0xAA if VERSION_2 is not supported
 				
-				if(WorkingByte == 0xAA)
+				if(WorkingByte == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
 				{
 					// Version 2.0 is not supported.
 					return false;
 				}
-				else if(WorkingByte == 0x55)
+				else if(WorkingByte == AT89LPLinkOpcodes.LINK_HANDSHAKE)
 				{
 					// Do nothing, version two has already been negotiated, but we need not be notified.
 				}
@@ -1337,7 +1337,7 @@ namespace AT89Devices
 			}
 
 			// Finish the handshake
-			byte[] NegotiationByte2 = new byte[] {0xA5};
+			byte[] NegotiationByte2 = new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP};
 			if(LocalPortTalk.Write(NegotiationByte2, 0, 1) == false)
 			{
 				return false;
@@ -1401,10 +1401,9 @@ namespace AT89Devices
 
 			//Read feedback in to establish link, this should return 0xF0 if the link is up.
 			Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-			WorkingByte = 0xCC;
 			// Any reply other than 0xF0 after the test break means the link is not up.
 			WorkingByte = _InterfacePortTalk.Read();
-			if(WorkingByte != 0xF0)
+			if(WorkingByte != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
 			{
 				return false;
 			}
@@ -1423,7 +1422,6 @@ namespace AT89Devices
 			
 			// Check the target status after the reset
 			Trace.WriteLine("About to read after ResetTargetAndResume()");
-			WorkingByte = 0xCC;
 			WorkingByte = _InterfacePortTalk.Read();
 			// After resume the target must report 0x00, and no further bytes may be waiting.
 			if(WorkingByte != 0x00)
@@ -1584,7 +1582,7 @@ namespace AT89Devices
 		{
 			byte ResetBit;
 
-			if(ClientType == 1)
+			if(ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
 			{
 				ResetBit = 0x00; 
 			}

@@ -1347,7 +1347,7 @@ namespace AT89Devices
 			}
 
 			// if this is a newer version, we need to send another tag byte
-			if (LinkVersion == 2) {
+			if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2) {
 
 
 				IPortTalk ipt3 = _InterfacePortTalk as IPortTalk;
@@ -1431,7 +1431,6 @@ namespace AT89Devices
 
 			// Status of reset?
 			Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-			Reply = 0xCC;
 			Reply = _InterfacePortTalk.Read();
 			// After the test break the target must report that it is held in reset before the
 			// session is marked as initialized.
@@ -1451,7 +1450,6 @@ namespace AT89Devices
 
 			// note that the reset actually fails, because there is not yet a valid program loop
 			Trace.WriteLine("About to read after ResetTargetAndResume()");
-			Reply = 0xCC;
 			Reply = _InterfacePortTalk.Read();
 			// The target should report not-ready at this point, because there is not yet a valid
 			// program loop after the reset.

@@ -1062,7 +1062,7 @@ namespace AT89Devices
         {
             IPortTalk IoLine = _InterfacePortTalk;
 
-            byte[] ResetCommand = { (byte)0x80 };
+            byte[] ResetCommand = { AT89LPLinkOpcodes.LINK_RESET };
             if (IoLine.Write(ResetCommand, 0, 1) == false)
             {
                 return false; //COMM FAILURE
@@ -1071,18 +1071,18 @@ namespace AT89Devices
             // byte is sent and echoed.
             Thread.Sleep(1000);
 
-            byte[] SyncCommand = { (byte)0x55 };
+            byte[] SyncCommand = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
             if (IoLine.Write(SyncCommand, 0, 1) == false)
             {
                 return false; //COMM FAILURE
             }
             byte readResult = IoLine.Read();
             // The target must echo the sync byte, otherwise the link is treated as down.
-            if (readResult != 0x55) { return false; }
+            if (readResult != AT89LPLinkOpcodes.LINK_HANDSHAKE) { return false; }
 
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
-                byte[] LinkVersionCommand = { (byte)0xAA };
+                byte[] LinkVersionCommand = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
                 if (IoLine.Write(LinkVersionCommand, 0, 1) == false)
                 {
                     return false; //COMM FAILURE
@@ -1090,17 +1090,17 @@ namespace AT89Devices
                 readResult = IoLine.Read();
                 // For link version 2, an echo of 0xAA means the version byte was not acknowledged.
                 // Only a reply of 0x55 lets setup continue.
-                if (readResult == 0xAA) { return false; }
-                if (readResult != 0x55) { return false; }
+                if (readResult == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2) { return false; }
+                if (readResult != AT89LPLinkOpcodes.LINK_HANDSHAKE) { return false; }
             }
 
-            byte[] ConfirmCommand = { (byte)0xA5 };
+            byte[] ConfirmCommand = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             if (IoLine.Write(ConfirmCommand, 0, 1) == false)
             {
                 return false; //COMM FAILURE
             }
 
-            byte[] SetGuardTime = { (byte)0x72 };
+            byte[] SetGuardTime = { AT89LPLinkOpcodes.SET_BAUD_RATE };
             if (_WritePortLinkControl(SetGuardTime, 0, 1) == false)
             {
                 return false; //COMM FAILURE
@@ -1129,7 +1129,7 @@ namespace AT89Devices
                 return false; //Not Supported
             }
 
-            byte[] SetResetPolarity = { (byte)0x73 };
+            byte[] SetResetPolarity = { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
 
             if (_WritePortLinkControl(SetResetPolarity, 0, 1) == false)
             {
@@ -1145,7 +1145,7 @@ namespace AT89Devices
             }
 
             Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            byte[] TestBreakBuffer = { (byte)0xC0 };
+            byte[] TestBreakBuffer = { AT89LPLinkOpcodes.TEST_BREAK };
 
             if (_WritePortData(TestBreakBuffer, 0, 1) == false)
             {
@@ -1153,12 +1153,11 @@ namespace AT89Devices
             }
 
             Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            byte StatusByte = (byte)0xCC;
-            StatusByte = IoLine.Read();
+            byte StatusByte = IoLine.Read();
 
             // The break test must return 0xF0, and resume must return 0x00, before setup
             // continues.
-            if (StatusByte != (byte)0xF0)
+            if (StatusByte != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
             {
                 return false;
             }
@@ -1175,7 +1174,6 @@ namespace AT89Devices
             }
 
             Trace.WriteLine("About to read after ResetTargetAndResume()");
-            StatusByte = (byte)0xCC;
             StatusByte = IoLine.Read();
 
             if (StatusByte != (byte)0x00)
@@ -1363,7 +1361,7 @@ namespace AT89Devices
 
             // Every branch yields polarity 0x00, so the client type and the stored polarity do not
             // change what is sent.
-            if (ClientType == 1)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 ResetPolarity = (byte)0x00;
             }

@@ -870,7 +870,7 @@ namespace AT89Devices
 
             // Client type 0x01 sends ISP type 0 to the core. Other client types send a type chosen
             // by the current reset polarity.
-            if (ClientType == 0x01) // For Client this type should be 0x00
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD) // For Client this type should be 0x00
                 Retval = 0;
             else
                 if (_ResetPolarity == LO_RESET_POLARITY)

@@ -994,7 +994,7 @@ namespace AT89Devices
             IPortTalk iPort;
             Byte result;
 
-            byte[] cmd1 = { 0x80 };
+            byte[] cmd1 = { AT89LPLinkOpcodes.LINK_RESET };
             byte ResetPolarity;
 
             byte[] FusesBuffer;
@@ -1015,41 +1015,41 @@ namespace AT89Devices
 
             // Send 55 and get 55
             iPort = _InterfacePortTalk;
-            byte[] cmd2 = { (byte)0x55 };
+            byte[] cmd2 = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
             if (!iPort.Write(cmd2, 0, 1))
                 return false;
             // The link must echo 0x55 back before anything else is sent.
             result = _InterfacePortTalk.Read();
-            if (result != 0x55)
+            if (result != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                 return false;
 
             // Link version 2 adds a probe. An echoed 0xAA is refused, and only 0x55 lets setup go
             // on.
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 // Send 0xAA and get 0x55, one occasion when this will happen
                 // is when the chip has been left in OCD mode and the PC went to
                 // autoscan and found it and be nice and reset it.
                 iPort = _InterfacePortTalk;
-                byte[] cmd3 = { (byte)0xAA };
+                byte[] cmd3 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
                 if (!iPort.Write(cmd3, 0, 1))
                     return false;
                 result = _InterfacePortTalk.Read();
-                if (result == 0xAA)
+                if (result == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                     return false;
 
-                if (result != 0x55)
+                if (result != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                     return false;
             }
 
 
             // Send 165
             iPort = _InterfacePortTalk;
-            byte[] cmd4 = { (byte)0xA5 };
+            byte[] cmd4 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             if (!iPort.Write(cmd4, 0, 1))
                 return false;
 
-            byte[] CLOCKCmd = { 0x72 };
+            byte[] CLOCKCmd = { AT89LPLinkOpcodes.SET_BAUD_RATE };
 
             if (!_WritePortLinkControl(CLOCKCmd, 0, 1))
                 return false;
@@ -1075,7 +1075,7 @@ namespace AT89Devices
             {
                 return false; // Not Implemented in Device
             }
-            byte[] CLinkResetPolarityCmd = { 0x73 };
+            byte[] CLinkResetPolarityCmd = { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
             if (!_WritePortLinkControl(CLinkResetPolarityCmd, 0, 1))
                 return false;
             byte[] ResetPolarityCmd = { ResetPolarity };
@@ -1086,14 +1086,13 @@ namespace AT89Devices
 
             System.Diagnostics.Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
             // The link must answer 0xC0 with exactly 0xF0, or setup stops.
-            byte[] cominION = { 0xC0 };
+            byte[] cominION = { AT89LPLinkOpcodes.TEST_BREAK };
             if (!_WritePortData(cominION, 0, 1))
                 return false;
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
 
-            result = (byte)0xCC;
             result = _InterfacePortTalk.Read();
-            if (result != 0xF0)
+            if (result != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
                 return false;
 
             // Set before ResetTargetAndResume and the page helpers. Every memory method below
@@ -1104,7 +1103,6 @@ namespace AT89Devices
                 return false;
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
 
-            result = (byte)0xCC;
             result = _InterfacePortTalk.Read();
             if (result != 0x00)
                 return false;
@@ -1248,7 +1246,7 @@ namespace AT89Devices
             byte Polarity = 0;
             // Every branch selects 0x00, so the polarity passed on is the same whatever the client
             // type or _ResetPolarity.
-            if (ClientType == 1) // Hyperterminal born ready to go
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD) // Hyperterminal born ready to go
             {
                 Polarity = 0x00;
 

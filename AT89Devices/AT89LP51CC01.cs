@@ -1272,7 +1272,7 @@ namespace AT89Devices
 
       // Only link version 2 does the extra sync character exchange; any other version goes
       // straight to the sync opcode.
-      if(LinkVersion == 2)
+      if(LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
       {
         // Send Sync Char #1
         myPortTalk = _InterfacePortTalk;
@@ -1355,7 +1355,6 @@ namespace AT89Devices
 
       Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
 
-      TempReadValue = 0xCC;
       TempReadValue = _InterfacePortTalk.Read();
 
       // I expect to see this ACK at this moment from the target.
@@ -1381,7 +1380,6 @@ namespace AT89Devices
       Trace.WriteLine("About to read after ResetTargetAndResume()");
 
       // Look for the ACK to ensure the break has been exited.
-      TempReadValue = 0xCC;
       TempReadValue = _InterfacePortTalk.Read();
 
       // I expect to see this ACK at this moment from the target.

@@ -1281,7 +1281,7 @@ namespace AT89Devices
                 // Link version 2 needs this extra 0xAA byte for frequency tuning. An echo of 0xAA
                 // means the link did not acknowledge, and any value other than BACKSYNC is also
                 // treated as a failure.
-                byte[] cmd3 = { 0xAA };
+                byte[] cmd3 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
                 // second sync byte
                 if (!(IPT.Write(cmd3, 0, 1)))
                     return (false);
@@ -1289,7 +1289,7 @@ namespace AT89Devices
                 // New with version 2.0 protocol is that if you mess up the precision of the
                 // target link module you will lock up.
                 tmp = _InterfacePortTalk.Read();
-                if (tmp == 0xAA)
+                if (tmp == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                 {
                     // fail; something is wrong
                     // target link under link mode 2 did not acknowledge.
@@ -1364,9 +1364,7 @@ namespace AT89Devices
                 return (false);
             // at this point the target should be halted.
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            // The 0xCC value is only a placeholder and is overwritten by Read right away. The
-            // target counts as halted only if it replies with TEST_BREAK_S.
-            tmp = 0xCC; 
+            // The target counts as halted only if it replies with TARGET_IN_EXECUTION_MODE.
             tmp = _InterfacePortTalk.Read();
             if (tmp != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) // 0xF0 target breaked
             {
@@ -1388,7 +1386,6 @@ namespace AT89Devices
                 return (false);
             }
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
-            tmp = 0xCC; // don't expect this and therefore will never be returned
             tmp = _InterfacePortTalk.Read();
             if (tmp != 0x00)  // success restarting target
             {

@@ -1532,7 +1532,7 @@ namespace AT89Devices
             int Status;
 
             // Write the OCD write block opcode
-            OpCodes[0] = 0x80;
+            OpCodes[0] = AT89LPLinkOpcodes.LINK_RESET;
 
             // The order of this exchange matters: 0x80, a one-second pause, then 0x55, which must
             // be echoed back as 0x55.
@@ -1544,7 +1544,7 @@ namespace AT89Devices
 
             // wait 1000ms
             Thread.Sleep(1000);
-            OpCodes[0] = 0x55;
+            OpCodes[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE;
 
             // Send password commmand
             ResultBool = PT.Write(OpCodes, 0, 1);
@@ -1554,15 +1554,15 @@ namespace AT89Devices
             }
 
             ResultByteA = _InterfacePortTalk.Read();
-            if (ResultByteA != 0x55)
+            if (ResultByteA != AT89LPLinkOpcodes.LINK_HANDSHAKE)
             {
                 return (false);
             }
             // With link version 2 there is an extra 0xAA exchange. An echo of 0xAA fails here, and
             // only 0x55 lets it go on.
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
-                OpCodes[0] = 0xAA;
+                OpCodes[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2;
 
                 ResultBool = PT.Write(OpCodes, 0, 1);
                 if (!ResultBool)
@@ -1571,17 +1571,17 @@ namespace AT89Devices
                 }
                 ResultByteA = _InterfacePortTalk.Read();
 
-                if (ResultByteA == 0xAA)
+                if (ResultByteA == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                 {
                     return (false);
                 }
 
-                if (ResultByteA != 0x55)
+                if (ResultByteA != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                 {
                     return (false);
                 }
             }
-            OpCodes[0] = 0xA5;
+            OpCodes[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP;
             // Write the OCD Command to bring the Link into OCD mode
             ResultBool = PT.Write(OpCodes, 0, 1);
             if (!ResultBool)
@@ -1589,7 +1589,7 @@ namespace AT89Devices
                 return (false);
             }
 
-            byte[] CommandLinkControl = { 0x72 };
+            byte[] CommandLinkControl = { AT89LPLinkOpcodes.SET_BAUD_RATE };
             ResultBool = _WritePortLinkControl(CommandLinkControl, 0, 1);
             if (!ResultBool)
             {
@@ -1631,7 +1631,7 @@ namespace AT89Devices
                 return (false);
             }
 
-            byte[] CommandSetThreeWire = { 0x73 };
+            byte[] CommandSetThreeWire = { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
             ResultBool = _WritePortLinkControl(CommandSetThreeWire, 0, 1);
             if (!ResultBool)
             {
@@ -1649,7 +1649,7 @@ namespace AT89Devices
 
             // Test for Serial Port Read/Write
             Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            OpCodes[0] = 0xC0;
+            OpCodes[0] = AT89LPLinkOpcodes.TEST_BREAK;
             ResultBool = _WritePortData(OpCodes, 0, 1);
             if (!ResultBool)
             {
@@ -1658,11 +1658,10 @@ namespace AT89Devices
 
             // Test for Serial Port Read/Write
             Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            ResultByteB = 0xCC;
             ResultByteB = _InterfacePortTalk.Read();
             // After the 0xC0 test byte, the link has to answer 0xF0 before the session counts as
             // usable.
-            if (ResultByteB != 0xF0)
+            if (ResultByteB != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
             {
                 return (false);
             }
@@ -1682,7 +1681,6 @@ namespace AT89Devices
 
             // Test for Serial Port Read/Write
             Trace.WriteLine("About to read after ResetTargetAndResume()");
-            ResultByteB = 0xCC;
             ResultByteB = _InterfacePortTalk.Read();
             if (ResultByteB != 0x00)
             {
@@ -1878,7 +1876,7 @@ namespace AT89Devices
         {
             byte BaudValue = 0;
 
-            if (ClientType == 0x01)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 BaudValue = 0x01;
             }

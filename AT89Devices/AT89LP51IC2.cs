@@ -1096,7 +1096,7 @@ namespace AT89Devices
             if (reply != LINK_SYNC) { return false; }
             // With link version 2 the probe byte must be answered by the sync byte. An echo of the
             // probe itself is treated as a failure.
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 if (!_InterfacePortTalk.Write(new byte[] { LINK_VERSION_PROBE }, 0, 1)) { return false; }
                 reply = _InterfacePortTalk.Read();

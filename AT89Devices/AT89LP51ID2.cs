@@ -1068,41 +1068,41 @@ namespace AT89Devices
 			System.Threading.Thread.Sleep(1000);
 
 			// The target must echo 0x55 back. Any other byte means no target answered.
-			if( _Port.Write(new byte[] {0x55},0,1) == false )
+			if( _Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE},0,1) == false )
 			{
 				return false;
 			}
 
 			bRetVal = _InterfacePortTalk.Read();
 			//if we did not get a response from target we can't enable ocd
-			if( bRetVal != 0x55)
+			if( bRetVal != AT89LPLinkOpcodes.LINK_HANDSHAKE)
 			{
 				return false;
 			}
 
 			// Link version 2 adds a second exchange: the tool sends 0xAA and expects 0x55 back. An
 			// echoed 0xAA counts as failure.
-			if( LinkVersion == 2 )
+			if( LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2 )
 			{
-				if(_Port.Write(new byte[] {0xAA},0,1) == false )
+				if(_Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2},0,1) == false )
 				{
 					return false;
 				}
 
 				bRetVal = _InterfacePortTalk.Read();
 				//if we did not get a response from target we can't enable ocd
-				if( bRetVal == 0xAA )
+				if( bRetVal == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 )
 				{
 					return false;
 				}
 
-				if( bRetVal != 0x55 )
+				if( bRetVal != AT89LPLinkOpcodes.LINK_HANDSHAKE )
 				{
 					return false;
 				}
 			}
 
-			if( _Port.Write(new byte[] {0xA5},0,1) == false )
+			if( _Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP},0,1) == false )
 			{
 				return false;
 			}
@@ -1161,10 +1161,9 @@ namespace AT89Devices
 				return false;
 			}
 			System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-			bRetVal = 0xCC;
 			bRetVal = _InterfacePortTalk.Read();
 			//if we did not get a response from target we can't enable ocd
-			if( bRetVal != 0xF0 )
+			if( bRetVal != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE )
 			{
 				return false;
 			}
@@ -1179,7 +1178,6 @@ namespace AT89Devices
 			}
 
 			System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
-			bRetVal = 0xCC;
 			bRetVal = _InterfacePortTalk.Read();
 			//if we did not get a response from target we can't enable ocd
 			if( bRetVal != 0x00 )

@@ -944,7 +944,7 @@ namespace AT89Devices
             IxbeTo.IPortTalk MyPortTalk = this._InterfacePortTalk;
             
             //First takes us out of pull clock.
-            byte[] buffer = new byte[1] { 0x80 };
+            byte[] buffer = new byte[1] { AT89LPLinkOpcodes.LINK_RESET };
             // Every step of the link bring-up depends on the previous reply, so any failed write
             // or wrong echo abandons the sequence with false. _DebugSessionInitialized is set only
             // after the break test succeeds.
@@ -956,7 +956,7 @@ namespace AT89Devices
             Thread.Sleep(1000);
 
             //Now send the PULLE_CLOCK_SYNC signal and wait for its echo
-            byte[] bufferSync = new byte[1] { 0x55 };
+            byte[] bufferSync = new byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE };
             if (!MyPortTalk.Write(bufferSync, 0, 1))
             {
                 return false;
@@ -964,30 +964,30 @@ namespace AT89Devices
             // Read returns a single byte, and anything other than the echoed sync value aborts the
             // bring-up.
             byte Echo = MyPortTalk.Read();
-            if (Echo != 0x55)
+            if (Echo != AT89LPLinkOpcodes.LINK_HANDSHAKE)
             {
                 return false;
             }
             // Link version 2 adds a second check. The 0xAA byte must be answered with 0x55, and a
             // plain echo of 0xAA counts as failure.
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
-                byte[] bufferCheck = new byte[1] { 0xAA };
+                byte[] bufferCheck = new byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
                 if (!MyPortTalk.Write(bufferCheck, 0, 1))
                 {
                     return false;
                 }
                 Echo = MyPortTalk.Read();
-                if (Echo == 0xAA)
+                if (Echo == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                 {
                     return false;
                 }
-                if (Echo != 0x55)
+                if (Echo != AT89LPLinkOpcodes.LINK_HANDSHAKE)
                 {
                     return false;
                 }
             }
-            byte[] bufferStart = new byte[1] { 0xA5 };
+            byte[] bufferStart = new byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             if (!MyPortTalk.Write(bufferStart, 0, 1))
             {
                 return false;
@@ -1048,11 +1048,10 @@ namespace AT89Devices
             }
 
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            byte Barr = 0xCC;
-            Barr = MyPortTalk.Read();
+            byte Barr = MyPortTalk.Read();
             // The break test must answer with exactly 0xF0 before the session counts as
             // initialized.
-            if (Barr != 0xf0)
+            if (Barr != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
             {
                 return false;
             }
@@ -1065,7 +1064,6 @@ namespace AT89Devices
                 return false;
             }
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
-            Barr = 0xCC;
             Barr = MyPortTalk.Read();
             if (Barr != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {

@@ -1458,7 +1458,7 @@ namespace AT89Devices
                 return false;
             }
 
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 IPortTalk _localPortTalk2 = _InterfacePortTalk;
                 byte[] tempbuffer1b = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };

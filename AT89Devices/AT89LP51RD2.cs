@@ -1755,7 +1755,7 @@ namespace AT89Devices
 			byte[] BufferWriteSetUpChangeControl = new byte[1];
 			// This byte goes straight through the port talk interface rather than the link control
 			// wrapper, because the link is not yet in the new hardware setup.
-			BufferWriteSetUpChangeControl[0] = 0x80;
+			BufferWriteSetUpChangeControl[0] = AT89LPLinkOpcodes.LINK_RESET;
 
 			if(!_InterfacePortTalk.Write(BufferWriteSetUpChangeControl, 0, 1))
 			{
@@ -1768,7 +1768,7 @@ namespace AT89Devices
 
 			/* begin handshake */
 			byte[] BufferWriteBeginDloadClients = new byte[1];
-			BufferWriteBeginDloadClients[0] = 0x55;
+			BufferWriteBeginDloadClients[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE;
 			if(!_InterfacePortTalk.Write(BufferWriteBeginDloadClients, 0, 1))
 			{
 				return false;
@@ -1777,17 +1777,17 @@ namespace AT89Devices
 			Retval = _InterfacePortTalk.Read();   
 			// The target must echo the 0x55 handshake byte. Any other reply aborts before the
 			// session is marked initialized.
-			if(Retval != 0x55)
+			if(Retval != AT89LPLinkOpcodes.LINK_HANDSHAKE)
 			{
 				return false;
 			}
 
 			/* send requested type */
 			byte[] BufferWriteClientTypesControl;
-			if(LinkVersion == 2)
+			if(LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
 			{
 				BufferWriteClientTypesControl = new byte[1];
-				BufferWriteClientTypesControl[0] = 0xAA;
+				BufferWriteClientTypesControl[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2;
 				if(!_InterfacePortTalk.Write(BufferWriteClientTypesControl,0,1))
 				{
 					return false;
@@ -1796,11 +1796,11 @@ namespace AT89Devices
 				Retval = _InterfacePortTalk.Read();    
 				// For link version 2, an echo of 0xAA is treated as a failure. Only a 0x55 reply
 				// lets the setup continue.
-				if(Retval == 0xAA)
+				if(Retval == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
 				{
 					return false;
 				}
-				if(Retval != 0x55)
+				if(Retval != AT89LPLinkOpcodes.LINK_HANDSHAKE)
 				{
 					return false;
 				}
@@ -1809,14 +1809,14 @@ namespace AT89Devices
 			IxbeTo.IPortTalk BufferWriteClientPaging = _InterfacePortTalk;
 			byte[] BufferWriteEndDloadClients =
 				new byte[1];
-			BufferWriteEndDloadClients[0] = 0xA5;
+			BufferWriteEndDloadClients[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP;
 			if(!BufferWriteClientPaging.Write(BufferWriteEndDloadClients, 0, 1))
 			{
 				return false;
 			}
 
 			byte[] BufferWriteChangeHWSetUpControl = new byte[1];
-			BufferWriteChangeHWSetUpControl[0] = 0x72;
+			BufferWriteChangeHWSetUpControl[0] = AT89LPLinkOpcodes.SET_BAUD_RATE;
 			if(!_WritePortLinkControl(BufferWriteChangeHWSetUpControl,0,1))
 			{
 				return false;
@@ -1852,7 +1852,7 @@ namespace AT89Devices
 			}
 			byte[] BufferWriteChangeHwSetupWithResetPolarityControl = 
 				new byte[1];
-			BufferWriteChangeHwSetupWithResetPolarityControl[0] = 0x73;
+			BufferWriteChangeHwSetupWithResetPolarityControl[0] = AT89LPLinkOpcodes.SET_TARGET_WR_TYPE;
 			if(!_WritePortLinkControl(
 				BufferWriteChangeHwSetupWithResetPolarityControl,0,1))
 			{
@@ -1869,7 +1869,7 @@ namespace AT89Devices
 			Trace.WriteLine(
 				"About to write AT89LPLinkOpcodes.TEST_BREAK");
 			byte [] BufferWriteTestBreak= new byte[1];
-			BufferWriteTestBreak[0] = 0xC0;
+			BufferWriteTestBreak[0] = AT89LPLinkOpcodes.TEST_BREAK;
 
 			if(!_WritePortData(BufferWriteTestBreak,0, 1))
 			{
@@ -1877,10 +1877,9 @@ namespace AT89Devices
 			}
 			Trace.WriteLine(
 				"About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-			Retval = 0xCC;
 			Retval = _InterfacePortTalk.Read();
 			// The test break must answer 0xF0 before the session is marked initialized.
-			if(Retval != 0xF0)
+			if(Retval != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
 			{
 				return false;
 			}
@@ -1895,7 +1894,6 @@ namespace AT89Devices
 				return false;
 			}
 			Trace.WriteLine("About to read after ResetTargetAndResume()");
-			Retval = 0xCC;
 			Retval = _InterfacePortTalk.Read();
 			if(Retval != 0x00)
 			{
@@ -2095,7 +2093,7 @@ namespace AT89Devices
 			// Client type 0x01 sends ISP type 0x01 whatever the polarity. Any other client type
 			// picks the type from the current reset polarity, where 0 means active low and
 			// everything else means active high.
-			if(ClientType == 0x01)
+			if(ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
 			{
 				ISPType = 0x01;
 			}

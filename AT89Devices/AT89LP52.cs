@@ -1353,7 +1353,7 @@ namespace AT89Devices
             byte IspType = 0x00;
 
             // Don't allow reset command for GUI
-            if (ClientType == 1)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 // A client type of 1 gets ISP type 0 regardless of polarity, so no reset type is
                 // sent for that client.

@@ -959,7 +959,7 @@ namespace AT89Devices
         {
             byte RetVal;
             IPortTalk _CommInterface = _InterfacePortTalk;
-            byte[] TempBuffer = new byte[1] { 0x80 };
+            byte[] TempBuffer = new byte[1] { AT89LPLinkOpcodes.LINK_RESET };
 
             // reset target device
             if (_CommInterface.Write(TempBuffer, 0, 1) == false) { return (false); }
@@ -968,30 +968,30 @@ namespace AT89Devices
             System.Threading.Thread.Sleep(1000); // wait for reset to be released 
 
             // go to link level 1 and determine if target is in version 2-SP1 or not
-            TempBuffer[0] = 0x55;
+            TempBuffer[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE;
             if (_CommInterface.Write(TempBuffer, 0, 1) == false) { return (false); }
             RetVal = _InterfacePortTalk.Read();
             // Link level 1 is confirmed only if the target echoes 0x55.
-            if (RetVal != 0x55) { return (false); }
+            if (RetVal != AT89LPLinkOpcodes.LINK_HANDSHAKE) { return (false); }
 
 
             // With link version 2, a reply of 0xAA means the other link revision, which this
             // driver does not accept. Only 0x55 lets the sequence continue.
-            if (LinkVersion == 2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
-                TempBuffer[0] = 0xAA;
+                TempBuffer[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2;
                 if (_CommInterface.Write(TempBuffer, 0, 1) == false) { return (false); }
                 RetVal = _InterfacePortTalk.Read();
-                if (RetVal == 0xAA) { return (false); }  // target is version 2_SP2
-                if (RetVal != 0x55) { return (false); }   // we got an error
+                if (RetVal == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2) { return (false); }  // target is version 2_SP2
+                if (RetVal != AT89LPLinkOpcodes.LINK_HANDSHAKE) { return (false); }   // we got an error
             }
 
             // host has determined that target is version 2-SP1 (which is what we expect)
-            TempBuffer[0] = 0xA5;
+            TempBuffer[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP;
             if (_CommInterface.Write(TempBuffer, 0, 1) == false) { return (false); }
 
             // initialize the serial link control mode to set the baud 
-            TempBuffer[0] = 0x72;
+            TempBuffer[0] = AT89LPLinkOpcodes.SET_BAUD_RATE;
             // Link-control byte 0x72 tells the interface that the next data byte is the baud
             // value.
             if (_WritePortLinkControl(TempBuffer, 0, 1) == false) { return (false); }  // link mode change 
@@ -1015,7 +1015,7 @@ namespace AT89Devices
             }
 
             // initialize serial link control mode to set the reset polarity
-            TempBuffer[0] = 0x73;
+            TempBuffer[0] = AT89LPLinkOpcodes.SET_TARGET_WR_TYPE;
             // Link-control byte 0x73 tells the interface that the next data byte is the reset
             // type. Both reset type constants are 0x00.
             if (_WritePortLinkControl(TempBuffer, 0, 1) == false) { return (false); }   // link mode change 
@@ -1024,15 +1024,14 @@ namespace AT89Devices
 
             // Issue command to perform test break
             Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            TempBuffer[0] = 0xC0;
+            TempBuffer[0] = AT89LPLinkOpcodes.TEST_BREAK;
             if (_WritePortData(TempBuffer, 0, 1) == false) { return (false); }
 
             //--- get response
             Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            RetVal = 0xCC;
             RetVal = _InterfacePortTalk.Read();
             // The test break must be answered with 0xF0.
-            if (RetVal != 0xF0) { return (false); }
+            if (RetVal != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) { return (false); }
 
             //--- We are all set to talk to the device level target 
             _DebugSessionInitialized = true;
@@ -1047,7 +1046,6 @@ namespace AT89Devices
 
             //--- Check for a zero
             Trace.WriteLine("About to read after ResetTargetAndResume()");
-            RetVal = 0xCC;
             RetVal = _InterfacePortTalk.Read();
             // After the resume, the interface sends a single 0x00. Any other byte aborts the
             // sequence.
@@ -1198,7 +1196,7 @@ namespace AT89Devices
             // ISP_TYPE_RESET_ACTIVE_LO and ISP_TYPE_RESET_ACTIVE_HI are both 0x00, so ResetValue
             // is 0x00 on every path.
             byte ResetValue = 0x00;
-            if (ClientType == 1) { ResetValue = ISP_TYPE_RESET_ACTIVE_LO; }
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD) { ResetValue = ISP_TYPE_RESET_ACTIVE_LO; }
             else
             {
                 if (_ResetPolarity == LO_RESET_POLARITY) { ResetValue = ISP_TYPE_RESET_ACTIVE_LO; }

@@ -1221,7 +1221,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		// successfully connected to the serial port before you call this
 		// method.
 		byte[] resetBuffer = new byte[] {
-			0x80};
+			AT89LPLinkOpcodes.LINK_RESET};
 		if (!_ipt.Write(resetBuffer,0,1))
 		{
 			return(false);
@@ -1235,7 +1235,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		// the link version.
 		_ipt = _InterfacePortTalk;
 
-		byte[] writeLinkTestBuffer = new byte[]{0x55};
+		byte[] writeLinkTestBuffer = new byte[]{AT89LPLinkOpcodes.LINK_HANDSHAKE};
 		if (!_ipt.Write(writeLinkTestBuffer,0,1))
 		{
 			return(false);
@@ -1247,7 +1247,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		//       This read, is really reading the programmer's version of LO_LINK.
 		linkDataTest = _InterfacePortTalk.Read();
 
-		if (linkDataTest != 0x55)
+		if (linkDataTest != AT89LPLinkOpcodes.LINK_HANDSHAKE)
 		{
 			return(false);
 		}
@@ -1257,11 +1257,11 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		// sends us a LINK_TEST_PRE command first. This must
 		// be followed by the programmer's response. Which is
 		// a LINK_TEST_POST.
-		if (LinkVersion == 2)
+		if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
 		{
 			_ipt = _InterfacePortTalk;
 
-			byte[] writeLinkTestPreBuffer = new byte[]{0xAA};
+			byte[] writeLinkTestPreBuffer = new byte[]{AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2};
 			if (!_ipt.Write(writeLinkTestPreBuffer,0,1))
 			{
 				return(false);
@@ -1272,12 +1272,12 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			// Note: The target in OCD mode does not return any bytes.
 			//       This read, is really reading the programmer's version of LO_LINK.
 			linkDataRead = _InterfacePortTalk.Read();
-			if (linkDataRead == 0xAA)
+			if (linkDataRead == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
 			{
 				return(false);
 			}
 
-			if (linkDataRead != 0x55)
+			if (linkDataRead != AT89LPLinkOpcodes.LINK_HANDSHAKE)
 			{
 				return(false);
 			}
@@ -1285,14 +1285,14 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 
 		_ipt = _InterfacePortTalk;
 
-		byte[] writeLinkTest2Buffer = new byte[]{0xA5};
+		byte[] writeLinkTest2Buffer = new byte[]{AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP};
 		if (!_ipt.Write(writeLinkTest2Buffer,0,1))
 		{
 			return(false);
 		}
 
 		writeToLink = new byte[1];
-		writeToLink[0] = 0x72;
+		writeToLink[0] = AT89LPLinkOpcodes.SET_BAUD_RATE;
 
 		if (!_WritePortLinkControl(writeToLink,0,1))
 		{
@@ -1320,7 +1320,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			return(false);
 		}
 
-		writeToLink[0] = 0x73;
+		writeToLink[0] = AT89LPLinkOpcodes.SET_TARGET_WR_TYPE;
 		if (!_WritePortLinkControl(writeToLink,0,1))
 		{
 			return(false);
@@ -1351,10 +1351,9 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 #if TRACE
 		Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
 #endif
-		linkDataRead = 0xCC;
 		linkDataRead = _InterfacePortTalk.Read();
 
-		if (linkDataRead != 0xF0)
+		if (linkDataRead != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
 		{
 			return(false);
 		}
@@ -1381,7 +1380,6 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 #endif
 		// Reset the target and verify that we now have a symbolic CPU-STATE
 		// in terms of EXECUTING, BREAKPOINT, and PROGRAMMING
-		linkDataRead = 0xCC;
 		linkDataRead = _InterfacePortTalk.Read();
 
 		if (linkDataRead != 0x00)
@@ -1519,7 +1517,6 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 			return(false);
 		}
 
-		linkDataRead = 0xCC;
 		// read the first byte for success
 		linkDataRead = _GetStatusByteInBuffer();
 		if (linkDataRead !=0)
@@ -1584,7 +1581,7 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 		byte resetCommandArg = 0;
 
 
-		if (ClientType == 1)
+		if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
 		{
 			resetCommandArg = ISP_TYPE_RESET_ACTIVE_LO;
 		}

@@ -1306,7 +1306,7 @@ namespace AT89Devices
 		{
 			byte ResetMode = 0x00;
 			// Client type 0x01 always gets reset mode 0x00, whatever the stored polarity.
-			if (ClientType == 0x01)
+			if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
 			{
 				ResetMode = 0x00;
 			}

@@ -709,7 +709,7 @@ namespace AT89Devices
 
             // Client type 0x01 always gets active-low reset, whatever polarity was set. Every
             // other client follows _ResetPolarity.
-            if (ClientType == 0x01)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 ActiveHi = ISP_TYPE_RESET_ACTIVE_LO;
             }
