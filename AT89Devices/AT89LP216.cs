@@ -470,7 +470,7 @@ namespace AT89Devices
                 byte[] temp = new byte[4 + NumberOfBytes];
 				
 				// opcode
-				temp[0] = (byte) AT89LPLinkOpcodes.WRITE_CODE_PAGE;
+				temp[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				// AddressHi
 				temp[1] = AddressHigh;
 				// AddressLo
@@ -526,7 +526,7 @@ namespace AT89Devices
 				byte [] temp = new byte[4 + NumberOfBytes];
 				
 				// opcode
-				temp[0] = (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
+				temp[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				// AddressHi
 				temp[1] = AddressHigh;
 				// AddressLo
@@ -577,7 +577,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble the read command in a byte[]-type Buffer for communication to OCD
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_CODE_PAGE,
+				byte [] temp = { AT89LPLinkOpcodes.READ_CODE_PAGE,
 								AddressHigh,
 								AddressLo,
 								Length };
@@ -685,7 +685,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.WRITE_USER_FUSES,
+				byte [] temp = { AT89LPLinkOpcodes.WRITE_USER_FUSES,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -724,7 +724,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
+				byte [] temp = { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
 								 AddressHigh,
 								 AddressLo,
 								 Length };			
@@ -762,7 +762,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_USER_FUSES,
+				byte [] temp = { AT89LPLinkOpcodes.READ_USER_FUSES,
  								 AddressHigh,
  								 AddressLo,
  								 Length };
@@ -838,7 +838,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.WRITE_LOCK_BITS,
+				byte [] temp = { AT89LPLinkOpcodes.WRITE_LOCK_BITS,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -877,7 +877,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_LOCK_BITS,
+				byte [] temp = { AT89LPLinkOpcodes.READ_LOCK_BITS,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -948,7 +948,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] payload = { (byte) AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
+				byte [] payload = { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
 								AddressHigh,
 								AddressLo,
 								Length };
@@ -993,7 +993,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
+				byte [] temp = { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1035,7 +1035,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] payload = { (byte) AT89LPLinkOpcodes.READ_USER_SIGNATURE,
+				byte [] payload = { AT89LPLinkOpcodes.READ_USER_SIGNATURE,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1121,7 +1121,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 				
 				// Assemble byte string
-				byte [] temp = { (byte) AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
+				byte [] temp = { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1166,7 +1166,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Assemble byte string
-				byte [] temp1 = { (byte) AT89LPLinkOpcodes.WRITE_MROW,
+				byte [] temp1 = { AT89LPLinkOpcodes.WRITE_MROW,
 								 AddressHigh,
 								 AddressLo,
 								 Length };
@@ -1207,7 +1207,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Assemble byte string
-				byte [] temp1 = { (byte) AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
+				byte [] temp1 = { AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
 								 AddressHigh,
 								 AddressLo,
 								 Length
@@ -1246,7 +1246,7 @@ namespace AT89Devices
 				byte Length = (byte) NumberOfBytes;
 
 				// Put all that stuff together
-				byte [] temp2 = { (byte) AT89LPLinkOpcodes.READ_MROW,
+				byte [] temp2 = { AT89LPLinkOpcodes.READ_MROW,
 								  AddressHigh,
 								  AddressLo,
 								  Length };
@@ -1276,7 +1276,7 @@ namespace AT89Devices
 			for (int mapIndex = 0; mapIndex < LP216_SFR_MAP.GetLength(0); mapIndex ++)
 			{
 				// The write link control comand before we actually write the value
-				byte[] temp1 = { (byte) AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
+				byte[] temp1 = { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
 
 				// Write the command to tell the link what to do
 				if (!_WritePortLinkControl(temp1, 0, 1)) {
@@ -1319,7 +1319,7 @@ namespace AT89Devices
 
 
 			// Initiate OCD communication with the target, first session initiation  byte for the LinkOCD
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_RESET };
+			CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_RESET };
 
 			if (!ipt.Write(CommandByte, 0, 1)) {
 				return false;
@@ -1332,7 +1332,7 @@ namespace AT89Devices
 			// sync and setup link OCD
 			IPortTalk ipt2 = _InterfacePortTalk as IPortTalk;
 
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE };
+			CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE };
 
 			if (!ipt2.Write(CommandByte, 0, 1)) {
 				return false;
@@ -1342,7 +1342,7 @@ namespace AT89Devices
 			Reply = _InterfacePortTalk.Read();
 
 			// The link must echo the sync byte back; any other reply aborts the start-up.
-			if (Reply != (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE) {
+			if (Reply != AT89LPLinkOpcodes.LINK_HANDSHAKE) {
 				return false;
 			}
 
@@ -1352,7 +1352,7 @@ namespace AT89Devices
 
 				IPortTalk ipt3 = _InterfacePortTalk as IPortTalk;
 
-				CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
+				CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
 
 				if (!ipt3.Write(CommandByte, 0, 1)) {
 					return false;
@@ -1362,11 +1362,11 @@ namespace AT89Devices
 				// need to check the reply
 				Reply = _InterfacePortTalk.Read();
 
-				if (Reply == (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2) {
+				if (Reply == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2) {
 					return false;
 				}
 
-				if (Reply != (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE) {
+				if (Reply != AT89LPLinkOpcodes.LINK_HANDSHAKE) {
 					return false;
 				}
 
@@ -1375,7 +1375,7 @@ namespace AT89Devices
 
 			// send the OCD Ready byte
 			IPortTalk ipt4 = _InterfacePortTalk as IPortTalk;
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
+			CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
 			if (!ipt4.Write(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1386,7 +1386,7 @@ namespace AT89Devices
 			/* Set target baud rate */
 			// write the LINKOCD command that tells the LinkOCD the next byte will be the baud rate
 
-			CommandByte = new byte[] {(byte) AT89LPLinkOpcodes.SET_BAUD_RATE };
+			CommandByte = new byte[] {AT89LPLinkOpcodes.SET_BAUD_RATE };
 			if (!_WritePortLinkControl(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1410,7 +1410,7 @@ namespace AT89Devices
 				return false;
 
 			// write the command that programs the link OCD to talk with the ISP programmer with the requested reset ploarity
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
+			CommandByte = new byte[] { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
 			if (!_WritePortLinkControl(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1423,7 +1423,7 @@ namespace AT89Devices
 
 			// write the TEST_BREAK command
 			Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-			CommandByte = new byte[] { (byte) AT89LPLinkOpcodes.TEST_BREAK };
+			CommandByte = new byte[] { AT89LPLinkOpcodes.TEST_BREAK };
 			if (!_WritePortData(CommandByte, 0, 1)) {
 				return false;
 			}
@@ -1434,7 +1434,7 @@ namespace AT89Devices
 			Reply = _InterfacePortTalk.Read();
 			// After the test break the target must report that it is held in reset before the
 			// session is marked as initialized.
-			if (Reply != (byte) AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) {
+			if (Reply != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) {
 				return false;
 			}
 
@@ -1453,7 +1453,7 @@ namespace AT89Devices
 			Reply = _InterfacePortTalk.Read();
 			// The target should report not-ready at this point, because there is not yet a valid
 			// program loop after the reset.
-			if (Reply != (byte) AT89LPBreakPointSources.RESET_OR_FORCE_BREAK) {
+			if (Reply != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK) {
 				return false;
 			}
 
@@ -1552,7 +1552,7 @@ namespace AT89Devices
 			// check for good status
 			Reply = _GetStatusByteInBuffer();
 
-			if (Reply != (byte) AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+			if (Reply != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
 			{
 				return false;
 			}
@@ -1613,7 +1613,7 @@ namespace AT89Devices
 			// Link OCD hardware always gets the active-low ISP type; other clients follow the
 			// stored polarity. Both ISP constants are zero, so the byte sent is the same either
 			// way.
-			if (ClientType == (byte) AT89LPLinkOpcodes.CLIENT_OCD)
+			if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
 				ISPResetPolarity = ISP_TYPE_RESET_ACTIVE_LO;
 
 			else if (_ResetPolarity == LO_RESET_POLARITY)

@@ -1209,28 +1209,28 @@ namespace AT89Devices
             //Read the user fuses first
             byte[] UserFusesForREAD = ReadUserFuses(0, AT89LP3240.NUMBER_OF_DATA_PAGES);
             //Read the second half of the user fuses second
-            byte[] UserFusesForREAD2 = ReadUserFuses((int)AT89LP3240.NUMBER_OF_DATA_PAGES, AT89LP3240.NUMBER_OF_DATA_PAGES);
+            byte[] UserFusesForREAD2 = ReadUserFuses(AT89LP3240.NUMBER_OF_DATA_PAGES, AT89LP3240.NUMBER_OF_DATA_PAGES);
 
             //Change the user fuses data
             UserFusesForREAD[6] = 0x00;
 
             //We will change the fuses 0,1 at page {0000 0000}
-            if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
+            if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
             {
                 UserFusesForREAD[0] = (byte)0x00;
                 UserFusesForREAD[1] = (byte)0x00;
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
+            else if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
             {
                 UserFusesForREAD[0] = (byte)0xFF;
                 UserFusesForREAD[1] = (byte)0x00;
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
+            else if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
             {
                 UserFusesForREAD[0] = (byte)0x00;
                 UserFusesForREAD[1] = (byte)0xFF;
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
+            else if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
             {
                 UserFusesForREAD[0] = (byte)0xFF;
                 UserFusesForREAD[1] = (byte)0xFF;
@@ -1258,7 +1258,7 @@ namespace AT89Devices
 
             Trace.WriteLine("Calling WriteUserFuses");
             //Write the second half of the user fuses
-            if (WriteUserFuses((int)AT89LP3240.NUMBER_OF_DATA_PAGES, (int)AT89LP3240.NUMBER_OF_DATA_PAGES, UserFusesForREAD2) == false)
+            if (WriteUserFuses(AT89LP3240.NUMBER_OF_DATA_PAGES, AT89LP3240.NUMBER_OF_DATA_PAGES, UserFusesForREAD2) == false)
             {
                 return false;
             }
@@ -1267,12 +1267,12 @@ namespace AT89Devices
             ReadFirmwareStatus();
 
             Trace.WriteLine("Calling ReadUserFuses so that I can verify what I just wrote");
-            byte[] VerifyFirstHalfUserFuses = ReadUserFuses(0, (int)AT89LP3240.NUMBER_OF_DATA_PAGES);
-            byte[] VerifySecondHalfUserFuses = ReadUserFuses((int)AT89LP3240.NUMBER_OF_DATA_PAGES, (int)AT89LP3240.NUMBER_OF_DATA_PAGES);
+            byte[] VerifyFirstHalfUserFuses = ReadUserFuses(0, AT89LP3240.NUMBER_OF_DATA_PAGES);
+            byte[] VerifySecondHalfUserFuses = ReadUserFuses(AT89LP3240.NUMBER_OF_DATA_PAGES, AT89LP3240.NUMBER_OF_DATA_PAGES);
 
             // A mismatch in this loop is only traced and does not fail the method. Only byte 6 and
             // the clock bytes are enforced further down.
-            for (int i = 0; i < (int)AT89LP3240.NUMBER_OF_DATA_PAGES; i++)
+            for (int i = 0; i < AT89LP3240.NUMBER_OF_DATA_PAGES; i++)
             {
                 if (UserFusesForREAD[i] != VerifyFirstHalfUserFuses[i])
                 {
@@ -1280,11 +1280,11 @@ namespace AT89Devices
                 }
             }
             
-            for (int i = 0; i < (int)AT89LP3240.NUMBER_OF_DATA_PAGES; i++)
+            for (int i = 0; i < AT89LP3240.NUMBER_OF_DATA_PAGES; i++)
             {
                 if (UserFusesForREAD2[i] != VerifySecondHalfUserFuses[i])
                 {
-                    Trace.WriteLine("Error in verify fuse write @ index: " + (i + (int)AT89LP3240.NUMBER_OF_DATA_PAGES) + " . I wrote: 0x" + UserFusesForREAD2[i].ToString("X2") + " I read: 0x" + VerifySecondHalfUserFuses[i].ToString("X2") + ".");
+                    Trace.WriteLine("Error in verify fuse write @ index: " + (i + AT89LP3240.NUMBER_OF_DATA_PAGES) + " . I wrote: 0x" + UserFusesForREAD2[i].ToString("X2") + " I read: 0x" + VerifySecondHalfUserFuses[i].ToString("X2") + ".");
                 }
             }
 
@@ -1322,7 +1322,7 @@ namespace AT89Devices
                 return false;
             }
 
-            if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
+            if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
             {
                 // The method fails when either clock byte differs from the expected pair.
                 if (VerifyFirstHalfUserFuses[0] != 0 || VerifyFirstHalfUserFuses[1] != 0)
@@ -1330,21 +1330,21 @@ namespace AT89Devices
                     return false;
                 }
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
+            else if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
             {
                 if (VerifyFirstHalfUserFuses[0] != (byte)0xFF || VerifyFirstHalfUserFuses[1] != (byte)0x00)
                 {
                     return false;
                 }
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
+            else if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
             {
                 if (VerifyFirstHalfUserFuses[0] != (byte)0x00 || VerifyFirstHalfUserFuses[1] != (byte)0xFF)
                 {
                     return false;
                 }
             }
-            else if (ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF && (VerifyFirstHalfUserFuses[0] != (byte)0xFF || VerifyFirstHalfUserFuses[1] != (byte)0xFF))
+            else if (ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF && (VerifyFirstHalfUserFuses[0] != (byte)0xFF || VerifyFirstHalfUserFuses[1] != (byte)0xFF))
             {
                 return false;
             }

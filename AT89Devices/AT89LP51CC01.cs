@@ -447,7 +447,7 @@ namespace AT89Devices
         // Buffer, so the count byte and the payload agree.
         byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
-        TempBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
+        TempBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
@@ -488,7 +488,7 @@ namespace AT89Devices
 
         byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
-        TempBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
+        TempBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
@@ -528,7 +528,7 @@ namespace AT89Devices
 
         byte[] TempBuffer =
           new byte[] {
-            (byte)AT89LPLinkOpcodes.READ_CODE_PAGE,
+            AT89LPLinkOpcodes.READ_CODE_PAGE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -579,7 +579,7 @@ namespace AT89Devices
 
         byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
-        TempBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
+        TempBuffer[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
@@ -619,7 +619,7 @@ namespace AT89Devices
 
         byte[] TempBuffer = new byte[4 + NumberOfBytes];
 
-        TempBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
+        TempBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
         TempBuffer[1] = AddressHigh;
         TempBuffer[2] = AddressLow;
         TempBuffer[3] = NumberOfBytesToWrite;
@@ -661,7 +661,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_DATA_PAGE,
+            AT89LPLinkOpcodes.READ_DATA_PAGE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -709,7 +709,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES,
+            AT89LPLinkOpcodes.WRITE_USER_FUSES,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -749,7 +749,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
+            AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -785,7 +785,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_USER_FUSES,
+            AT89LPLinkOpcodes.READ_USER_FUSES,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -839,7 +839,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS,
+            AT89LPLinkOpcodes.WRITE_LOCK_BITS,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -875,7 +875,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_LOCK_BITS,
+            AT89LPLinkOpcodes.READ_LOCK_BITS,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -929,7 +929,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
+            AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -968,7 +968,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
+            AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -1007,7 +1007,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE,
+            AT89LPLinkOpcodes.READ_USER_SIGNATURE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -1070,7 +1070,7 @@ namespace AT89Devices
         byte[] TempBuffer =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
+            AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -1105,7 +1105,7 @@ namespace AT89Devices
         byte[] TempBufferA =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.WRITE_MROW,
+            AT89LPLinkOpcodes.WRITE_MROW,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -1148,7 +1148,7 @@ namespace AT89Devices
         byte[] TempBufferA =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
+            AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
             AddressHigh,
             AddressLow,
             NumberOfBytesToWrite
@@ -1188,7 +1188,7 @@ namespace AT89Devices
         byte[] TempBufferA =
           new byte[] 
           {
-            (byte)AT89LPLinkOpcodes.READ_MROW,
+            AT89LPLinkOpcodes.READ_MROW,
             AddressHigh,
             AddressLow,
             NumberOfBytesToRead
@@ -1245,7 +1245,7 @@ namespace AT89Devices
       byte[] TempBufferA, TempBufferB;
 
       // Send Enable AT89LP Core OCD Command to the host
-      byte[] TempOpcodeEnableTargetOCD = new byte[] { (byte)AT89LPLinkOpcodes.LINK_RESET };
+      byte[] TempOpcodeEnableTargetOCD = new byte[] { AT89LPLinkOpcodes.LINK_RESET };
       if (! myPortTalk.Write(TempOpcodeEnableTargetOCD, 0, 1) )
       {
         return false;
@@ -1255,7 +1255,7 @@ namespace AT89Devices
       System.Threading.Thread.Sleep(1000);
 
       // Request an ACK when it's time to enter Auto-baud
-      byte[] TempOpcodeSyncAutoBaud = new byte[] { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE };
+      byte[] TempOpcodeSyncAutoBaud = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE };
       if (!myPortTalk.Write(TempOpcodeSyncAutoBaud, 0, 1))
       {
         return false;
@@ -1264,7 +1264,7 @@ namespace AT89Devices
       // There should be an ACK, time to enter AT89LP OCD Sync.
       TempReadValue = _InterfacePortTalk.Read();
       // 0x55 is expected
-      if( TempReadValue != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE )
+      if( TempReadValue != AT89LPLinkOpcodes.LINK_HANDSHAKE )
       {
         return false;
       }
@@ -1276,7 +1276,7 @@ namespace AT89Devices
       {
         // Send Sync Char #1
         myPortTalk = _InterfacePortTalk;
-        TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
+        TempBufferA = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
         if( ! myPortTalk.Write(TempBufferA, 0, 1))
         {
           return false;
@@ -1284,12 +1284,12 @@ namespace AT89Devices
         // Read Sync Char #1
         TempReadValue = _InterfacePortTalk.Read();
         // an echoed 0xAA is a failure
-        if( TempReadValue == (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 )
+        if( TempReadValue == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 )
         {
           return false;
         }
         // 0x55 is the protocol
-        if( TempReadValue != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE )
+        if( TempReadValue != AT89LPLinkOpcodes.LINK_HANDSHAKE )
         {  
           return false;
         }
@@ -1297,7 +1297,7 @@ namespace AT89Devices
 
       // Send the sync opcode
       myPortTalk = _InterfacePortTalk;
-      TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
+      TempBufferA = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
       if( ! myPortTalk.Write(TempBufferA, 0, 1) )
       {
         return false;
@@ -1333,7 +1333,7 @@ namespace AT89Devices
       {
         return false;
       }
-      TempBufferA = new byte[] { (byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
+      TempBufferA = new byte[] { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
       if(!_WritePortLinkControl(TempBufferA, 0, 1))
       {
         return false;
@@ -1344,7 +1344,7 @@ namespace AT89Devices
         return false;
       }
 
-      TempOpcodeSyncAutoBaud = new byte[] { (byte)AT89LPLinkOpcodes.TEST_BREAK };
+      TempOpcodeSyncAutoBaud = new byte[] { AT89LPLinkOpcodes.TEST_BREAK };
 
       Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
       
@@ -1358,7 +1358,7 @@ namespace AT89Devices
       TempReadValue = _InterfacePortTalk.Read();
 
       // I expect to see this ACK at this moment from the target.
-      if( TempReadValue != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE )
+      if( TempReadValue != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE )
       {
         return false;
       }
@@ -1383,7 +1383,7 @@ namespace AT89Devices
       TempReadValue = _InterfacePortTalk.Read();
 
       // I expect to see this ACK at this moment from the target.
-      if( TempReadValue != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK )
+      if( TempReadValue != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK )
       {
         return false;
       }
@@ -1431,22 +1431,22 @@ namespace AT89Devices
       ReadBytes1[9] = 0x0;
 
       // Setting Fuse 1 begin
-      if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00 )
+      if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00 )
       {
         ReadBytes1[0] = (byte)0x00;
         ReadBytes1[1] = (byte)0x00;
       }
-      else if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00 )
+      else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00 )
       {
         ReadBytes1[0] = (byte)0xFF;
         ReadBytes1[1] = (byte)0x00;
       }
-      else if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF )
+      else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF )
       {
         ReadBytes1[0] = (byte)0x00;
         ReadBytes1[1] = (byte)0xFF;
       }
-      else if( ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF )
+      else if( ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF )
       {
         ReadBytes1[0] = (byte)0xFF;
         ReadBytes1[1] = (byte)0xFF;
@@ -1525,7 +1525,7 @@ namespace AT89Devices
       // Determining the status
       TempReadValue = _GetStatusByteInBuffer();
 
-      if( TempReadValue != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK )
+      if( TempReadValue != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK )
       {
         return false;
       }
@@ -1545,7 +1545,7 @@ namespace AT89Devices
 
       // Verifying that the setting were set properly for the clock source.
 
-      if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
+      if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_00)
       {
         // Setup fails when either byte differs from the expected values.
         if((ReFFBytes1[0] != 0x0) || (ReFFBytes1[1] != 0x0))
@@ -1553,21 +1553,21 @@ namespace AT89Devices
           return false;
         }
       }
-      else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
+      else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
       {            
         if( (ReFFBytes1[0] != 0xFF) || (ReFFBytes1[1] != 0x0))
         {
           return false;
         }
       }
-      else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
+      else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_00_FF)
       {
         if( (ReFFBytes1[0] != 0x0) || (ReFFBytes1[1] != 0xFF))
         {
           return false;
         }
       }
-      else if(ClockSource == (int)AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
+      else if(ClockSource == AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_FF)
       {
         if( (ReFFBytes1[0] != 0xFF) || (ReFFBytes1[1] != 0xFF))
         {
@@ -1588,7 +1588,7 @@ namespace AT89Devices
 
       // JENNIE clients get ISP type 0x11, the same value as OCD_WR_TYPE; all other clients get a
       // type from the reset polarity, where any nonzero polarity counts as active high.
-      if( ClientType == (byte)AT89LPLinkOpcodes.CLIENT_OCD )
+      if( ClientType == AT89LPLinkOpcodes.CLIENT_OCD )
       {
         TargetISPType = 0x11;
       }

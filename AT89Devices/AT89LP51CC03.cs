@@ -408,7 +408,7 @@ namespace AT89Devices
                  // NumberOfBytes bytes of Buffer.
                  byte[] outbuf = new byte[4 + NumberOfBytes];
 
-                 outbuf[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
+                 outbuf[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                  outbuf[1] = addresshigh;
                  outbuf[2] = addresslo;
                  outbuf[3] = numbytes;
@@ -465,7 +465,7 @@ namespace AT89Devices
                 
                 byte[] outbuf = new byte[4 + NumberOfBytes];
 
-                outbuf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
+                outbuf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
@@ -513,7 +513,7 @@ namespace AT89Devices
                 byte numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = { 
-                                    (byte)AT89LPLinkOpcodes.READ_CODE_PAGE, // Command
+                                    AT89LPLinkOpcodes.READ_CODE_PAGE, // Command
                                     addresshigh, // high determines the page
                                     addresslo, // low determines the pageindex
                                     numbytes // number of bytes
@@ -574,7 +574,7 @@ namespace AT89Devices
              
                 byte[] outbuf = new byte[4 + NumberOfBytes];
 
-                outbuf[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
+                outbuf[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
@@ -620,7 +620,7 @@ namespace AT89Devices
 
                 byte[] outbuf = new byte[4 + NumberOfBytes];
 
-                outbuf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
+                outbuf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 outbuf[1] = addresshigh;
                 outbuf[2] = addresslo;
                 outbuf[3] = numbytes;
@@ -667,7 +667,7 @@ namespace AT89Devices
                 byte numbytes = (byte)NumberOfBytes;
                 
                 byte[] outbuf = { 
-                                  (byte)AT89LPLinkOpcodes.READ_DATA_PAGE, addresshigh, 
+                                  AT89LPLinkOpcodes.READ_DATA_PAGE, addresshigh, 
                                   addresslo, numbytes
                               };
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
@@ -721,7 +721,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES, 
+                byte[] outbuf = { AT89LPLinkOpcodes.WRITE_USER_FUSES, 
                                   addresshigh, addresslo, numbytes
                               };
                  // WRITE_FUSES
@@ -755,7 +755,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
               
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, 
+                byte[] outbuf = { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, 
                                   addresshigh, addresslo, numbytes
                               };
                 // ERASE_AND_WRITE_FUSES
@@ -789,7 +789,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_USER_FUSES, addresshigh, addresslo, numbytes };
+                byte[] outbuf = { AT89LPLinkOpcodes.READ_USER_FUSES, addresshigh, addresslo, numbytes };
 
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
                 
@@ -841,7 +841,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, 
+                byte[] outbuf = { AT89LPLinkOpcodes.WRITE_LOCK_BITS, 
                                   addresshigh, addresslo, numbytes
                               };
                  // WRITE_LOCKBITS
@@ -873,7 +873,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_LOCK_BITS, addresshigh,
+                byte[] outbuf = { AT89LPLinkOpcodes.READ_LOCK_BITS, addresshigh,
                                   addresslo, numbytes
                               };
                  // READ_LOCKBITS
@@ -893,7 +893,7 @@ namespace AT89Devices
         public byte ReadLockBitsByte()
         {
             // This makes no device access and always returns the LOCK_BITS_PGM_MODE code.
-            byte ret = (byte)AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
+            byte ret = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             return ret;
         }
 
@@ -924,7 +924,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, 
+                byte[] outbuf = { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, 
                                   addresshigh, addresslo, numbytes
                               };
                 // WRITE_SIGROW
@@ -960,7 +960,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
              
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, 
+                byte[] outbuf = { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, 
                                   addresshigh, addresslo, numbytes
                               };
                 // ERASE_AND_WRITE_SIGROW
@@ -997,7 +997,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(Page, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE, addresshigh, addresslo, numbytes };
+                byte[] outbuf = { AT89LPLinkOpcodes.READ_USER_SIGNATURE, addresshigh, addresslo, numbytes };
 
                 _WritePortData(outbuf, 0, outbuf.GetLength(0));
                 ret = new byte[NumberOfBytes];
@@ -1060,7 +1060,7 @@ namespace AT89Devices
                 byte addresslo = _GetAddressLo(0, PageIndex);
                 byte numbytes = (byte)NumberOfBytes;
                 
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
+                byte[] outbuf = { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
                                   addresshigh, addresslo, numbytes
                               };
 
@@ -1095,7 +1095,7 @@ namespace AT89Devices
                 numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = {
-                                    (byte)AT89LPLinkOpcodes.WRITE_MROW,
+                                    AT89LPLinkOpcodes.WRITE_MROW,
                                     addresshigh, addresslo, numbytes
                                 };
 
@@ -1135,7 +1135,7 @@ namespace AT89Devices
                 numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = {
-                                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
+                                    AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
                                     addresshigh, addresslo, numbytes
                                 };
 
@@ -1174,7 +1174,7 @@ namespace AT89Devices
                 numbytes = (byte)NumberOfBytes;
 
                 byte[] outbuf = {
-                                    (byte)AT89LPLinkOpcodes.READ_MROW,
+                                    AT89LPLinkOpcodes.READ_MROW,
                                     addresshigh, addresslo, numbytes
                                 };
 
@@ -1200,7 +1200,7 @@ namespace AT89Devices
             {
                 byte setbyte;
                 // First send the cmd byte
-                byte[] outbuf = { (byte)AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
+                byte[] outbuf = { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 // SET CAN ENABLES
                 if (!(_WritePortLinkControl(outbuf, 0, 1)))
                     return (false);
@@ -1249,7 +1249,7 @@ namespace AT89Devices
             //-----------------------------------------------
             // First make sure we can talk to the device!
             //-----------------------------------------------
-            byte[] cmd1 = { (byte)AT89LPLinkOpcodes.LINK_RESET };
+            byte[] cmd1 = { AT89LPLinkOpcodes.LINK_RESET };
             if (!IPT.Write(cmd1, 0, 1))
                 return (false);
             
@@ -1259,7 +1259,7 @@ namespace AT89Devices
             //-----------------------------------------------
             // Send out the handy SYNC and BackSync byties.
             //-----------------------------------------------
-            byte[] cmd2 = { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE };
+            byte[] cmd2 = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
             // SYNC
             if (!(IPT.Write(cmd2, 0, 1))) 
                 return (false);
@@ -1268,7 +1268,7 @@ namespace AT89Devices
             // Check the ResyncReadBack.
             //-----------------------------------------------
             tmp = _InterfacePortTalk.Read();
-            if (tmp != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE) // SYNC_BACK
+            if (tmp != AT89LPLinkOpcodes.LINK_HANDSHAKE) // SYNC_BACK
             {
                 // fail. protocol error or serial port communication mishap.
                 return (false);
@@ -1276,7 +1276,7 @@ namespace AT89Devices
 
             // Checking for version 2.0 protocol just requires an extra
             // send for frequency tuning.
-            if (LinkVersion == (int)AT89LPLinkOpcodes.LINK_VERSION2)
+            if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 // Link version 2 needs this extra 0xAA byte for frequency tuning. An echo of 0xAA
                 // means the link did not acknowledge, and any value other than BACKSYNC is also
@@ -1295,7 +1295,7 @@ namespace AT89Devices
                     // target link under link mode 2 did not acknowledge.
                     return (false);
                 }
-                else if (tmp != (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE) // SYNC_BACK
+                else if (tmp != AT89LPLinkOpcodes.LINK_HANDSHAKE) // SYNC_BACK
                 {
                     // Fail
                     return (false);
@@ -1304,13 +1304,13 @@ namespace AT89Devices
 
 
             // this is key
-            byte[] cmd4 = { (byte)AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
+            byte[] cmd4 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             // ENABLE_PROG
             if (!(IPT.Write(cmd4, 0, 1))) 
                 return (false);
 
             // tell the link that the baud value follows...this does not require reply packet.
-            byte[] cmd5 = { (byte)AT89LPLinkOpcodes.SET_BAUD_RATE };
+            byte[] cmd5 = { AT89LPLinkOpcodes.SET_BAUD_RATE };
             // SET_BAUD_RATE
             if (!(_WritePortLinkControl(cmd5, 0, 1))) // SET_BAUD_RATE
                 return (false);
@@ -1345,7 +1345,7 @@ namespace AT89Devices
             {
                 return (false);
             }
-            byte[] cmd7 = { (byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
+            byte[] cmd7 = { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
             // SET ISP MODE  0x00 is LO RESET ACTIVE with ISP TYPE
             if (!(_WritePortLinkControl(cmd7, 0, 1)))
                 return (false);
@@ -1358,7 +1358,7 @@ namespace AT89Devices
             // Test for the break instruction.
             //-----------------------------------------------
             System.Diagnostics.Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            byte[] cmd8 = { (byte)AT89LPLinkOpcodes.TEST_BREAK };
+            byte[] cmd8 = { AT89LPLinkOpcodes.TEST_BREAK };
             // TEST_BREAK
             if (!(_WritePortData(cmd8, 0, 1)))
                 return (false);
@@ -1366,7 +1366,7 @@ namespace AT89Devices
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
             // The target counts as halted only if it replies with TARGET_IN_EXECUTION_MODE.
             tmp = _InterfacePortTalk.Read();
-            if (tmp != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) // 0xF0 target breaked
+            if (tmp != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE) // 0xF0 target breaked
             {
                 // error target link cannot test BREAK; bad tune? selected wrong chip?
                           return false;
@@ -1618,7 +1618,7 @@ namespace AT89Devices
             byte ISPType = 0x00;
 
             // client type is found in the .Net application (i.e. called from the UI).
-            if (ClientType == (int)AT89LPLinkOpcodes.CLIENT_OCD)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
                 // An AT89ISP client always gets OCD_WR_TYPE, whatever the reset polarity. Other
                 // clients get a type chosen by polarity, where any value other than active-low

@@ -352,7 +352,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
+                buf[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -378,7 +378,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
+                buf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -414,7 +414,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_CODE_PAGE;
+                buf[0] = AT89LPLinkOpcodes.READ_CODE_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -461,7 +461,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
+                buf[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -500,7 +500,7 @@ namespace AT89Devices
 
                 byte[] buf = new byte[4 + NumberOfBytes];
                 // Remember, opcode buffer FIRST
-                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
+                buf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -536,7 +536,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_DATA_PAGE;
+                buf[0] = AT89LPLinkOpcodes.READ_DATA_PAGE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -588,7 +588,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES;
+                buf[0] = AT89LPLinkOpcodes.WRITE_USER_FUSES;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -619,7 +619,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
+                buf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -649,7 +649,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_USER_FUSES;
+                buf[0] = AT89LPLinkOpcodes.READ_USER_FUSES;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -709,7 +709,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS;
+                buf[0] = AT89LPLinkOpcodes.WRITE_LOCK_BITS;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -739,7 +739,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_LOCK_BITS;
+                buf[0] = AT89LPLinkOpcodes.READ_LOCK_BITS;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -791,7 +791,7 @@ namespace AT89Devices
                 byte num = (byte)(NumberOfBytes);
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
+                buf[0] = AT89LPLinkOpcodes.WRITE_USER_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -822,7 +822,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
+                buf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -854,7 +854,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE;
+                buf[0] = AT89LPLinkOpcodes.READ_USER_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -934,7 +934,7 @@ namespace AT89Devices
 
                 byte[] buf;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
+                buf[0] = AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -976,7 +976,7 @@ namespace AT89Devices
                 byte[] buf, buf2;
                 int i;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.WRITE_MROW;
+                buf[0] = AT89LPLinkOpcodes.WRITE_MROW;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -1011,7 +1011,7 @@ namespace AT89Devices
                 byte[] buf, buf2;
                 int i;
                 buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW;
+                buf[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -1045,7 +1045,7 @@ namespace AT89Devices
                 byte num = (byte)NumberOfBytes;
 
                 byte[] buf = new byte[4];
-                buf[0] = (byte)AT89LPLinkOpcodes.READ_MROW;
+                buf[0] = AT89LPLinkOpcodes.READ_MROW;
                 buf[1] = addressHigh;
                 buf[2] = addressLo;
                 buf[3] = num;
@@ -1131,7 +1131,7 @@ namespace AT89Devices
             if (!_WritePortData(new byte[] { ispType }, 0, 1)) { return false; }
 
             Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            if (!_WritePortData(new byte[] { (byte)AT89LPLinkOpcodes.TEST_BREAK }, 0, 1)) { return false; }
+            if (!_WritePortData(new byte[] { AT89LPLinkOpcodes.TEST_BREAK }, 0, 1)) { return false; }
             Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
             status = _InterfacePortTalk.Read();
             if (status != TEST_BREAK_ACK) { return false; }

@@ -341,7 +341,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
+				bWriteBuffer[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -380,7 +380,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
+				bWriteBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -422,7 +422,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_CODE_PAGE,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_CODE_PAGE,
 												   bAddressHigh,
 												   bAddressLo,
 												   bNumberOfBytes};
@@ -468,7 +468,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
+				bWriteBuffer[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -507,7 +507,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				byte[] bWriteBuffer = new byte[4+NumberOfBytes];
-				bWriteBuffer[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
+				bWriteBuffer[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
 				bWriteBuffer[1] = bAddressHigh;
 				bWriteBuffer[2] = bAddressLo;
 				bWriteBuffer[3] = bNumberOfBytes;
@@ -545,7 +545,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_DATA);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_DATA_PAGE,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_DATA_PAGE,
 												   bAddressHigh,
 												   bAddressLo,
 												   bNumberOfBytes};
@@ -591,7 +591,7 @@ namespace AT89Devices
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
 				// The header write's result is ignored. If it fails, the payload is still sent.
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_USER_FUSES,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.WRITE_USER_FUSES,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -621,7 +621,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -650,7 +650,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_USER_FUSES,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_USER_FUSES,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -694,7 +694,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.WRITE_LOCK_BITS,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -724,7 +724,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_LOCK_BITS,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_LOCK_BITS,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -745,7 +745,7 @@ namespace AT89Devices
 		/// </summary>
 		public byte ReadLockBitsByte()
 		{
-			return (byte)AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
+			return AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
 		}
 
 
@@ -776,7 +776,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.WRITE_USER_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -810,7 +810,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -843,7 +843,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(Page,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_USER_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -901,7 +901,7 @@ namespace AT89Devices
 				byte bAddressLo = _GetAddressLo(0,PageIndex,PAGE_SIZE_CODE);
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE,
 				 									bAddressHigh,
 				 									bAddressLo,
 				 									bNumberOfBytes};
@@ -931,7 +931,7 @@ namespace AT89Devices
 				byte bAddressLow = (byte)Address;
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.WRITE_MROW,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.WRITE_MROW,
 				 									bAddressHigh,
 				 									bAddressLow,
 				 									bNumberOfBytes};
@@ -967,7 +967,7 @@ namespace AT89Devices
 				byte bAddressLow = (byte)Address;
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW,
 				 									bAddressHigh,
 				 									bAddressLow,
 				 									bNumberOfBytes};
@@ -1004,7 +1004,7 @@ namespace AT89Devices
 				byte bAddressLo = (byte)Address;
 				byte bNumberOfBytes = (byte)NumberOfBytes;
 
-				byte[] WriteBuffer =  new byte[] {(byte)AT89LPLinkOpcodes.READ_MROW,
+				byte[] WriteBuffer =  new byte[] {AT89LPLinkOpcodes.READ_MROW,
 				 								   bAddressHigh,
 				 								   bAddressLo,
 				 								   bNumberOfBytes};
@@ -1058,7 +1058,7 @@ namespace AT89Devices
 			IPortTalk _Port = _InterfacePortTalk;
 			byte bRetVal;
 
-			if( _Port.Write(new byte[] {(byte)AT89LPLinkOpcodes.LINK_RESET},0,1) == false )
+			if( _Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_RESET},0,1) == false )
 			{
 				return false;
 			}
@@ -1111,7 +1111,7 @@ namespace AT89Devices
 			{			
 				// TEST_SETUP_OCD is sent on the control channel. The byte that follows on the data
 				// channel is taken as the baud value, so the two must stay in this order.
-				byte[] LinkOpcode = new byte[] {(byte)AT89LPLinkOpcodes.SET_BAUD_RATE};
+				byte[] LinkOpcode = new byte[] {AT89LPLinkOpcodes.SET_BAUD_RATE};
 				if(_WritePortLinkControl(LinkOpcode,0,1) == false )
 				{
 					return false;
@@ -1144,7 +1144,7 @@ namespace AT89Devices
 
 			{			
 				// TEST_ISP_TYPE must come before the ISP type byte on the data channel.
-				byte[] LinkOpcode = {(byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE};
+				byte[] LinkOpcode = {AT89LPLinkOpcodes.SET_TARGET_WR_TYPE};
 				if(_WritePortLinkControl(LinkOpcode,0,1) == false )
 				{
 					return false;
@@ -1156,7 +1156,7 @@ namespace AT89Devices
 			}
 			
 			System.Diagnostics.Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-			if( _WritePortData(new byte[] { (byte)AT89LPLinkOpcodes.TEST_BREAK},0,1) == false )
+			if( _WritePortData(new byte[] { AT89LPLinkOpcodes.TEST_BREAK},0,1) == false )
 			{
 				return false;
 			}
@@ -1357,7 +1357,7 @@ namespace AT89Devices
 		public byte ResetLink(byte ClientType, int LinkVersion)
 		{
 			byte bResetIspCode = 0;
-			if (ClientType == (byte)AT89LPLinkOpcodes.CLIENT_OCD)
+			if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
 			{
 				bResetIspCode = 0x01;
 			}

@@ -359,7 +359,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4+NumberOfBytes];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE;
+                BufferToWrite[0] = AT89LPLinkOpcodes.WRITE_CODE_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -394,7 +394,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4 + NumberOfBytes];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
+                BufferToWrite[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -432,7 +432,7 @@ namespace AT89Devices
                 // The read is one 4-byte request followed by a blocking fill of exactly
                 // NumberOfBytes bytes. The result of the request write is not checked, so a failed
                 // send still returns a buffer.
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_CODE_PAGE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -471,7 +471,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4 + NumberOfBytes];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE;
+                BufferToWrite[0] = AT89LPLinkOpcodes.WRITE_DATA_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -506,7 +506,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
 
                 byte[] BufferToWrite = new Byte[4 + NumberOfBytes];
-                BufferToWrite[0] = (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
+                BufferToWrite[0] = AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE;
                 BufferToWrite[1] = AddressHigh;
                 BufferToWrite[2] = AddressLo;
                 BufferToWrite[3] = NumberOfBytesByte;
@@ -541,7 +541,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_DATA_PAGE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_DATA_PAGE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -576,7 +576,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 // The header and the payload go out as two separate writes. Only the second result
                 // decides the return value.
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
@@ -603,7 +603,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
 
                 rv = _WritePortData(Buffer, 0, NumberOfBytes);
@@ -628,7 +628,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_USER_FUSES, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -665,7 +665,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
@@ -689,7 +689,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_LOCK_BITS, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -728,7 +728,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
@@ -756,7 +756,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = _WritePortData(Buffer, 0, NumberOfBytes);
             }
@@ -784,7 +784,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -829,7 +829,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -850,7 +850,7 @@ namespace AT89Devices
                 byte AddressHigh = (byte)(Address >> 8);
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
-                byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
+                byte[] BufferSegment1 = new byte[4] { AT89LPLinkOpcodes.WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
                 byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + NumberOfBytes];
 
                 // The header and the payload are joined into a single buffer so they go out in one
@@ -878,7 +878,7 @@ namespace AT89Devices
                 byte AddressHigh = (byte)(Address >> 8);
                 byte AddressLo = (byte)Address;
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
-                byte[] BufferSegment1 = new byte[4] { (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
+                byte[] BufferSegment1 = new byte[4] { AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
                 byte[] BufferToWrite = new byte[BufferSegment1.GetLength(0) + NumberOfBytes];
 
                 for (int i = 0; i < BufferToWrite.GetLength(0); i++)
@@ -906,7 +906,7 @@ namespace AT89Devices
                 byte NumberOfBytesByte = (byte)NumberOfBytes;
                 byte[] BufferToWrite;
 
-                BufferToWrite = new byte[4] { (byte)AT89LPLinkOpcodes.READ_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
+                BufferToWrite = new byte[4] { AT89LPLinkOpcodes.READ_MROW, AddressHigh, AddressLo, NumberOfBytesByte };
                 _WritePortData(BufferToWrite, 0, BufferToWrite.GetLength(0));
                 rv = new byte[NumberOfBytes];
                 _ReadInBuffer(rv);
@@ -925,7 +925,7 @@ namespace AT89Devices
             // updated table.
             for (int SFRByteOffset = 0; SFRByteOffset < LP51RB2_SFR_MAP.GetLength(0); SFRByteOffset++)
             {
-                byte[] BufferToWrite = new byte[1] { (byte)AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
+                byte[] BufferToWrite = new byte[1] { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE };
                 if (!_WritePortLinkControl(BufferToWrite, 0, 1))
                 {
                     return false;
@@ -1065,7 +1065,7 @@ namespace AT89Devices
             }
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
             Barr = MyPortTalk.Read();
-            if (Barr != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+            if (Barr != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1190,7 +1190,7 @@ namespace AT89Devices
                 return false;
             }
             Barr = (byte)_GetStatusByteInBuffer();
-            if (Barr != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+            if (Barr != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1244,9 +1244,9 @@ namespace AT89Devices
             byte TargetISPType = 0x00;
             // The Blue client sends its own client type as the ISP type. Other clients derive it
             // from the reset polarity, where anything not low is treated as high.
-            if (ClientType == (byte)AT89LPLinkOpcodes.CLIENT_OCD)
+            if (ClientType == AT89LPLinkOpcodes.CLIENT_OCD)
             {
-                TargetISPType = (byte)AT89LPLinkOpcodes.CLIENT_OCD;
+                TargetISPType = AT89LPLinkOpcodes.CLIENT_OCD;
             }
             else
             {

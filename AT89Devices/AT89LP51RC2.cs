@@ -452,7 +452,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 // Wire format: a 4-byte header (opcode, address high, address low, count) followed
@@ -506,7 +506,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.ERASE_AND_WRITE_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[4 + NumberOfBytes];
@@ -558,7 +558,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.READ_CODE_PAGE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.READ_CODE_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 // The write result is ignored. The reply is read into a buffer sized to
@@ -626,7 +626,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[4 + NumberOfBytes];
@@ -676,7 +676,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.ERASE_AND_WRITE_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[4 + NumberOfBytes];
@@ -727,7 +727,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.READ_DATA_PAGE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.READ_DATA_PAGE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Opcode, 0, Opcode.GetLength(0));
@@ -791,7 +791,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.WRITE_USER_FUSES, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.WRITE_USER_FUSES, AddrHi, AddrLo, NumB
                 };
 
                 // The header and the data go out as two writes. Only the result of the second
@@ -832,7 +832,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                {
-                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_FUSES, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -871,7 +871,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.READ_USER_FUSES, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.READ_USER_FUSES, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -956,7 +956,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.WRITE_LOCK_BITS, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -995,7 +995,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.READ_LOCK_BITS, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.READ_LOCK_BITS, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1071,7 +1071,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.WRITE_USER_SIGNATURE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1112,7 +1112,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.ERASE_AND_WRITE_USER_SIGNATURE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1153,7 +1153,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.READ_USER_SIGNATURE, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1236,7 +1236,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                (byte)AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddrHi, AddrLo, NumB
+                AT89LPLinkOpcodes.READ_ATMEL_SIGNATURE, AddrHi, AddrLo, NumB
             };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1282,7 +1282,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.WRITE_MROW, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.WRITE_MROW, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[Opcode.GetLength(0) + NumberOfBytes];
@@ -1327,7 +1327,7 @@ namespace AT89Devices
 
                 byte[] Opcode =
                 {
-                    (byte)AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.ERASE_AND_WRITE_MROW, AddrHi, AddrLo, NumB
                 };
 
                 byte[] Msg = new byte[Opcode.GetLength(0) + NumberOfBytes];
@@ -1367,7 +1367,7 @@ namespace AT89Devices
 
                 byte[] Msg =
                 {
-                    (byte)AT89LPLinkOpcodes.READ_MROW, AddrHi, AddrLo, NumB
+                    AT89LPLinkOpcodes.READ_MROW, AddrHi, AddrLo, NumB
                 };
 
                 _WritePortData(Msg, 0, Msg.GetLength(0));
@@ -1397,7 +1397,7 @@ namespace AT89Devices
                 byte Map = (byte)LP51RC2_SFR_MAP.GetValue(i);
                 byte[] Msg;
 
-                byte[] MsgLnk = { (byte)AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE }; // Write onto the sfr map table
+                byte[] MsgLnk = { AT89LPLinkOpcodes.WRITE_SFR_MAP_TABLE }; // Write onto the sfr map table
 
 
                 if (!_WritePortLinkControl(MsgLnk, 0, 1))
@@ -1495,7 +1495,7 @@ namespace AT89Devices
 
 
             // Set Link control to write baud rate
-            byte[] MsgSetBaud = { (byte)AT89LPLinkOpcodes.SET_BAUD_RATE };
+            byte[] MsgSetBaud = { AT89LPLinkOpcodes.SET_BAUD_RATE };
             if (!_WritePortLinkControl(MsgSetBaud, 0, 1))
             {
                 return false;
@@ -1527,7 +1527,7 @@ namespace AT89Devices
             }
 
             // Set for hw-define OCD
-            byte[] MsgSetType = { (byte)AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
+            byte[] MsgSetType = { AT89LPLinkOpcodes.SET_TARGET_WR_TYPE };
             if (!_WritePortLinkControl(MsgSetType, 0, 1))
             {
                 return false;
@@ -1543,7 +1543,7 @@ namespace AT89Devices
 
             // Run the Enable Protocol to get to TRAPPED. The programmer hw will do the work.
             System.Diagnostics.Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
-            byte[] MsgBreak = { (byte)AT89LPLinkOpcodes.TEST_BREAK };
+            byte[] MsgBreak = { AT89LPLinkOpcodes.TEST_BREAK };
             if (!_WritePortData(MsgBreak, 0, 1))
             {
                 return false;
@@ -1555,7 +1555,7 @@ namespace AT89Devices
             // The preset value is overwritten straight away by the read; the test-break is
             // accepted only when the adapter reports LNK_OCD_PREVIOUS_STATUS.
             InByte = _InterfacePortTalk.Read();
-            if (InByte != (byte)AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
+            if (InByte != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
             {
                 return false;
             }
@@ -1575,7 +1575,7 @@ namespace AT89Devices
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
             InByte = AT89LPBreakPointSources.GARBAGE_BREAK_VALUE;
             InByte = _InterfacePortTalk.Read();
-            if (InByte != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+            if (InByte != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1732,7 +1732,7 @@ namespace AT89Devices
             // Check to make sure the target is in standby (- verify the link status)
             InByte = _GetStatusByteInBuffer();
 
-            if (InByte != (byte)AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+            if (InByte != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
