@@ -1315,13 +1315,10 @@ namespace AT89Devices
 			if (ClockSource == (int) AT89LPLinkOpcodes.CLOCK_SOURCE_FUSES_FF_00)
 				return (false);
 
-			IPortTalk ipt = _InterfacePortTalk as IPortTalk;
-
-
 			// Initiate OCD communication with the target, first session initiation  byte for the LinkOCD
 			CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_RESET };
 
-			if (!ipt.Write(CommandByte, 0, 1)) {
+			if (!_InterfacePortTalk.Write(CommandByte, 0, 1)) {
 				return false;
 			}
 
@@ -1330,11 +1327,10 @@ namespace AT89Devices
 			Thread.Sleep(1000);
 			
 			// sync and setup link OCD
-			IPortTalk ipt2 = _InterfacePortTalk as IPortTalk;
 
 			CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE };
 
-			if (!ipt2.Write(CommandByte, 0, 1)) {
+			if (!_InterfacePortTalk.Write(CommandByte, 0, 1)) {
 				return false;
 			}
 
@@ -1350,11 +1346,10 @@ namespace AT89Devices
 			if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2) {
 
 
-				IPortTalk ipt3 = _InterfacePortTalk as IPortTalk;
 
 				CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
 
-				if (!ipt3.Write(CommandByte, 0, 1)) {
+				if (!_InterfacePortTalk.Write(CommandByte, 0, 1)) {
 					return false;
 				}
 
@@ -1374,9 +1369,8 @@ namespace AT89Devices
 
 
 			// send the OCD Ready byte
-			IPortTalk ipt4 = _InterfacePortTalk as IPortTalk;
 			CommandByte = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
-			if (!ipt4.Write(CommandByte, 0, 1)) {
+			if (!_InterfacePortTalk.Write(CommandByte, 0, 1)) {
 				return false;
 			}
 			

@@ -1060,10 +1060,9 @@ namespace AT89Devices
         #region OCD METHODS
         public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
         {
-            IPortTalk IoLine = _InterfacePortTalk;
 
             byte[] ResetCommand = { AT89LPLinkOpcodes.LINK_RESET };
-            if (IoLine.Write(ResetCommand, 0, 1) == false)
+            if (_InterfacePortTalk.Write(ResetCommand, 0, 1) == false)
             {
                 return false; //COMM FAILURE
             }
@@ -1072,22 +1071,22 @@ namespace AT89Devices
             Thread.Sleep(1000);
 
             byte[] SyncCommand = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
-            if (IoLine.Write(SyncCommand, 0, 1) == false)
+            if (_InterfacePortTalk.Write(SyncCommand, 0, 1) == false)
             {
                 return false; //COMM FAILURE
             }
-            byte readResult = IoLine.Read();
+            byte readResult = _InterfacePortTalk.Read();
             // The target must echo the sync byte, otherwise the link is treated as down.
             if (readResult != AT89LPLinkOpcodes.LINK_HANDSHAKE) { return false; }
 
             if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 byte[] LinkVersionCommand = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
-                if (IoLine.Write(LinkVersionCommand, 0, 1) == false)
+                if (_InterfacePortTalk.Write(LinkVersionCommand, 0, 1) == false)
                 {
                     return false; //COMM FAILURE
                 }
-                readResult = IoLine.Read();
+                readResult = _InterfacePortTalk.Read();
                 // For link version 2, an echo of 0xAA means the version byte was not acknowledged.
                 // Only a reply of 0x55 lets setup continue.
                 if (readResult == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2) { return false; }
@@ -1095,7 +1094,7 @@ namespace AT89Devices
             }
 
             byte[] ConfirmCommand = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
-            if (IoLine.Write(ConfirmCommand, 0, 1) == false)
+            if (_InterfacePortTalk.Write(ConfirmCommand, 0, 1) == false)
             {
                 return false; //COMM FAILURE
             }
@@ -1153,7 +1152,7 @@ namespace AT89Devices
             }
 
             Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            byte StatusByte = IoLine.Read();
+            byte StatusByte = _InterfacePortTalk.Read();
 
             // The break test must return 0xF0, and resume must return 0x00, before setup
             // continues.
@@ -1174,7 +1173,7 @@ namespace AT89Devices
             }
 
             Trace.WriteLine("About to read after ResetTargetAndResume()");
-            StatusByte = IoLine.Read();
+            StatusByte = _InterfacePortTalk.Read();
 
             if (StatusByte != (byte)0x00)
             {

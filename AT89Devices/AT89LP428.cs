@@ -991,7 +991,6 @@ namespace AT89Devices
         }
         public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
         {
-            IPortTalk iPort;
             Byte result;
 
             byte[] cmd1 = { AT89LPLinkOpcodes.LINK_RESET };
@@ -1002,10 +1001,9 @@ namespace AT89Devices
             uint _BytesInBuffer;
             // Datum 02-FEb-2006 : Due to a problem with the serial port we need to wait 1sec instead of 500mS
 
-            iPort = _InterfacePortTalk;
             // 0x80 opens the exchange. The one-second sleep after it must stay directly after this
             // write, with nothing inserted between them.
-            if (!iPort.Write(cmd1, 0, cmd1.Length))
+            if (!_InterfacePortTalk.Write(cmd1, 0, cmd1.Length))
                 return false;
 
             // Please do not remove or insert any code in this call //
@@ -1014,9 +1012,8 @@ namespace AT89Devices
             //-----------------------------------------------------------------------
 
             // Send 55 and get 55
-            iPort = _InterfacePortTalk;
             byte[] cmd2 = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
-            if (!iPort.Write(cmd2, 0, 1))
+            if (!_InterfacePortTalk.Write(cmd2, 0, 1))
                 return false;
             // The link must echo 0x55 back before anything else is sent.
             result = _InterfacePortTalk.Read();
@@ -1030,9 +1027,8 @@ namespace AT89Devices
                 // Send 0xAA and get 0x55, one occasion when this will happen
                 // is when the chip has been left in OCD mode and the PC went to
                 // autoscan and found it and be nice and reset it.
-                iPort = _InterfacePortTalk;
                 byte[] cmd3 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
-                if (!iPort.Write(cmd3, 0, 1))
+                if (!_InterfacePortTalk.Write(cmd3, 0, 1))
                     return false;
                 result = _InterfacePortTalk.Read();
                 if (result == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
@@ -1044,9 +1040,8 @@ namespace AT89Devices
 
 
             // Send 165
-            iPort = _InterfacePortTalk;
             byte[] cmd4 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
-            if (!iPort.Write(cmd4, 0, 1))
+            if (!_InterfacePortTalk.Write(cmd4, 0, 1))
                 return false;
 
             byte[] CLOCKCmd = { AT89LPLinkOpcodes.SET_BAUD_RATE };

@@ -1240,13 +1240,12 @@ namespace AT89Devices
     /// <exclude/>     
     public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
     {
-      IPortTalk myPortTalk = _InterfacePortTalk;
       byte TempReadValue, TargetInjectedOpcode;
       byte[] TempBufferA, TempBufferB;
 
       // Send Enable AT89LP Core OCD Command to the host
       byte[] TempOpcodeEnableTargetOCD = new byte[] { AT89LPLinkOpcodes.LINK_RESET };
-      if (! myPortTalk.Write(TempOpcodeEnableTargetOCD, 0, 1) )
+      if (! _InterfacePortTalk.Write(TempOpcodeEnableTargetOCD, 0, 1) )
       {
         return false;
       }
@@ -1256,7 +1255,7 @@ namespace AT89Devices
 
       // Request an ACK when it's time to enter Auto-baud
       byte[] TempOpcodeSyncAutoBaud = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE };
-      if (!myPortTalk.Write(TempOpcodeSyncAutoBaud, 0, 1))
+      if (!_InterfacePortTalk.Write(TempOpcodeSyncAutoBaud, 0, 1))
       {
         return false;
       }
@@ -1275,9 +1274,8 @@ namespace AT89Devices
       if(LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
       {
         // Send Sync Char #1
-        myPortTalk = _InterfacePortTalk;
         TempBufferA = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
-        if( ! myPortTalk.Write(TempBufferA, 0, 1))
+        if( ! _InterfacePortTalk.Write(TempBufferA, 0, 1))
         {
           return false;
         }
@@ -1296,9 +1294,8 @@ namespace AT89Devices
       }
 
       // Send the sync opcode
-      myPortTalk = _InterfacePortTalk;
       TempBufferA = new byte[] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
-      if( ! myPortTalk.Write(TempBufferA, 0, 1) )
+      if( ! _InterfacePortTalk.Write(TempBufferA, 0, 1) )
       {
         return false;
       }

@@ -1233,7 +1233,6 @@ namespace AT89Devices
             // break test, in that order. The debug-session flag is set only after the break test
             // succeeds, because ResetTargetAndResume, the fuse reads and the fuse writes below all
             // depend on it.
-            IPortTalk IPT = _InterfacePortTalk;
 
             byte tmp;
             byte isp_type;
@@ -1250,7 +1249,7 @@ namespace AT89Devices
             // First make sure we can talk to the device!
             //-----------------------------------------------
             byte[] cmd1 = { AT89LPLinkOpcodes.LINK_RESET };
-            if (!IPT.Write(cmd1, 0, 1))
+            if (!_InterfacePortTalk.Write(cmd1, 0, 1))
                 return (false);
             
             // Sleep is really just a convenience here if application conticnues on before the device is ready.
@@ -1261,7 +1260,7 @@ namespace AT89Devices
             //-----------------------------------------------
             byte[] cmd2 = { AT89LPLinkOpcodes.LINK_HANDSHAKE };
             // SYNC
-            if (!(IPT.Write(cmd2, 0, 1))) 
+            if (!(_InterfacePortTalk.Write(cmd2, 0, 1))) 
                 return (false);
 
             //-----------------------------------------------
@@ -1283,7 +1282,7 @@ namespace AT89Devices
                 // treated as a failure.
                 byte[] cmd3 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
                 // second sync byte
-                if (!(IPT.Write(cmd3, 0, 1)))
+                if (!(_InterfacePortTalk.Write(cmd3, 0, 1)))
                     return (false);
 
                 // New with version 2.0 protocol is that if you mess up the precision of the
@@ -1306,7 +1305,7 @@ namespace AT89Devices
             // this is key
             byte[] cmd4 = { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
             // ENABLE_PROG
-            if (!(IPT.Write(cmd4, 0, 1))) 
+            if (!(_InterfacePortTalk.Write(cmd4, 0, 1))) 
                 return (false);
 
             // tell the link that the baud value follows...this does not require reply packet.

@@ -1511,9 +1511,6 @@ namespace AT89Devices
         // AFTER LINK RESET IS INVOKED
         public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
         {
-            // port talk handle
-            IPortTalk PT = _InterfacePortTalk;
-
             // bools returned from methods
             bool ResultBool;
 
@@ -1536,7 +1533,7 @@ namespace AT89Devices
 
             // The order of this exchange matters: 0x80, a one-second pause, then 0x55, which must
             // be echoed back as 0x55.
-            ResultBool = PT.Write(OpCodes, 0, 1);
+            ResultBool = _InterfacePortTalk.Write(OpCodes, 0, 1);
             if (!ResultBool)
             {
                 return (false);
@@ -1547,7 +1544,7 @@ namespace AT89Devices
             OpCodes[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE;
 
             // Send password commmand
-            ResultBool = PT.Write(OpCodes, 0, 1);
+            ResultBool = _InterfacePortTalk.Write(OpCodes, 0, 1);
             if (!ResultBool)
             {
                 return (false);
@@ -1564,7 +1561,7 @@ namespace AT89Devices
             {
                 OpCodes[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2;
 
-                ResultBool = PT.Write(OpCodes, 0, 1);
+                ResultBool = _InterfacePortTalk.Write(OpCodes, 0, 1);
                 if (!ResultBool)
                 {
                     return (false);
@@ -1583,7 +1580,7 @@ namespace AT89Devices
             }
             OpCodes[0] = AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP;
             // Write the OCD Command to bring the Link into OCD mode
-            ResultBool = PT.Write(OpCodes, 0, 1);
+            ResultBool = _InterfacePortTalk.Write(OpCodes, 0, 1);
             if (!ResultBool)
             {
                 return (false);

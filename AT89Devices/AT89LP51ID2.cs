@@ -1055,10 +1055,9 @@ namespace AT89Devices
 		/// </summary>
 		public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
 		{
-			IPortTalk _Port = _InterfacePortTalk;
 			byte bRetVal;
 
-			if( _Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_RESET},0,1) == false )
+			if( _InterfacePortTalk.Write(new byte[] {AT89LPLinkOpcodes.LINK_RESET},0,1) == false )
 			{
 				return false;
 			}
@@ -1068,7 +1067,7 @@ namespace AT89Devices
 			System.Threading.Thread.Sleep(1000);
 
 			// The target must echo 0x55 back. Any other byte means no target answered.
-			if( _Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE},0,1) == false )
+			if( _InterfacePortTalk.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE},0,1) == false )
 			{
 				return false;
 			}
@@ -1084,7 +1083,7 @@ namespace AT89Devices
 			// echoed 0xAA counts as failure.
 			if( LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2 )
 			{
-				if(_Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2},0,1) == false )
+				if(_InterfacePortTalk.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2},0,1) == false )
 				{
 					return false;
 				}
@@ -1102,7 +1101,7 @@ namespace AT89Devices
 				}
 			}
 
-			if( _Port.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP},0,1) == false )
+			if( _InterfacePortTalk.Write(new byte[] {AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP},0,1) == false )
 			{
 				return false;
 			}

@@ -941,14 +941,13 @@ namespace AT89Devices
         }
         public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
         {
-            IxbeTo.IPortTalk MyPortTalk = this._InterfacePortTalk;
             
             //First takes us out of pull clock.
             byte[] buffer = new byte[1] { AT89LPLinkOpcodes.LINK_RESET };
             // Every step of the link bring-up depends on the previous reply, so any failed write
             // or wrong echo abandons the sequence with false. _DebugSessionInitialized is set only
             // after the break test succeeds.
-            if (!MyPortTalk.Write(buffer, 0, 1))
+            if (!_InterfacePortTalk.Write(buffer, 0, 1))
             {
                 return false;
             }
@@ -957,13 +956,13 @@ namespace AT89Devices
 
             //Now send the PULLE_CLOCK_SYNC signal and wait for its echo
             byte[] bufferSync = new byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE };
-            if (!MyPortTalk.Write(bufferSync, 0, 1))
+            if (!_InterfacePortTalk.Write(bufferSync, 0, 1))
             {
                 return false;
             }
             // Read returns a single byte, and anything other than the echoed sync value aborts the
             // bring-up.
-            byte Echo = MyPortTalk.Read();
+            byte Echo = _InterfacePortTalk.Read();
             if (Echo != AT89LPLinkOpcodes.LINK_HANDSHAKE)
             {
                 return false;
@@ -973,11 +972,11 @@ namespace AT89Devices
             if (LinkVersion == AT89LPLinkOpcodes.LINK_VERSION2)
             {
                 byte[] bufferCheck = new byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2 };
-                if (!MyPortTalk.Write(bufferCheck, 0, 1))
+                if (!_InterfacePortTalk.Write(bufferCheck, 0, 1))
                 {
                     return false;
                 }
-                Echo = MyPortTalk.Read();
+                Echo = _InterfacePortTalk.Read();
                 if (Echo == AT89LPLinkOpcodes.LINK_HANDSHAKE_VERSION2)
                 {
                     return false;
@@ -988,7 +987,7 @@ namespace AT89Devices
                 }
             }
             byte[] bufferStart = new byte[1] { AT89LPLinkOpcodes.LINK_HANDSHAKE_ISP };
-            if (!MyPortTalk.Write(bufferStart, 0, 1))
+            if (!_InterfacePortTalk.Write(bufferStart, 0, 1))
             {
                 return false;
             }
@@ -1048,7 +1047,7 @@ namespace AT89Devices
             }
 
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            byte Barr = MyPortTalk.Read();
+            byte Barr = _InterfacePortTalk.Read();
             // The break test must answer with exactly 0xF0 before the session counts as
             // initialized.
             if (Barr != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
@@ -1064,7 +1063,7 @@ namespace AT89Devices
                 return false;
             }
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
-            Barr = MyPortTalk.Read();
+            Barr = _InterfacePortTalk.Read();
             if (Barr != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
@@ -1195,7 +1194,7 @@ namespace AT89Devices
                 return false;
             }
             uint B = 0;
-            B = MyPortTalk.GetBytesInBuffer();
+            B = _InterfacePortTalk.GetBytesInBuffer();
             if (B != 0)
             {
                 return false;

@@ -1423,7 +1423,6 @@ namespace AT89Devices
         public override bool EnableTargetOCD(int ClockSource, int LinkVersion)
         {
 
-            IPortTalk _localPortTalk = _InterfacePortTalk;
 
             byte InByte;
             byte ISPType;
@@ -1433,7 +1432,7 @@ namespace AT89Devices
             // The first byte sent on the link is PAGE_SIZE_CODE (128), used as the speed-setting
             // byte. The one-second sleep that follows gives the adapter time to time out and
             // resync before the sync byte is sent.
-            if (!_localPortTalk.Write(MsgSetSpeed, 0, 1))
+            if (!_InterfacePortTalk.Write(MsgSetSpeed, 0, 1))
             {
                 return false;
             }
