@@ -257,9 +257,7 @@ namespace AT89Devices
         /// </summary>
         public Boolean ImplementsSFRRegister(Byte SFRRegister)
         {
-            Boolean b;
-            b = true;
-            return b;
+            return true;
         }
 
 
@@ -972,9 +970,9 @@ namespace AT89Devices
                     return false;
 
                 Byte[] SipVectorBuffer;
-                Byte Foo;
-                Foo = (Byte)LP213_SFR_MAP.GetValue(i);
-                SipVectorBuffer = new Byte[2] { ((Byte)i), Foo };
+                Byte MapByte;
+                MapByte = (Byte)LP213_SFR_MAP.GetValue(i);
+                SipVectorBuffer = new Byte[2] { ((Byte)i), MapByte };
 
                 if (_WritePortData(SipVectorBuffer, 0, SipVectorBuffer.GetLength(0)) == false)
                     return false;
@@ -1326,8 +1324,8 @@ namespace AT89Devices
         {
             Console.WriteLine("Invoked by the system since Registration is occuring ...");
             String catEntry;
-            System.Guid foo = t.GUID;
-            Console.WriteLine(foo.ToString());
+            System.Guid ClassGuid = t.GUID;
+            Console.WriteLine(ClassGuid.ToString());
 
             // On registration, the component category key is added under this class's CLSID.
             // Nothing is done if the Implemented Categories key is absent.

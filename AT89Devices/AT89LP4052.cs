@@ -888,8 +888,8 @@ namespace AT89Devices
             // A page holds 32 bytes, so the page number is shifted left by 5 to form the byte
             // address. Example: page 0x7F becomes 0x0FE0, and its high byte is 0x0F.
             UInt32 pg = (UInt32)(Page << 5);
-            UInt32 ao = pg & 0xFF00;
-            temp = (Byte)(ao >> 8);
+            UInt32 pgHigh = pg & 0xFF00;
+            temp = (Byte)(pgHigh >> 8);
             return (temp);
         }
         //
@@ -900,8 +900,8 @@ namespace AT89Devices
             // an index of 32 or more overlaps the page bits. Example: page 3 with index 5 gives
             // 0x60 | 0x05 = 0x65.
             UInt32 pg = (UInt32)(Page << 5);
-            UInt32 ao = pg & 0x00FF;
-            temp = (Byte)(ao | ((Byte)PageIndex));
+            UInt32 pgLow = pg & 0x00FF;
+            temp = (Byte)(pgLow | ((Byte)PageIndex));
             return temp;
         }
         // LP4052 has no SFR Registers Managed by client

@@ -1081,8 +1081,8 @@ namespace AT89Devices
 
             System.Diagnostics.Trace.WriteLine("About to write AT89LPLinkOpcodes.TEST_BREAK");
             // The link must answer 0xC0 with exactly 0xF0, or setup stops.
-            byte[] cominION = { AT89LPLinkOpcodes.TEST_BREAK };
-            if (!_WritePortData(cominION, 0, 1))
+            byte[] TestBreakCmd = { AT89LPLinkOpcodes.TEST_BREAK };
+            if (!_WritePortData(TestBreakCmd, 0, 1))
                 return false;
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
 
@@ -1167,17 +1167,17 @@ namespace AT89Devices
             System.Diagnostics.Trace.WriteLine("Calling ReadUserFuses so that I can verify what I just wrote");
 
             // Let's do some testing to make sure that we can resync
-            byte[] _Temo = ReadUserFuses(0x00, 0x40);
+            byte[] VerifyFusesBuffer = ReadUserFuses(0x00, 0x40);
 
             // Logging the read again fuses back
             for (int i = 0; i < 0x40; i++)
             {
-                // Mismatches are only traced here. Acceptance is decided by the checks on _Temo
-                // after exit.
-                if (FusesBuffer[i] != _Temo[i])
+                // Mismatches are only traced here. Acceptance is decided by the checks on
+                // VerifyFusesBuffer after exit.
+                if (FusesBuffer[i] != VerifyFusesBuffer[i])
                 {
                     System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + i + " . I wrote: 0x" + FusesBuffer[i].ToString("X2")
-                       + " I read: 0x" + _Temo[i].ToString("X2") + ".");
+                       + " I read: 0x" + VerifyFusesBuffer[i].ToString("X2") + ".");
                 }
             }
             System.Diagnostics.Trace.WriteLine("Done testing the fuses that I wrote");
@@ -1205,29 +1205,29 @@ namespace AT89Devices
                 return false;
 
             // Verify that the fuse writes worked
-            if (_Temo[0x06] != 0x00)  // SIG
+            if (VerifyFusesBuffer[0x06] != 0x00)  // SIG
                 return false;
 
             // Sig already confirmed in EnterProgrammingMode
             if (ClockSource == 0) // Internal No Output and Run
             {
                 // Rejects when either byte differs from the expected pair.
-                if ((_Temo[0x00] != 0x00) || (_Temo[0x01] != 0x00))
+                if ((VerifyFusesBuffer[0x00] != 0x00) || (VerifyFusesBuffer[0x01] != 0x00))
                     return false;
             }
             else if (ClockSource == 1)  // Internal Output and Run
             {
-                if ((_Temo[0x00] != 0xFF) || (_Temo[0x01] != 0x00))
+                if ((VerifyFusesBuffer[0x00] != 0xFF) || (VerifyFusesBuffer[0x01] != 0x00))
                     return false;
             }
             else if (ClockSource == 2) // External Port
             {
-                if ((_Temo[0x00] != 0x00) || (_Temo[0x01] != 0xFF))
+                if ((VerifyFusesBuffer[0x00] != 0x00) || (VerifyFusesBuffer[0x01] != 0xFF))
                     return false;
             }
             else if (ClockSource == 3) // Source is the crystal amplifier
             {
-                if ((_Temo[0x00] != 0xFF) || (_Temo[0x01] != 0xFF))
+                if ((VerifyFusesBuffer[0x00] != 0xFF) || (VerifyFusesBuffer[0x01] != 0xFF))
                     return false;
             }
 
@@ -1298,16 +1298,16 @@ namespace AT89Devices
         {
             int ci1, ci2;
             int t = 0;
-            uint _Temp, Bit;
+            uint MapByte, Bit;
 
             // Counts set bits across all 16 map bytes, which gives the number of registers that
             // exist, up to 128.
             for (ci1 = 0; ci1 < 16; ci1++)
             {
-                _Temp = LP428_SFR_MAP[ci1];
+                MapByte = LP428_SFR_MAP[ci1];
                 for (ci2 = 0; ci2 < 8; ci2++)
                 {
-                    Bit = _Temp >> ci2;
+                    Bit = MapByte >> ci2;
                     if ((Bit & 0x01) == 0x01)
                         t++;
                 }

@@ -1489,19 +1489,19 @@ namespace AT89Devices
 
       // Read-back mismatches are only traced here; the only read-back bytes that can fail setup
       // are 0, 1 and 9, checked further down.
-      for( int K3 = 0; K3 < 64; K3++)
+      for( int i = 0; i < 64; i++)
       {
-        if( ReadBytes1[K3] != ReFFBytes1[K3] )
+        if( ReadBytes1[i] != ReFFBytes1[i] )
         {
-          Trace.WriteLine("Error in verify fuse write @ index: " + K3.ToString() + " . I wrote: 0x" + ReadBytes1[K3].ToString("X2") + " I read: 0x" + ReFFBytes1[K3].ToString("X2") + ".");
+          Trace.WriteLine("Error in verify fuse write @ index: " + i.ToString() + " . I wrote: 0x" + ReadBytes1[i].ToString("X2") + " I read: 0x" + ReFFBytes1[i].ToString("X2") + ".");
         }
       }
 
-      for( int K3 = 0; K3 < 64; K3++)
+      for( int i = 0; i < 64; i++)
       {
-        if( ReadBytes2[K3] != ReFFBytes2[K3] )
+        if( ReadBytes2[i] != ReFFBytes2[i] )
         {
-          Trace.WriteLine("Error in verify fuse write @ index: " + (K3 + 64).ToString() + " . I wrote: 0x" + ReadBytes2[K3].ToString("X2") + " I read: 0x" + ReFFBytes2[K3].ToString("X2") + ".");
+          Trace.WriteLine("Error in verify fuse write @ index: " + (i + 64).ToString() + " . I wrote: 0x" + ReadBytes2[i].ToString("X2") + " I read: 0x" + ReFFBytes2[i].ToString("X2") + ".");
         }
       }
       Trace.WriteLine("Done testing the fuses that I wrote");
@@ -1511,8 +1511,8 @@ namespace AT89Devices
       ExitProgrammingAndResume();
 
       // Exactly one byte must be waiting after resume, and it must hold the Normal status.
-      int EWTEST = _WaitOnByteInBuffer();
-      if( EWTEST != 1)
+      int BytesWaiting = _WaitOnByteInBuffer();
+      if( BytesWaiting != 1)
       {
         return false;
       }

@@ -1238,7 +1238,7 @@ namespace AT89Devices
             byte isp_type;
             byte[] memarray;
             byte[] signarray;
-            int ttt;
+            int i;
             byte[] data;
             byte[] data1;
             int k;
@@ -1471,9 +1471,9 @@ namespace AT89Devices
             }
 
             System.Diagnostics.Trace.WriteLine("---> Printing first half page of fuse buffer");
-            for (ttt = 0; ttt < (PAGE_SIZE_CODE/2); ttt++)
+            for (i = 0; i < (PAGE_SIZE_CODE/2); i++)
             {
-                System.Diagnostics.Trace.WriteLine("Writing back at: 0x" + memarray[ttt].ToString("X2"));
+                System.Diagnostics.Trace.WriteLine("Writing back at: 0x" + memarray[i].ToString("X2"));
             }
             System.Diagnostics.Trace.WriteLine("---> Done printing first half page of fuse buffer");
 
@@ -1554,13 +1554,13 @@ namespace AT89Devices
             }
 
             //-----------------------------------------------
-            uint bytesi;
+            uint bytesInBuffer;
      
 
             // One last test to make sure that there are zero bytes left on the line
-            bytesi = 0;
-            bytesi = _InterfacePortTalk.GetBytesInBuffer();
-            if (bytesi != 0)
+            bytesInBuffer = 0;
+            bytesInBuffer = _InterfacePortTalk.GetBytesInBuffer();
+            if (bytesInBuffer != 0)
             {
   
                 return (false);
@@ -1608,7 +1608,7 @@ namespace AT89Devices
                 }
             }
 
-            System.Diagnostics.Trace.WriteLine("Successfully returning from EnableTargetOcd(). There are: " + bytesi.ToString() + " on the serial port.");
+            System.Diagnostics.Trace.WriteLine("Successfully returning from EnableTargetOcd(). There are: " + bytesInBuffer.ToString() + " on the serial port.");
             return (true);
         }
 
@@ -1681,11 +1681,11 @@ namespace AT89Devices
             // default map, 13 bytes of 0xFF, two of 0x7F and one of 0x3F give 104 + 14 + 6 = 124.
             for (int i = 0; i < 16; i++)
             {
-                uint foo = LP51CC03_SFR_MAP[i];
+                uint mapByte = LP51CC03_SFR_MAP[i];
                 for (int j = 0; j < 8; j++)
                 {
-                    uint blah = (uint)(foo >> j);
-                    if ((blah & 0x01) == 0x01)
+                    uint shifted = (uint)(mapByte >> j);
+                    if ((shifted & 0x01) == 0x01)
                         ret++;
                 }
             }

@@ -1047,10 +1047,10 @@ namespace AT89Devices
             }
 
             System.Diagnostics.Trace.WriteLine("About to to read after write AT89LPLinkOpcodes.TEST_BREAK");
-            byte Barr = _InterfacePortTalk.Read();
+            byte Status = _InterfacePortTalk.Read();
             // The break test must answer with exactly 0xF0 before the session counts as
             // initialized.
-            if (Barr != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
+            if (Status != AT89LPBreakPointSources.TARGET_IN_EXECUTION_MODE)
             {
                 return false;
             }
@@ -1063,8 +1063,8 @@ namespace AT89Devices
                 return false;
             }
             System.Diagnostics.Trace.WriteLine("About to read after ResetTargetAndResume()");
-            Barr = _InterfacePortTalk.Read();
-            if (Barr != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+            Status = _InterfacePortTalk.Read();
+            if (Status != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
@@ -1092,52 +1092,52 @@ namespace AT89Devices
                 return false;
             }
 
-            byte[] Nfuse;
-            byte[] Mfuse;
+            byte[] FirstFuses;
+            byte[] SecondFuses;
             // The 128-byte fuse row is handled as two 64-byte halves. Only the first half is
             // modified. The second half is read so it can be written back unchanged after the
             // erasing write of the first half.
-            Nfuse = ReadUserFuses(0, 64);
-            Mfuse = ReadUserFuses(64, 64);
+            FirstFuses = ReadUserFuses(0, 64);
+            SecondFuses = ReadUserFuses(64, 64);
             // These indexes assume ReadUserFuses returned a 64-byte buffer. It returns null when
             // the session flag is false, which cannot happen at this point.
-            Nfuse[4] = 0xff;
-            Nfuse[9] = 0x00;
+            FirstFuses[4] = 0xff;
+            FirstFuses[9] = 0x00;
             // The clock source picks the pattern of fuse bytes 0 and 1: 0 gives 00/00, 1 gives
             // FF/00, 2 gives 00/FF and 3 gives FF/FF. Any other value leaves both bytes as they
             // were read.
             if (ClockSource == 0)
             {
-                Nfuse[0] = 0x00;
-                Nfuse[1] = 0x00;
+                FirstFuses[0] = 0x00;
+                FirstFuses[1] = 0x00;
             }
             else if (ClockSource == 1)
             {
-                Nfuse[0] = 0xff;
-                Nfuse[1] = 0x00;
+                FirstFuses[0] = 0xff;
+                FirstFuses[1] = 0x00;
             }
             else if (ClockSource == 2)
             {
-                Nfuse[0] = 0x00;
-                Nfuse[1] = 0xff;
+                FirstFuses[0] = 0x00;
+                FirstFuses[1] = 0xff;
             }
             else if (ClockSource == 3)
             {
-                Nfuse[0] = 0xff;
-                Nfuse[1] = 0xff;
+                FirstFuses[0] = 0xff;
+                FirstFuses[1] = 0xff;
             }
 
             System.Diagnostics.Trace.WriteLine("---> Printing first half page of fuse buffer");
             for (int j = 0; j < 64; j++)
             {
-                System.Diagnostics.Trace.WriteLine("Writing back at: 0x" + Nfuse[j].ToString("X2"));
+                System.Diagnostics.Trace.WriteLine("Writing back at: 0x" + FirstFuses[j].ToString("X2"));
             }
             System.Diagnostics.Trace.WriteLine("---> Done printing first half page of fuse buffer");
 
            System.Diagnostics.Trace.WriteLine("Calling EraseAndWriteUserFuses");
            // The first half is written with erase, then the second half without erase. This order
            // restores the saved bytes after the erase clears the row.
-           if (!EraseAndWriteUserFuses(0, 64, Nfuse))
+           if (!EraseAndWriteUserFuses(0, 64, FirstFuses))
            {
                return false;
            }
@@ -1146,7 +1146,7 @@ namespace AT89Devices
             ReadFirmwareStatus();
             
            System.Diagnostics.Trace.WriteLine("Calling WriteUserFuses");
-           if (!WriteUserFuses(64, 64, Mfuse))
+           if (!WriteUserFuses(64, 64, SecondFuses))
            {
                return false;
            }
@@ -1155,24 +1155,24 @@ namespace AT89Devices
             ReadFirmwareStatus();
 
             System.Diagnostics.Trace.WriteLine("Calling ReadUserFuses so that I can verify what I just wrote");
-            byte[] testNfuse = null;
-            byte[] testMfuse = null;
-            testNfuse = ReadUserFuses(0, 64);
-            testMfuse = ReadUserFuses(64, 64);
+            byte[] VerifyFirstFuses = null;
+            byte[] VerifySecondFuses = null;
+            VerifyFirstFuses = ReadUserFuses(0, 64);
+            VerifySecondFuses = ReadUserFuses(64, 64);
             // Mismatches found on read-back are only traced here. The only check that can reject
             // the result is the one on bytes 9, 0 and 1 further down.
             for (int i = 0; i < 64; i++)
             {
-                if (Nfuse[i] != testNfuse[i])
+                if (FirstFuses[i] != VerifyFirstFuses[i])
                 {
-                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + i + " . I wrote: 0x" + Nfuse[i].ToString("X2") + " I read: 0x" + testNfuse[i].ToString("X2") + ".");
+                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + i + " . I wrote: 0x" + FirstFuses[i].ToString("X2") + " I read: 0x" + VerifyFirstFuses[i].ToString("X2") + ".");
                 }
             }
             for (int i = 0; i < 64; i++)
             {
-                if (Mfuse[i] != testMfuse[i])
+                if (SecondFuses[i] != VerifySecondFuses[i])
                 {
-                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + (i + 64) + " . I wrote: 0x" + Mfuse[i].ToString("X2") + " I read: 0x" + testMfuse[i].ToString("X2") + ".");
+                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + (i + 64) + " . I wrote: 0x" + SecondFuses[i].ToString("X2") + " I read: 0x" + VerifySecondFuses[i].ToString("X2") + ".");
                 }
             }
             System.Diagnostics.Trace.WriteLine("Done testing the fuses that I wrote");
@@ -1188,54 +1188,54 @@ namespace AT89Devices
             {
                 return false;
             }
-            Barr = (byte)_GetStatusByteInBuffer();
-            if (Barr != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
+            Status = _GetStatusByteInBuffer();
+            if (Status != AT89LPBreakPointSources.RESET_OR_FORCE_BREAK)
             {
                 return false;
             }
-            uint B = 0;
-            B = _InterfacePortTalk.GetBytesInBuffer();
-            if (B != 0)
+            uint BytesInBuffer = 0;
+            BytesInBuffer = _InterfacePortTalk.GetBytesInBuffer();
+            if (BytesInBuffer != 0)
             {
                 return false;
             }
 
             //double check the fuses
-            if (testNfuse[9] != 0x00)
+            if (VerifyFirstFuses[9] != 0x00)
             {
                 return false;
             }
             if (ClockSource == 0)
             {
                 // The check fails when either byte differs from the expected pattern.
-                if ((testNfuse[0] != 0x00) || (testNfuse[1] != 0x00))
+                if ((VerifyFirstFuses[0] != 0x00) || (VerifyFirstFuses[1] != 0x00))
                 {
                     return false;
                 }
             }
             else if (ClockSource == 1)
             {
-                if ((testNfuse[0] != 0xff) || (testNfuse[1] != 0x00))
+                if ((VerifyFirstFuses[0] != 0xff) || (VerifyFirstFuses[1] != 0x00))
                 {
                     return false;
                 }
             }
             else if (ClockSource == 2)
             {
-                if ((testNfuse[0] != 0x00) || (testNfuse[1] != 0xff))
+                if ((VerifyFirstFuses[0] != 0x00) || (VerifyFirstFuses[1] != 0xff))
                 {
                     return false;
                 }
             }
             else if (ClockSource == 3)
             {   
-                if ((testNfuse[0] != 0xff) || (testNfuse[1] != 0xff))
+                if ((VerifyFirstFuses[0] != 0xff) || (VerifyFirstFuses[1] != 0xff))
                 {
                     return false;
                 }
             }
 
-            System.Diagnostics.Trace.WriteLine("Successfully returning from EnableTargetOcd(). There are: " + B.ToString() + " on the serial port.");
+            System.Diagnostics.Trace.WriteLine("Successfully returning from EnableTargetOcd(). There are: " + BytesInBuffer.ToString() + " on the serial port.");
             return true;
         }
         public byte ResetLink(byte ClientType, int LinkVersion)

@@ -1689,25 +1689,25 @@ namespace AT89Devices
 
 
             System.Diagnostics.Trace.WriteLine("Calling ReadUserFuses so that I can verify what I just wrote");
-            byte[] test1 = ReadUserFuses(0, 64);
-            byte[] test2 = ReadUserFuses(64, 64);
+            byte[] VerifyFuses = ReadUserFuses(0, 64);
+            byte[] VerifyAUXFuses = ReadUserFuses(64, 64);
 
             // A verify mismatch is only traced here and does not fail the enable. Only byte 9 and
             // the clock-source bytes are checked later.
             for (int i = 0; i < 64; i++)
             {
-                if (LastFuses[i] != test1[i])
+                if (LastFuses[i] != VerifyFuses[i])
                 {
-                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + i + " . I wrote: 0x" + LastFuses[i].ToString("X2") + " I read: 0x" + test1[i].ToString("X2") + ".");
+                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + i + " . I wrote: 0x" + LastFuses[i].ToString("X2") + " I read: 0x" + VerifyFuses[i].ToString("X2") + ".");
                 }
 
             }
 
             for (int i = 0; i < 64; i++)
             {
-                if (LastAUXFuses[i] != test2[i])
+                if (LastAUXFuses[i] != VerifyAUXFuses[i])
                 {
-                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + (i + 64) + " . I wrote: 0x" + LastAUXFuses[i].ToString("X2") + " I read: 0x" + test2[i].ToString("X2") + ".");
+                    System.Diagnostics.Trace.WriteLine("Error in verify fuse write @ index: " + (i + 64) + " . I wrote: 0x" + LastAUXFuses[i].ToString("X2") + " I read: 0x" + VerifyAUXFuses[i].ToString("X2") + ".");
 
                 }
             }
@@ -1748,7 +1748,7 @@ namespace AT89Devices
 
             // The check uses the value read back from the chip, not the buffer that was written,
             // so the chip's actual state decides success.
-            if (test1[9] != 0x00)
+            if (VerifyFuses[9] != 0x00)
             {
                 return false; // should return 0x02 in auto clock configurations
             }
@@ -1757,7 +1757,7 @@ namespace AT89Devices
             if (ClockSource == 0)
             {
                 // Externally created clock source 0.454 to 8 MHz
-                if ((test1[0] != 0x00) || (test1[1] != 0x00))
+                if ((VerifyFuses[0] != 0x00) || (VerifyFuses[1] != 0x00))
                 {
                     return false;
                 }
@@ -1765,7 +1765,7 @@ namespace AT89Devices
             else if (ClockSource == 1)
             {
                 // Internal 
-                if ((test1[0] != 0xff) || (test1[1] != 0x00))
+                if ((VerifyFuses[0] != 0xff) || (VerifyFuses[1] != 0x00))
                 {
                     return false;
                 }
@@ -1774,7 +1774,7 @@ namespace AT89Devices
             else if (ClockSource == 2)
             {
                 // Crystal
-                if ((test1[0] != 0x00) || (test1[1] != 0xff))
+                if ((VerifyFuses[0] != 0x00) || (VerifyFuses[1] != 0xff))
                 {
                     return false;
                 }
@@ -1783,7 +1783,7 @@ namespace AT89Devices
             else if (ClockSource == 3)
             {
                 // Internal, 6x divider, no cpu clock
-                if ((test1[0] != 0xff) || (test1[1] != 0xff))
+                if ((VerifyFuses[0] != 0xff) || (VerifyFuses[1] != 0xff))
                 {
                     return false;
                 }

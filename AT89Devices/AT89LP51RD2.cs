@@ -2183,9 +2183,9 @@ namespace AT89Devices
 			for(int Index= 0; Index < 0x10; Index++)
 			{
 				uint WrkByte = LP51RD2_SFR_MAP[Index];
-				for(int Sbsr= 0; Sbsr< 0x08; Sbsr ++)
+				for(int Bit= 0; Bit< 0x08; Bit ++)
 				{
-					uint WrkByte1 = WrkByte >> Sbsr;
+					uint WrkByte1 = WrkByte >> Bit;
 					if((WrkByte1&0x01) == 0x01)
 					{			       
 						RetVal ++;

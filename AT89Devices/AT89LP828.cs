@@ -308,18 +308,18 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	public bool CreateBaud(double Frequency, uint Divisor)
 	{
 		bool results = false;
-		int baudY;
+		int newBaud;
 
 		if (Frequency == 0 || Divisor == 0)
 		{
 			return(false);
 		}
 		
-		baudY= _CalculateBaud(Frequency, Divisor);
+		newBaud= _CalculateBaud(Frequency, Divisor);
 
-		if ( (baudY >= 0) && (baudY <=0xFF) )
+		if ( (newBaud >= 0) && (newBaud <=0xFF) )
 		{
-			_BaudValue = (byte)baudY;
+			_BaudValue = (byte)newBaud;
 
 			_TargetFrequency = Frequency;
 			_TargetClockDivisor = Divisor;
@@ -1601,10 +1601,10 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	private static byte _GetAddressHigh(int Page)
 	{
 		byte results = 0;
-		uint calc1 = (uint) (Page << 6);
-		uint calc2 = calc1 & (uint) 0xFF00;
+		uint pageAddress = (uint) (Page << 6);
+		uint addressHigh = pageAddress & (uint) 0xFF00;
 
-		results = (byte)(calc2>>8);
+		results = (byte)(addressHigh>>8);
 
 		return(results);
 	}
@@ -1612,10 +1612,10 @@ public class AT89LP828 : AT89LPCoreOcd, ILPStatus, ILPCommon, IOCDAT89LP
 	private static byte _GetAddressLo(int Page, int PageIndex)
 	{
 		byte results = 0;
-		uint calc1 = (uint) (Page << 6);
-		uint calc2 = calc1 & (uint)0x00FF;
+		uint pageAddress = (uint) (Page << 6);
+		uint addressLow = pageAddress & (uint)0x00FF;
 
-		results = (byte) (calc2 | (byte)PageIndex);
+		results = (byte) (addressLow | (byte)PageIndex);
 
 		return(results);
 	}
