@@ -99,7 +99,7 @@ namespace AT89Devices
     //
     // Atmels signature
     //
-    private readonly byte[] LP51CC0AtmelSignature = new byte[] { 0x1E, 0x63, 0x31 };
+    private readonly byte[] LP51CC01AtmelSignature = new byte[] { 0x1E, 0x63, 0x31 };
 
 
 #region Constructors / Destructors
@@ -152,7 +152,7 @@ namespace AT89Devices
 
     public byte[] GetDeviceSignature()
     {
-      return LP51CC0AtmelSignature;
+      return LP51CC01AtmelSignature;
     }
 
     public string GetDeviceDescription()

@@ -94,7 +94,7 @@ namespace AT89Devices
                                     0x3F, 0xFF, 0xFF, 0xFF };
 
 
-        readonly byte[] LP51CC0AtmelSignature = { 0x1E, 0x63, 0x33 };
+        readonly byte[] LP51CC03AtmelSignature = { 0x1E, 0x63, 0x33 };
         #endregion
         
         #region Public Class Methods
@@ -141,7 +141,7 @@ namespace AT89Devices
         
         public byte[] GetDeviceSignature()
         {
-            return(LP51CC0AtmelSignature);
+            return(LP51CC03AtmelSignature);
         }
 
         public string GetDeviceDescription()

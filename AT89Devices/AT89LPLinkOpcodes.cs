@@ -26,7 +26,7 @@ namespace AT89Devices
 		public const byte LINK_HANDSHAKE_ISP = 0xA5;
 		public const byte LINK_HANDSHAKE_VERSION2 = 0xAA;	// echoed back by a link without version 2
 
-		public const byte TEST_BREAK = 0xC0;								// example of a bad command, never use
+		public const byte TEST_BREAK = 0xC0;
 
 		public const byte RESET_TARGET_AND_RESUME = 0x20;
 		public const byte FORCE_BREAK = 0xE0;

@@ -103,7 +103,7 @@ namespace AT89Devices
         /// <summary>
         /// Only member that receives the port link.
         /// </summary>
-        bool Initialize(IPortTalk IPortTalk);
+        bool Initialize(IPortTalk InterfacePortTalk);
         bool EnableTargetOCD(int ClockSource, int LinkVersion);
         byte ResetLink(byte ClientType, int LinkVersion);
         /// <summary>
